@@ -1,0 +1,10 @@
+using UnityEngine;
+
+public class CharacterMove : MonoBehaviour {
+	private void Start() {
+	}
+
+	void Update() {
+		gameObject.transform.position += Vector3.back * Time.deltaTime;
+	}
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class DestroyOnCollision : MonoBehaviour {
+    private void OnCollisionEnter(Collision other) {
+        if(other.gameObject.tag == "Player") {
+            gameObject.SetActive(false);
+        }
+    }
+}

@@ -1,0 +1,20 @@
+using UnityEngine;
+
+public class ExtendLeftArmGesture : GenericGesture {
+    public string Name { get { return "extendLeftArm"; } }
+
+    /// <summary>
+    /// Returns 1 once the hand is more than 0.8 left of joint 3 on x, else 0; there is no partial
+    /// progress.
+    /// </summary>
+    public float GetProgress(GenericPoseData pose) {
+        Vector3 handPos  = pose.joints[9].position;
+        Vector3 shoulder = pose.joints[3].position - new Vector3(0.8f, 0.0f, 0.0f);
+
+        if (handPos.x < shoulder.x) {
+            return 1.0f;
+        }
+
+        return 0.0f;
+    }
+}

@@ -1,0 +1,5 @@
+using UnityEngine;
+
+public class FallArea : MonoBehaviour {
+	public float followSpeed = 1f;
+}

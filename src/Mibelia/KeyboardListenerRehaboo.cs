@@ -1,0 +1,12 @@
+using TMPro;
+using UnityEngine;
+
+namespace Mibelia
+{
+    /// <summary>
+    /// Empty component. It has no fields or behaviour.
+    /// </summary>
+    class KeyboardListenerRehaboo : MonoBehaviour
+    {
+    }
+}

@@ -1,0 +1,10 @@
+using UnityEngine;
+
+namespace Mibelia
+{
+/// <summary>
+/// Empty class that serves as a marker component.
+/// </summary>
+public class MainTrackLight : MonoBehaviour {
+}
+}

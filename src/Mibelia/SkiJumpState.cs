@@ -1,0 +1,12 @@
+namespace Mibelia
+{
+    /// <summary>
+    /// States follow the order of a jump.
+    /// </summary>
+    public enum SkiJumpState
+    {
+        jumping,
+        midAir,
+        landed
+    }
+}

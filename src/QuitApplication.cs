@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class QuitApplication : MonoBehaviour
+{
+    public void Quit()
+    {
+        Application.Quit();
+    }
+}

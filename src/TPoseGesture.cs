@@ -1,0 +1,36 @@
+using UnityEngine;
+
+public class TPoseGesture : GenericGesture
+{
+    public string Name { get { return "tpose"; } }
+
+    public float GetProgress(GenericPoseData pose)
+    {
+        Vector2 leftHand = pose.joints[(int)GenericJointType.leftHand].position.ToVector2();
+        Vector2 rightHand = pose.joints[(int)GenericJointType.rightHand].position.ToVector2();
+        Vector2 leftElbow = pose.joints[(int)GenericJointType.leftElbow].position.ToVector2();
+        Vector2 rightElbow = pose.joints[(int)GenericJointType.rightElbow].position.ToVector2();
+        Vector2 baseSpine = pose.joints[(int)GenericJointType.baseSpine].position.ToVector2();
+        Vector2 spineTop = pose.joints[(int)GenericJointType.neck].position.ToVector2();
+
+        // Rotates the points so that the spine points straight up.
+        Quaternion spineUpRotation = Quaternion.AngleAxis(-Vector2.SignedAngle(Vector2.up, (spineTop - baseSpine)), Vector3.forward);
+
+        // Rotation is about the origin, not the spine base. baseSpine is left unrotated when
+        // compared below.
+        leftHand = spineUpRotation * leftHand;
+        rightHand = spineUpRotation * rightHand;
+        leftElbow = spineUpRotation * leftElbow;
+        rightElbow = spineUpRotation * rightElbow;
+
+        // All four joints must be more than 0.4 above the spine base.
+        float elbowMax = baseSpine.y + 0.4f;
+
+        if (leftHand.y > elbowMax && rightHand.y > elbowMax && leftElbow.y > elbowMax && rightElbow.y > elbowMax)
+        {
+            return 1.0f;
+        }
+
+        return 0f;
+    }
+}

@@ -1,0 +1,11 @@
+namespace UnityStandardAssets.ImageEffects
+{
+    /// <summary>
+    /// Basic is 0 and the default.
+    /// </summary>
+    public enum TweakMode34
+    {
+        Basic,
+        Complex
+    }
+}
