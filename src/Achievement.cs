@@ -23,4 +23,8 @@ public abstract class Achievement {
     public virtual bool IsLowerLevelOf(Achievement achievement) {
         return false;
     }
+
+    protected static T FindObjectOfType<T>() where T : Object {
+        return Object.FindObjectOfType<T>();
+    }
 }

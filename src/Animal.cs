@@ -8,7 +8,7 @@ public class Animal : MonoBehaviour {
 
     private void Start() {
         spawnTime = Time.time;
-        if(Mibelia.RehabooData.Instance.elderHardMode) {
+        if(Mibelia.MibevikData.Instance.elderHardMode) {
             speed = 3f;
             animationSpeed = 1f;
         }

@@ -1,5 +1,6 @@
 using System.Collections;
 using UnityEngine;
+using Mibelia;
 using UnityEngine.Audio;
 
 /// <summary>
@@ -341,7 +342,7 @@ public class AudioController : MonoBehaviour
     /// <summary>
     /// Plays a clip at a defined position in the world. Useful for sound effects and voices.
     /// </summary>
-    public static AudioSource PlayClipAt(AudioClip clip, Vector3 pos, float volume, float pitch = 1)
+    public static AudioSource PlayClipAt(AudioClip clip, Vector3 pos, float volume = 1, float pitch = 1)
     {
         GameObject tempGO = new GameObject("TempAudio");
         tempGO.transform.position = pos;

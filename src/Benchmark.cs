@@ -1,5 +1,6 @@
 using System.Collections;
 using UnityEngine;
+using Mibelia;
 
 /// <summary>
 /// Measures the average frame rate over 30 seconds of unscaled time while the player auto-walks and

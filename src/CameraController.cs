@@ -1,5 +1,6 @@
 using System.Collections;
 using UnityEngine;
+using Mibelia;
 using UnityEngine.PostProcessing;
 
 /// <summary>

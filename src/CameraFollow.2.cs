@@ -1,5 +1,6 @@
 using Dreamteck.Splines;
 using UnityEngine;
+using Mibelia;
 
 /// <summary>
 /// Moves the camera next to the player, moving at the same speed and keeping the same distance. Needs a SplineFollow and SplineComputer to move along.

@@ -8,7 +8,7 @@ public class ExtendRightArmGesture : GenericGesture {
     /// </summary>
     public float GetProgress(GenericPoseData pose) {
         Vector2 handPos  = pose.joints[10].position.ToVector2();
-        Vector2 shoulder = pose.joints[4].position.ToVector2() + new Vector2(0.8f, 0.0f);
+        Vector2 shoulder = pose.joints[4].position.ToVector() + new Vector2(0.8f, 0.0f);
 
         if (handPos.x > shoulder.x) {
             return 1.0f;

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Utils;
 
 public class FishingHandLiftGesture : GenericGesture {
     public string Name { get { return "fishinghandliftboth"; } }

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Utils;
 
 public class FishingHandLiftLeftGesture : GenericGesture {
     public string Name { get { return "fishinghandliftleft"; } }

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Utils;
 
 public class FishingHandLiftRightGesture : GenericGesture {
     public string Name { get { return "fishinghandliftright"; } }

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Utils;
 
 public class HighThrowRightGesture : GenericGesture {
     public string Name { get { return "highthrowright"; } }

@@ -1,6 +1,5 @@
 using UnityEngine;
 using TMPro;
-using Utils;
 
 public class HockeyAimGesture : GenericGesture {
     public TextMeshProUGUI debugText;

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Utils;
 
 public class HugGesture : GenericGesture {
     public string Name { get { return "hug"; } }

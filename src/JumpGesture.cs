@@ -1,5 +1,4 @@
 using UnityEngine;
-using Utils;
 
 public class JumpGesture : GenericGesture {
     private readonly float sensitivity = 4.5f;

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Utils;
 
 public class LeanRightGesture : GenericGesture {
     private float distance = 0.3f; // range from shoulders that counts as lean, smaller the number the more sensitive

@@ -1,6 +1,5 @@
 using UnityEngine;
 using TMPro;
-using Utils;
 
 public class LeftHookGesture : GenericGesture {
     public TextMeshProUGUI debugText;

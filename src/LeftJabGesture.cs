@@ -1,6 +1,5 @@
 using UnityEngine;
 using TMPro;
-using Utils;
 
 public class LeftJabGesture : GenericGesture {
     public TextMeshProUGUI debugText;

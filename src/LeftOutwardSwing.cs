@@ -1,6 +1,5 @@
 using UnityEngine;
 using TMPro;
-using Utils;
 
 public class LeftOutwardSwing : GenericGesture {
     public TextMeshProUGUI debugText;

@@ -145,7 +145,7 @@ public class Logger : MonoBehaviour {
 	}
 
 	public void LogPose(GenericPoseData pose) {
-		if(!Mibelia.RehabooData.Instance.logPoses) {
+		if(!Mibelia.MibevikData.Instance.logPoses) {
 			return;
 		}
 		poseBuffer.poses.Add(pose);

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Utils;
 
 public class LowThrowLeftGesture : GenericGesture {
     public string Name { get { return "lowthrowleft"; } }

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Utils;
 
 public class LowThrowRightGesture : GenericGesture {
     public string Name { get { return "lowthrowright"; } }

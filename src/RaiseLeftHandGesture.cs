@@ -1,5 +1,4 @@
 using UnityEngine;
-using Utils;
 
 public class RaiseLeftHandGesture : GenericGesture {
     public string Name { get { return "raiseLeftHand"; } }

@@ -8,8 +8,8 @@ public class RaiseRightHandGesture : GenericGesture
     /// </summary>
     public float GetProgress(GenericPoseData pose)
     {
-        float hand = pose.joints[(int)GenericJointType.rightHand].position.y;
-        float torso = pose.joints[(int)GenericJointType.rightShoulder].position.y + 0.05f;
+        float hand = pose.joints[(int)Joints.RightHand].position.y;
+        float torso = pose.joints[(int)Joints.RightShoulder].position.y + 0.05f;
         return 1.0f - (torso - hand) / torso;
     }
 }

@@ -17,7 +17,7 @@ public class RightHookGesture : GenericGesture
 
     public float GetProgress(GenericPoseData pose)
     {
-        Vector2 handPos = pose.joints[(int)GenericJointType.rightHand].position.ToVector2();
+        Vector2 handPos = pose.joints[(int)Joints.RightHand].position.ToVector2();
         // Decays by 10 units per second of frame time and never goes below zero.
         movement = Mathf.Max(movement - movementReduction * Time.deltaTime, 0);
         // Only leftward motion (x decreasing) adds, eight times the distance. A 0.05 shift adds

@@ -21,8 +21,8 @@ public class RightJabGesture : GenericGesture
 
     public float GetProgress(GenericPoseData pose)
     {
-        Vector2 handPos = pose.joints[(int)GenericJointType.rightHand].position.ToVector2();
-        Vector2 neckPos = pose.joints[(int)GenericJointType.neck].position.ToVector2();
+        Vector2 handPos = pose.joints[(int)Joints.RightHand].position.ToVector2();
+        Vector2 neckPos = pose.joints[(int)Joints.SpineShoulder].position.ToVector2();
 
         movement = Mathf.Max(movement - movementReduction * Time.deltaTime, 0);
         // Only upward hand motion adds to the jab score.

@@ -14,7 +14,7 @@ public class RightOutwardSwing : GenericGesture
 
     public float GetProgress(GenericPoseData pose)
     {
-        Vector2 handPos = pose.joints[(int)GenericJointType.rightHand].position.ToVector2();
+        Vector2 handPos = pose.joints[(int)Joints.RightHand].position.ToVector2();
         movement = Mathf.Max(movement - movementReduction * Time.deltaTime, 0);
         // Only rightward motion (x increasing) adds, the mirror of the hook.
         movement += Mathf.Max(handPos.x - previousHandPos.x, 0) * movementMultiplier;

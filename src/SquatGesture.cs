@@ -27,8 +27,8 @@ public class SquatGesture : GenericGesture
             deadzone = JSONHandler.instance.currentConfig.AdditionalSettings.squatDeadzone;
         }
 
-        float leftFoot = pose.joints[(int)GenericJointType.leftFoot].position.y;
-        float rightFoot = pose.joints[(int)GenericJointType.rightFoot].position.y;
+        float leftFoot = pose.joints[(int)Joints.LeftFoot].position.y;
+        float rightFoot = pose.joints[(int)Joints.RightFoot].position.y;
         // The negated height of the lower foot.
         float floorHeight = -Mathf.Min(leftFoot, rightFoot);
 
@@ -43,7 +43,7 @@ public class SquatGesture : GenericGesture
                 if (leftFoot < rightFoot)
                 {
                     float hipPos = pose.GetHipAveragePosition().y;
-                    float kneePos = pose.joints[(int)GenericJointType.leftKnee].position.y;
+                    float kneePos = pose.joints[(int)Joints.LeftKnee].position.y;
                     float dist = kneePos - hipPos;
                     float footHipDist = leftFoot - kneePos;
 
@@ -69,7 +69,7 @@ public class SquatGesture : GenericGesture
                 else
                 {
                     float hipPos = pose.GetHipAveragePosition().y;
-                    float kneePos = pose.joints[(int)GenericJointType.rightKnee].position.y;
+                    float kneePos = pose.joints[(int)Joints.RightKnee].position.y;
                     float dist = kneePos - hipPos;
                     float footHipDist = rightFoot - kneePos;
 
@@ -94,8 +94,8 @@ public class SquatGesture : GenericGesture
                 float shoulderAvgPos = pose.GetShoulderAveragePosition().y;
                 float hipAvgPos = pose.GetHipAveragePosition().y;
                 float torsoDist = (hipAvgPos - shoulderAvgPos);
-                float leftDist = pose.joints[(int)GenericJointType.leftFoot].position.y;
-                float rightDist = pose.joints[(int)GenericJointType.rightFoot].position.y;
+                float leftDist = pose.joints[(int)Joints.LeftFoot].position.y;
+                float rightDist = pose.joints[(int)Joints.RightFoot].position.y;
                 float floorDist = Mathf.Min(leftDist, rightDist);
                 // Distance from the floor to the hips, in torso lengths.
                 float footHipDist3 = (floorDist - hipAvgPos) / torsoDist;
@@ -110,8 +110,8 @@ public class SquatGesture : GenericGesture
 
             case 4:
                 float shoulderAvgPos2 = pose.GetShoulderAveragePosition().y;
-                float leftDist2 = pose.joints[(int)GenericJointType.leftFoot].position.y;
-                float rightDist2 = pose.joints[(int)GenericJointType.rightFoot].position.y;
+                float leftDist2 = pose.joints[(int)Joints.LeftFoot].position.y;
+                float rightDist2 = pose.joints[(int)Joints.RightFoot].position.y;
                 float floorDist2 = Mathf.Min(leftDist2, rightDist2);
                 float shoulderFloorDist = shoulderAvgPos2 - floorDist2;
                 // Compares the shoulder-to-floor height with the manager's length, scaled by 10,
@@ -122,8 +122,8 @@ public class SquatGesture : GenericGesture
 
             case 5:
                 float hipAvgPos5 = pose.GetHipAveragePosition().y;
-                float leftKneePos5 = pose.joints[(int)GenericJointType.leftKnee].position.y;
-                float rightKneePos5 = pose.joints[(int)GenericJointType.rightKnee].position.y;
+                float leftKneePos5 = pose.joints[(int)Joints.LeftKnee].position.y;
+                float rightKneePos5 = pose.joints[(int)Joints.RightKnee].position.y;
                 float lowestKneePos5 = Mathf.Min(leftKneePos5, rightKneePos5);
                 // Hip-to-knee height as a fraction of the upper leg. It approaches 0 when the
                 // thighs are level.

@@ -6,13 +6,13 @@ public class StandStillGesture : GenericGesture
 
     public float GetProgress(GenericPoseData pose)
     {
-        float leftHand = pose.joints[(int)GenericJointType.leftHand].position.y;
-        float rightHand = pose.joints[(int)GenericJointType.rightHand].position.y;
-        float leftElbow = pose.joints[(int)GenericJointType.leftElbow].position.y;
-        float rightElbow = pose.joints[(int)GenericJointType.rightElbow].position.y;
-        float torso = pose.joints[(int)GenericJointType.baseSpine].position.y;
-        float torsoX = pose.joints[(int)GenericJointType.baseSpine].position.x;
-        float headX = pose.joints[(int)GenericJointType.neck].position.x;
+        float leftHand = pose.joints[(int)Joints.LeftHand].position.y;
+        float rightHand = pose.joints[(int)Joints.RightHand].position.y;
+        float leftElbow = pose.joints[(int)Joints.LeftElbow].position.y;
+        float rightElbow = pose.joints[(int)Joints.RightElbow].position.y;
+        float torso = pose.joints[(int)Joints.SpineBase].position.y;
+        float torsoX = pose.joints[(int)Joints.SpineBase].position.x;
+        float headX = pose.joints[(int)Joints.SpineShoulder].position.x;
 
         // Both hands below their elbows and less than 0.25 above the spine base, with spine and
         // neck within 0.1 of x = 0.

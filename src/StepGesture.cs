@@ -25,10 +25,10 @@ public class StepGesture : GenericGesture
             stepHeight = JSONHandler.instance.currentConfig.AdditionalSettings.stepHeight;
         }
 
-        Vector3 leftHip = pose.joints[(int)GenericJointType.leftHip].position.ToVector3();
-        Vector3 rightHip = pose.joints[(int)GenericJointType.rightHip].position.ToVector3();
-        Vector3 leftShoulder = pose.joints[(int)GenericJointType.leftShoulder].position.ToVector3();
-        Vector3 rightShoulder = pose.joints[(int)GenericJointType.rightShoulder].position.ToVector3();
+        Vector3 leftHip = pose.joints[(int)Joints.LeftHip].position.ToVector3();
+        Vector3 rightHip = pose.joints[(int)Joints.RightHip].position.ToVector3();
+        Vector3 leftShoulder = pose.joints[(int)Joints.LeftShoulder].position.ToVector3();
+        Vector3 rightShoulder = pose.joints[(int)Joints.RightShoulder].position.ToVector3();
 
         // Drains slowly, at 0.1 per second, so small jitter builds up over time.
         movement = Mathf.Max(0, movement - movementReduction * Time.deltaTime);

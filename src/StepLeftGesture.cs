@@ -34,10 +34,10 @@ public class StepLeftGesture : GenericGesture
 
         if(laptopMode)
         {
-			Vector3 leftHip = pose.joints[(int)GenericJointType.leftHip].position.ToVector3();
-			Vector3 rightHip = pose.joints[(int)GenericJointType.rightHip].position.ToVector3();
-			Vector3 leftShoulder = pose.joints[(int)GenericJointType.leftShoulder].position.ToVector3();
-			Vector3 rightShoulder = pose.joints[(int)GenericJointType.rightShoulder].position.ToVector3();
+			Vector3 leftHip = pose.joints[(int)Joints.LeftHip].position.ToVector3();
+			Vector3 rightHip = pose.joints[(int)Joints.RightHip].position.ToVector3();
+			Vector3 leftShoulder = pose.joints[(int)Joints.LeftShoulder].position.ToVector3();
+			Vector3 rightShoulder = pose.joints[(int)Joints.RightShoulder].position.ToVector3();
 
 			// In laptop mode the value swings between 0 and 1 as the body moves, instead of
 			// following foot height.
@@ -68,8 +68,8 @@ public class StepLeftGesture : GenericGesture
             return movement;
 		}
 
-        float leftFoot = pose.joints[(int)GenericJointType.leftFoot].position.y;
-        float rightFoot = pose.joints[(int)GenericJointType.rightFoot].position.y;
+        float leftFoot = pose.joints[(int)Joints.LeftFoot].position.y;
+        float rightFoot = pose.joints[(int)Joints.RightFoot].position.y;
         // With stepHeight 0.04, raising the left foot 0.02 above the right gives 0.5. This is
         // unclamped and goes negative for the other foot.
         return (leftFoot - rightFoot) / stepHeight;

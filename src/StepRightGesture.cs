@@ -14,8 +14,8 @@ public class StepRightGesture : GenericGesture
             stepHeight = JSONHandler.instance.currentConfig.AdditionalSettings.stepHeight;
         }
 
-        float leftFoot = pose.joints[(int)GenericJointType.leftFoot].position.y;
-        float rightFoot = pose.joints[(int)GenericJointType.rightFoot].position.y;
+        float leftFoot = pose.joints[(int)Joints.LeftFoot].position.y;
+        float rightFoot = pose.joints[(int)Joints.RightFoot].position.y;
         // The mirror of the left step. It is unclamped, and a zero stepHeight in the config
         // divides by zero.
         return (rightFoot - leftFoot) / stepHeight;

@@ -6,9 +6,9 @@ public class SwimBothArmsGesture : GenericGesture
 
     public float GetProgress(GenericPoseData pose)
     {
-        float leftWrist = pose.joints[(int)GenericJointType.leftHand].position.y;
-        float rightWrist = pose.joints[(int)GenericJointType.rightHand].position.y;
-        float hipAvg = (pose.joints[(int)GenericJointType.leftHip].position.y + pose.joints[(int)GenericJointType.rightHip].position.y) * 0.5f;
+        float leftWrist = pose.joints[(int)Joints.LeftHand].position.y;
+        float rightWrist = pose.joints[(int)Joints.RightHand].position.y;
+        float hipAvg = (pose.joints[(int)Joints.LeftHip].position.y + pose.joints[(int)Joints.RightHip].position.y) * 0.5f;
         // Uses the wrist nearer the hip height, so both arms must be away from the hips. It is
         // unclamped.
         return Mathf.Min(Mathf.Abs(leftWrist - hipAvg), Mathf.Abs(rightWrist - hipAvg)) * 0.75f;

@@ -34,7 +34,7 @@ public class SwipeLeftGesture : GenericGesture
 
     public float GetProgress(GenericPoseData pose)
     {
-        float rightHandX = pose.joints[(int)GenericJointType.rightHand].position.x;
+        float rightHandX = pose.joints[(int)Joints.RightHand].position.x;
 
         // remove old points
         while (rightHandXHistory.Count > 0 && rightHandXHistory.Peek().time < Time.unscaledTime - swipeMaxTime) {

@@ -6,12 +6,12 @@ public class TPoseGesture : GenericGesture
 
     public float GetProgress(GenericPoseData pose)
     {
-        Vector2 leftHand = pose.joints[(int)GenericJointType.leftHand].position.ToVector2();
-        Vector2 rightHand = pose.joints[(int)GenericJointType.rightHand].position.ToVector2();
-        Vector2 leftElbow = pose.joints[(int)GenericJointType.leftElbow].position.ToVector2();
-        Vector2 rightElbow = pose.joints[(int)GenericJointType.rightElbow].position.ToVector2();
-        Vector2 baseSpine = pose.joints[(int)GenericJointType.baseSpine].position.ToVector2();
-        Vector2 spineTop = pose.joints[(int)GenericJointType.neck].position.ToVector2();
+        Vector2 leftHand = pose.joints[(int)Joints.LeftHand].position.ToVector2();
+        Vector2 rightHand = pose.joints[(int)Joints.RightHand].position.ToVector2();
+        Vector2 leftElbow = pose.joints[(int)Joints.LeftElbow].position.ToVector2();
+        Vector2 rightElbow = pose.joints[(int)Joints.RightElbow].position.ToVector2();
+        Vector2 baseSpine = pose.joints[(int)Joints.SpineBase].position.ToVector2();
+        Vector2 spineTop = pose.joints[(int)Joints.SpineShoulder].position.ToVector2();
 
         // Rotates the points so that the spine points straight up.
         Quaternion spineUpRotation = Quaternion.AngleAxis(-Vector2.SignedAngle(Vector2.up, (spineTop - baseSpine)), Vector3.forward);

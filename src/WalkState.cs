@@ -1,10 +1,11 @@
 /// <summary>
-/// Each side has an up and a down state, four in all.
+/// Each side has an up and a down state, and standing still.
 /// </summary>
 public enum WalkState
 {
 	RightUp,
 	RightDown,
 	LeftUp,
-	LeftDown
+	LeftDown,
+	stand
 }

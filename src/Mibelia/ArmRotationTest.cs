@@ -36,7 +36,7 @@ namespace Mibelia {
 			// Each shoulder point is the midpoint of two joints, and the pivot aims along the
 			// shoulder-to-wrist vector. Joints 4 and 6 are used for the right side and 3 and 5 for
 			// the left.
-			Vector3 rightWrist = GestureManager.instance.poseManager.Pose.joints[PoseNetPoseDecoder.JOINT_RIGHT_WRIST].position.ToVector3();
+			Vector3 rightWrist = GestureManager.instance.poseManager.Pose.joints[(int)Joints.RightHand].position.ToVector3();
 			Vector3 rightShoulder = (GestureManager.instance.poseManager.Pose.joints[4].position.ToVector3() +
 				GestureManager.instance.poseManager.Pose.joints[6].position.ToVector3()) * 0.5f;
 			Vector3 rightDirVector = rightWrist - rightShoulder;
@@ -45,7 +45,7 @@ namespace Mibelia {
 			rightLookAt.localPosition = rightDirVector;
 			rightPivot.LookAt(rightLookAt);
 
-			Vector3 leftWrist = GestureManager.instance.poseManager.Pose.joints[PoseNetPoseDecoder.JOINT_LEFT_WRIST].position.ToVector3();
+			Vector3 leftWrist = GestureManager.instance.poseManager.Pose.joints[(int)Joints.LeftHand].position.ToVector3();
 			Vector3 leftShoulder = (GestureManager.instance.poseManager.Pose.joints[3].position.ToVector3() +
 				GestureManager.instance.poseManager.Pose.joints[5].position.ToVector3()) * 0.5f;
 			Vector3 leftDirVector = leftWrist - leftShoulder;

@@ -42,13 +42,13 @@ namespace Mibelia {
 				Vector3 smallBone, bigBone;
 				if (useRightHand)
 				{
-					smallBone = GestureManager.instance.poseManager.Pose.joints[PoseNetPoseDecoder.JOINT_RIGHT_ELBOW].position.ToVector3();
-					bigBone = GestureManager.instance.poseManager.Pose.joints[PoseNetPoseDecoder.JOINT_RIGHT_WRIST].position.ToVector3();
+					smallBone = GestureManager.instance.poseManager.Pose.joints[(int)Joints.RightElbow].position.ToVector3();
+					bigBone = GestureManager.instance.poseManager.Pose.joints[(int)Joints.RightHand].position.ToVector3();
 				}
 				else
 				{
-					smallBone = GestureManager.instance.poseManager.Pose.joints[PoseNetPoseDecoder.JOINT_LEFT_ELBOW].position.ToVector3();
-					bigBone = GestureManager.instance.poseManager.Pose.joints[PoseNetPoseDecoder.JOINT_LEFT_WRIST].position.ToVector3();
+					smallBone = GestureManager.instance.poseManager.Pose.joints[(int)Joints.LeftElbow].position.ToVector3();
+					bigBone = GestureManager.instance.poseManager.Pose.joints[(int)Joints.LeftHand].position.ToVector3();
 				}
 
 				float angle = 0f;

@@ -125,7 +125,7 @@ namespace Mibelia
 
             // Low cognitive difficulty gets 5 seconds per prompt instead of 3.5. The timer is
             // reset to match below.
-            if(RehabooData.Difficulty.cognitiveDifficulty <= 0.4f)
+            if(MibevikData.Difficulty.cognitiveDifficulty <= 0.4f)
             {
                 interval = 5;
             }
@@ -409,7 +409,7 @@ namespace Mibelia
                 if (index == 0)
                 {
                     targetRight.SetActive(true);
-                    if (RehabooData.Difficulty.enableVoiceInstructions)
+                    if (MibevikData.Difficulty.enableVoiceInstructions)
                     {
                         AudioController.instance.PlayLocalizedVoice("Boxing_Right_Hook");
                     }
@@ -417,7 +417,7 @@ namespace Mibelia
                 else if (index == 1)
                 {
                     targetLeft.SetActive(true);
-                    if (RehabooData.Difficulty.enableVoiceInstructions)
+                    if (MibevikData.Difficulty.enableVoiceInstructions)
                     {
                         AudioController.instance.PlayLocalizedVoice("Boxing_Left_Hook");
                     }
@@ -448,7 +448,7 @@ namespace Mibelia
                 if (index == 0)
                 {
                     targetRight.SetActive(true);
-                    if (RehabooData.Difficulty.enableVoiceInstructions)
+                    if (MibevikData.Difficulty.enableVoiceInstructions)
                     {
                         AudioController.instance.PlayLocalizedVoice("Boxing_Right_Hook");
                     }
@@ -456,7 +456,7 @@ namespace Mibelia
                 else if (index == 1)
                 {
                     targetLeft.SetActive(true);
-                    if (RehabooData.Difficulty.enableVoiceInstructions)
+                    if (MibevikData.Difficulty.enableVoiceInstructions)
                     {
                         AudioController.instance.PlayLocalizedVoice("Boxing_Left_Hook");
                     }
@@ -585,7 +585,7 @@ namespace Mibelia
             int knockoutPoints = (int)(knockoutStrength * 3);
             Debug.Log("Knockout strength: " + knockoutStrength + ", points: " + knockoutPoints);
 
-            if (RehabooData.Difficulty.enableVoiceInstructions)
+            if (MibevikData.Difficulty.enableVoiceInstructions)
             {
                 yield return new WaitForSecondsRealtime(0.5f);
                 AudioController.instance.PlayLocalizedVoice("Boxing_Win");
@@ -655,7 +655,7 @@ namespace Mibelia
                         StartCoroutine(Dodge());
                         if (GameEventManager.instance != null)
                         {
-                            GameEventManager.instance.AddEvent(RehabooEvent.ExerciseSquat);
+                            GameEventManager.instance.AddEvent(MibevikEvent.ExerciseSquat);
                         }
                     }
                     else if (currentGesture == "righthook")
@@ -664,9 +664,9 @@ namespace Mibelia
                         audioSource.PlayOneShot(hitSound);
                         if (GameEventManager.instance != null)
                         {
-                            GameEventManager.instance.AddEvent(RehabooEvent.ExerciseBoxingHookRight);
+                            GameEventManager.instance.AddEvent(MibevikEvent.ExerciseBoxingHookRight);
                         }
-                        if (RehabooData.Difficulty.enableVoiceInstructions)
+                        if (MibevikData.Difficulty.enableVoiceInstructions)
                         {
                             UIController.instance.GetComponent<AudioSource>().Stop();
                             AudioController.instance.PlayLocalizedVoice("Boxing_Good");
@@ -678,9 +678,9 @@ namespace Mibelia
                         audioSource.PlayOneShot(hitSound);
                         if (GameEventManager.instance != null)
                         {
-                            GameEventManager.instance.AddEvent(RehabooEvent.ExerciseBoxingHookLeft);
+                            GameEventManager.instance.AddEvent(MibevikEvent.ExerciseBoxingHookLeft);
                         }
-                        if (RehabooData.Difficulty.enableVoiceInstructions)
+                        if (MibevikData.Difficulty.enableVoiceInstructions)
                         {
                             UIController.instance.GetComponent<AudioSource>().Stop();
                             AudioController.instance.PlayLocalizedVoice("Boxing_Good");

@@ -74,8 +74,8 @@ namespace Mibelia
         /// </summary>
         void FixedUpdate()
         {
-            rightHand = GestureManager.instance.poseManager.Pose.joints[(int)PoseNet.JointType.Right_Wrist].position.ToVector3();
-            leftHand = GestureManager.instance.poseManager.Pose.joints[(int)PoseNet.JointType.Left_Wrist].position.ToVector3();
+            rightHand = GestureManager.instance.poseManager.Pose.joints[(int)Joints.RightHand].position.ToVector3();
+            leftHand = GestureManager.instance.poseManager.Pose.joints[(int)Joints.LeftHand].position.ToVector3();
         }
 
         /// <summary>

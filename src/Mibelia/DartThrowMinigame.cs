@@ -202,9 +202,9 @@ namespace Mibelia
                 }
 
                 rightHandMovement.Enqueue(GestureManager.instance.poseManager.Pose
-                    .joints[(int)MoveNetJointType.RightWrist].position.ToVector3());
+                    .joints[(int)Joints.RightHand].position.ToVector3());
                 leftHandMovement.Enqueue(GestureManager.instance.poseManager.Pose
-                    .joints[(int)MoveNetJointType.LeftWrist].position.ToVector3());
+                    .joints[(int)Joints.LeftHand].position.ToVector3());
             }
         }
 

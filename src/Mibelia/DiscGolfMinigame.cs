@@ -151,7 +151,7 @@ namespace Mibelia
             canthrow = true;
             // Set once here for every disc golf session; it applies to the shared pose data, not
             // only this component.
-            RehabooData.Instance.posenetSmoothFactor = 10f;
+            MibevikData.Instance.posenetSmoothFactor = 10f;
 
             // Find DiscGolf UI in standalone mode
 

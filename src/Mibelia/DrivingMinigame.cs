@@ -123,8 +123,8 @@ namespace Mibelia
             // Steering only runs after the hands have been held apart long enough in Update.
             if (!tutorialshowing && ishandstrue)
             {
-                Vector3 handlocationRight = GestureManager.instance.poseManager.Pose.joints[(int)Joint.RightWrist].position.ToVector3();
-                Vector3 handlocationLeft = GestureManager.instance.poseManager.Pose.joints[(int)Joint.LeftWrist].position.ToVector3();
+                Vector3 handlocationRight = GestureManager.instance.poseManager.Pose.joints[(int)Joints.RightHand].position.ToVector3();
+                Vector3 handlocationLeft = GestureManager.instance.poseManager.Pose.joints[(int)Joints.LeftHand].position.ToVector3();
 
                 oldrotation = rotation;
 
@@ -167,8 +167,8 @@ namespace Mibelia
                 if (GenericPoseManager.instance == null || !GenericPoseManager.instance.UserDetected)
                     return;
 
-                Vector3 handlocationRight = GestureManager.instance.poseManager.Pose.joints[(int)Joint.RightWrist].position.ToVector3();
-                Vector3 handlocationLeft = GestureManager.instance.poseManager.Pose.joints[(int)Joint.LeftWrist].position.ToVector3();
+                Vector3 handlocationRight = GestureManager.instance.poseManager.Pose.joints[(int)Joints.RightHand].position.ToVector3();
+                Vector3 handlocationLeft = GestureManager.instance.poseManager.Pose.joints[(int)Joints.LeftHand].position.ToVector3();
 
                 //Indicators of where the player's hands are located
                 float x = 320f;

@@ -111,7 +111,7 @@ namespace Mibelia
             customerrighthandOK = true;
 
             // Raised for driving and set back to 0 in GameEnding.
-            RehabooData.Instance.posenetSmoothFactor = 12;
+            MibevikData.Instance.posenetSmoothFactor = 12;
         }
 
         private void FixedUpdate()
@@ -421,7 +421,7 @@ namespace Mibelia
         private IEnumerator GameEnding()
         {
             // Speed is set to 0 and the body stopped so the car stays still behind the end screen.
-            RehabooData.Instance.posenetSmoothFactor = 0;
+            MibevikData.Instance.posenetSmoothFactor = 0;
             rb.velocity = Vector3.zero;
             actualSpeed = 0;
 

@@ -140,7 +140,7 @@ namespace Mibelia
             if (!flapArmsUp && exercise != null && exercise.name.Equals("Abduction")) {
                 float left = GestureManager.instance.GetGestureProgress("armraiseleft");
                 float right = GestureManager.instance.GetGestureProgress("armraiseright");
-                if (RehabooData.Instance.trainLeftSide) {
+                if (MibevikData.Instance.trainLeftSide) {
                     if (left > armRaiseTargetHeight && right * 0.75f > armRaiseTargetHeight) {
                         flapArmsUp = true;
                         if (left > lastFlapHeight) {
@@ -159,7 +159,7 @@ namespace Mibelia
 
             if (exercise != null && exercise.name.Equals("Abduction")) {
                 
-                if (RehabooData.Instance.trainLeftSide) {
+                if (MibevikData.Instance.trainLeftSide) {
                     // Joints 7 and 3 are used for the left side and 8 and 4 for the right, in the
                     // pose manager's own index order. The angle is taken against straight down, so
                     // a hanging arm reads near 0 and a horizontal arm near 90.
@@ -543,7 +543,7 @@ namespace Mibelia
 			}
 			lastFlapTime = Time.time;
 
-            if (RehabooData.Instance.exercises != null && exercise != null) {
+            if (MibevikData.Instance.exercises != null && exercise != null) {
                 // This turns peak progress back into degrees. Progress at or below 0.2 gives 45
                 // degrees, and 1.0 gives 145. It is then rounded to the nearest 10, so 0.6 gives
                 // 95, which is stored as 100.
@@ -551,7 +551,7 @@ namespace Mibelia
                 num = num * 0.1f;
                 num = (float)System.Math.Round(num) * 10;
 
-                RehabooData.Instance.AddResult("Abduction", num);
+                MibevikData.Instance.AddResult("Abduction", num);
                 reps++;
 
                 // A flap can end the game once the required number of repetitions is reached.

@@ -17,6 +17,9 @@ namespace Mibelia
         Flap,
         Windmill,
         InternalRotation,
-        ExternalRotation
+        ExternalRotation,
+        Idle,
+        Spline,
+        Physio
     }
 }

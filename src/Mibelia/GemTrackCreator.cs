@@ -59,7 +59,7 @@ namespace Mibelia{
             }
             bool isSurf = false;
             // Surf tracks at low bend difficulty shift the hint hand index by 2 further down.
-            if (RehabooData.Difficulty.bendDifficulty<=0.1f&&name.Contains("Surf"))
+            if (MibevikData.Difficulty.bendDifficulty<=0.1f&&name.Contains("Surf"))
             {
                 isSurf = true;
             }
@@ -107,7 +107,7 @@ namespace Mibelia{
             }
             int[] pattern = GetPattern();
             // Side filtering only happens in CreateGemsDelayed. This path keeps every offset.
-            if (RehabooData.Instance.managePickupSide)
+            if (MibevikData.Instance.managePickupSide)
             {
                 Debug.LogWarning("Cannot manage pickup side on non-coroutine CreateGems");
             }
@@ -151,7 +151,7 @@ namespace Mibelia{
                     if (offsetSwitched)
                     {
                         offsetSwitched = false;
-                        if (RehabooData.Difficulty.enableVoiceInstructions && RehabooData.Difficulty.cognitiveDifficulty < 0.5f)
+                        if (MibevikData.Difficulty.enableVoiceInstructions && MibevikData.Difficulty.cognitiveDifficulty < 0.5f)
                         {
                             GameObject notificationTrigger = new GameObject("StarNotificationTrigger");
                             notificationTrigger.transform.SetParent(transform, true);
@@ -252,7 +252,7 @@ namespace Mibelia{
                     // A skipped bomb still leaves its spot empty. It does not fall back to a star.
                     if (pattern[i % pattern.Length] == 2)//bombs
                     {
-                        if (noHarms || !RehabooData.Difficulty.enableBombs)
+                        if (noHarms || !MibevikData.Difficulty.enableBombs)
                         {
                             continue;
                         }
@@ -300,16 +300,16 @@ namespace Mibelia{
                 yield break;
             }
             bool isSurf = false;
-            if (RehabooData.Difficulty.bendDifficulty <= 0.1f && name.Contains("Surf"))
+            if (MibevikData.Difficulty.bendDifficulty <= 0.1f && name.Contains("Surf"))
             {
                 isSurf = true;
             }
             bool voiceNotify = false;
             // Railway and Bridge parents get no hints. Any name that matches none of these checks
             // also stays false.
-            if (RehabooData.Difficulty.enableVoiceInstructions && RehabooData.Difficulty.cognitiveDifficulty < 0.5f)
+            if (MibevikData.Difficulty.enableVoiceInstructions && MibevikData.Difficulty.cognitiveDifficulty < 0.5f)
             {
-                if (name.Contains("Surf")&&RehabooData.Difficulty.bendDifficulty <= 0.1f)
+                if (name.Contains("Surf")&&MibevikData.Difficulty.bendDifficulty <= 0.1f)
                 {
                     voiceNotify = true;
                 }
@@ -372,23 +372,23 @@ namespace Mibelia{
             {
                 offsets = new Vector3[] { Vector3.zero };
             }
-            if (RehabooData.Instance.managePickupSide)
+            if (MibevikData.Instance.managePickupSide)
             {
                 float height = 0;
-                if (RehabooData.Instance.exercises != null && RehabooData.Instance.exercises.Length > 0)
+                if (MibevikData.Instance.exercises != null && MibevikData.Instance.exercises.Length > 0)
                 {
                     //find flexion exercise height
-                    for (int i = 0; i < RehabooData.Instance.exercises.Length; i++)
+                    for (int i = 0; i < MibevikData.Instance.exercises.Length; i++)
                     {
-                        if (RehabooData.Instance.exercises[i].name.Equals("Flexion"))
+                        if (MibevikData.Instance.exercises[i].name.Equals("Flexion"))
                         {
-                            float lowLimit = RehabooData.Instance.exercises[i].lowLimit;
-                            float dif = (RehabooData.Instance.exercises[i].highLimit - lowLimit);
+                            float lowLimit = MibevikData.Instance.exercises[i].lowLimit;
+                            float dif = (MibevikData.Instance.exercises[i].highLimit - lowLimit);
                             // Maps the flexion target into a height between 1.2 and 2.0. For
                             // example, limits 0..100 with levelHigh 50 give 0.5*0.8+1.2 = 1.6. If
                             // highLimit equals lowLimit, the division by zero gives a non-finite
                             // height.
-                            height = (RehabooData.Instance.exercises[i].levelHigh - lowLimit) / dif*0.8f+1.2f;
+                            height = (MibevikData.Instance.exercises[i].levelHigh - lowLimit) / dif*0.8f+1.2f;
                             Debug.Log("Flexion height: "+height);
                             break;
                         }
@@ -399,7 +399,7 @@ namespace Mibelia{
                 List<Vector3> filteredList = new List<Vector3>();
                 for (int i = 0; i < offsets.Length; i++)
                 {
-                    if (RehabooData.Instance.trainLeftSide)
+                    if (MibevikData.Instance.trainLeftSide)
                     {
                         if (offsets[i].x<0)
                         {
@@ -434,7 +434,7 @@ namespace Mibelia{
                     // If no offset matches the trained side, one lane at x of plus or minus 0.4 is
                     // made, at the flexion height or 1.7.
                     float h= height > 0 ? height : 1.7f;
-                    if (RehabooData.Instance.trainLeftSide)
+                    if (MibevikData.Instance.trainLeftSide)
                     {
                         offs = new Vector3(-0.4f, h, 0);
                     }
@@ -447,9 +447,9 @@ namespace Mibelia{
             }
             else
             {
-                if (RehabooData.Instance.exercises != null)
+                if (MibevikData.Instance.exercises != null)
                 {
-                    bool hasHandRaise = RehabooData.Instance.exercises.Any(cus=>cus.name== "Hand raise");
+                    bool hasHandRaise = MibevikData.Instance.exercises.Any(cus=>cus.name== "Hand raise");
                 }
             }
             SplineComputer spline = ((Transform)transform).GetComponentInParent<SplineComputer>();
@@ -488,7 +488,7 @@ namespace Mibelia{
                     if (offsetSwitched & voiceNotify)
                     {
                         offsetSwitched = false;
-                        if (RehabooData.Difficulty.enableVoiceInstructions && RehabooData.Difficulty.cognitiveDifficulty < 0.5f)
+                        if (MibevikData.Difficulty.enableVoiceInstructions && MibevikData.Difficulty.cognitiveDifficulty < 0.5f)
                         {
                             GameObject notificationTrigger = new GameObject("StarNotificationTrigger");
                             notificationTrigger.transform.SetParent(transform, true);
@@ -579,7 +579,7 @@ namespace Mibelia{
                     }
                     // The side filtering above may change which lanes are available, but the
                     // pattern rules are unchanged.
-                    if (pattern[i % pattern.Length] == 2 && !noHarms && RehabooData.Difficulty.enableBombs)//bombs
+                    if (pattern[i % pattern.Length] == 2 && !noHarms && MibevikData.Difficulty.enableBombs)//bombs
                     {
                         if (harmPrefabs == null || harmPrefabs.Length == 0)
                         {
@@ -794,12 +794,12 @@ namespace Mibelia{
         public int[] GetPattern()
         {
             int flexionCount = 0;
-            if (RehabooData.Instance.exercises != null && RehabooData.Instance.exercises.Length > 0)
+            if (MibevikData.Instance.exercises != null && MibevikData.Instance.exercises.Length > 0)
             {
                 //find flexion exercise
-                for (int i = 0; i < RehabooData.Instance.exercises.Length; i++)
+                for (int i = 0; i < MibevikData.Instance.exercises.Length; i++)
                 {
-                    if (RehabooData.Instance.exercises[i].name.Equals("Flexion"))
+                    if (MibevikData.Instance.exercises[i].name.Equals("Flexion"))
                     {
                         flexionCount = 15;
                         break;

@@ -5,7 +5,6 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
-using Neurotrainer;
 using System.Linq;
 using System.Globalization;
 

@@ -217,8 +217,8 @@ namespace Mibelia
                     // The pose's LeftWrist is read into rightPos and RightWrist into leftPos,
                     // which mirrors the camera image. The same swap is repeated in every place
                     // wrists are read.
-                    Vector3 rightPos = GestureManager.instance.poseManager.Pose.joints[(int)PointName.LeftWrist].position.ToVector3();
-                    Vector3 leftPos = GestureManager.instance.poseManager.Pose.joints[(int)PointName.RightWrist].position.ToVector3();
+                    Vector3 rightPos = GestureManager.instance.poseManager.Pose.joints[(int)Joints.LeftHand].position.ToVector3();
+                    Vector3 leftPos = GestureManager.instance.poseManager.Pose.joints[(int)Joints.RightHand].position.ToVector3();
 
                     float wheelHeight = 384;
                     float leftWheelPos = -wheelHeight;
@@ -330,8 +330,8 @@ namespace Mibelia
                         OnGameEnd(false);
                     }
 
-                    Vector3 rightPos = GestureManager.instance.poseManager.Pose.joints[(int)PointName.LeftWrist].position.ToVector3();
-                    Vector3 leftPos = GestureManager.instance.poseManager.Pose.joints[(int)PointName.RightWrist].position.ToVector3();
+                    Vector3 rightPos = GestureManager.instance.poseManager.Pose.joints[(int)Joints.LeftHand].position.ToVector3();
+                    Vector3 leftPos = GestureManager.instance.poseManager.Pose.joints[(int)Joints.RightHand].position.ToVector3();
 
                     float distance = (rightPos - leftPos).magnitude;
 
@@ -535,8 +535,8 @@ namespace Mibelia
                         return;
                     }
 
-                    Vector3 rightPos = GestureManager.instance.poseManager.Pose.joints[(int)PointName.LeftWrist].position.ToVector3();
-                    Vector3 leftPos = GestureManager.instance.poseManager.Pose.joints[(int)PointName.RightWrist].position.ToVector3();
+                    Vector3 rightPos = GestureManager.instance.poseManager.Pose.joints[(int)Joints.LeftHand].position.ToVector3();
+                    Vector3 leftPos = GestureManager.instance.poseManager.Pose.joints[(int)Joints.RightHand].position.ToVector3();
 
                     float distance = (rightPos - leftPos).magnitude;
 

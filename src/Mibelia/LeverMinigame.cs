@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using ReadyPlayerMe.Core;
 
-using NeurotrainerUtils;
 
 using TMPro;
 using UnityEngine;
@@ -182,7 +181,7 @@ namespace Mibelia {
                         }
 
                         if (countdownTimer > 1f) {
-                            RehabooData.Instance.posenetSmoothFactor = 4f;
+                            MibevikData.Instance.posenetSmoothFactor = 4f;
                             gameStarting = false;
                             gameRunning = true;
                             if (UIController.instance != null) {
@@ -453,7 +452,7 @@ namespace Mibelia {
                                 // Scaling by 0.2, rounding, then multiplying by 5 snaps the angle
                                 // to the nearest 5°; for example 23° becomes 25.
                                 passAngle = (float)System.Math.Round(passAngle) * 5f;
-                                RehabooData.Instance.AddResult(exercise.name, passAngle);
+                                MibevikData.Instance.AddResult(exercise.name, passAngle);
                             }
                         }
 
@@ -513,7 +512,7 @@ namespace Mibelia {
                 if (exercise.repetitions > 0) {
                     timeLimit = 0f;
                 }
-                rightArm = !RehabooData.Instance.trainLeftSide;
+                rightArm = !MibevikData.Instance.trainLeftSide;
                 // The exercise name picks the rotation direction; any other name leaves the
                 // direction and difficulty unchanged.
                 if (exercise.name.Contains("Internal")) {
@@ -692,7 +691,7 @@ namespace Mibelia {
                 }
             }
             // Resets the smoothing factor that was raised to 4 when play began.
-            RehabooData.Instance.posenetSmoothFactor = 0;
+            MibevikData.Instance.posenetSmoothFactor = 0;
             FindObjectOfType<LeverManager>()?.MinigameEnd(points);
             minigameCanvas.DisableCanvas();
         }

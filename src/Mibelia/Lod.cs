@@ -379,7 +379,7 @@ namespace Mibelia
 
             float waitTime = 5;
 
-            if (RehabooData.Instance.elderHardMode)
+            if (MibevikData.Instance.elderHardMode)
             {
                 waitTime = 2.5f;
             }
@@ -437,7 +437,7 @@ namespace Mibelia
                     var cText = LocalizationManager.instance.GetText("I_CORRECT");
                     var iText = LocalizationManager.instance.GetText("I_INCORRECT");
                     var text = LocalizationManager.instance.GetText("I_ANIMAL_QUESTION_1").Replace("1", ordinals[questionSequenceIndex]).Replace("2", animalNames[questionAnimalIndex]);
-                    questionFlexible.EnableWithQuestion(text, "", false, RehabooData.Instance.verticalSelection);
+                    questionFlexible.EnableWithQuestion(text, "", false, MibevikData.Instance.verticalSelection);
                     yield return new WaitForSeconds(5);
                     if (question.activeSelf)
                         if(!questionFlexible.selectionDone)
@@ -450,7 +450,7 @@ namespace Mibelia
                 case 1:
                     questionFoxColorIndex = UnityEngine.Random.Range(0, colors.Count);
                     var txt = LocalizationManager.instance.GetText("I_ANIMAL_QUESTION_2").Replace("1", colors[questionFoxColorIndex]);
-                    questionFlexible.EnableWithQuestion(txt, "", false, RehabooData.Instance.verticalSelection);
+                    questionFlexible.EnableWithQuestion(txt, "", false, MibevikData.Instance.verticalSelection);
                     yield return new WaitForSeconds(5);
                     if (question.activeSelf)
                         if (!UIController.instance.GetComponent<AudioSource>().isPlaying)

@@ -81,7 +81,7 @@ namespace Mibelia
             FindObjectOfType<PoseNetPoseDecoder>().LaunchPoseNet(-1);
 
             // Outside hard mode only the first five operations are allowed and gates move slower.
-            if (RehabooData.Instance.elderHardMode == false)
+            if (MibevikData.Instance.elderHardMode == false)
             {
                 maxOperationIndex = 5;
                 gateSpeed = 4f;

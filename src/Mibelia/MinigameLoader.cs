@@ -1,4 +1,3 @@
-using Rehaboo;
 using PriteFen;
 using System;
 using System.Collections;
@@ -62,16 +61,16 @@ namespace Mibelia
         {
             // With prescribed exercises, only exercises that have a scene in the map are kept, and
             // minigameScenes and minigameExercises stay index-aligned one entry per kept exercise.
-            if(RehabooData.Instance.exercises != null && RehabooData.Instance.exercises.Length > 0)
+            if(MibevikData.Instance.exercises != null && MibevikData.Instance.exercises.Length > 0)
             {
                 minigameScenes = new List<string>();
                 minigameExercises = new List<ExerciseCustom>();
-                for(int i = 0; i < RehabooData.Instance.exercises.Length; i++)
+                for(int i = 0; i < MibevikData.Instance.exercises.Length; i++)
                 {
-                    if(exerciseMinigameScenes.ContainsKey(RehabooData.Instance.exercises[i].name))
+                    if(exerciseMinigameScenes.ContainsKey(MibevikData.Instance.exercises[i].name))
                     {
-                        minigameScenes.Add(exerciseMinigameScenes[RehabooData.Instance.exercises[i].name]);
-                        minigameExercises.Add(RehabooData.Instance.exercises[i]);
+                        minigameScenes.Add(exerciseMinigameScenes[MibevikData.Instance.exercises[i].name]);
+                        minigameExercises.Add(MibevikData.Instance.exercises[i]);
                     }
                 }
 
@@ -97,7 +96,7 @@ namespace Mibelia
 
             // Filtering and shuffling apply only in casual mode; an exercises array that is not
             // null but empty also skips this.
-            if(RehabooData.Instance.exercises == null)
+            if(MibevikData.Instance.exercises == null)
             {
                 if(filteredMinigames != null)
                 {
@@ -123,7 +122,7 @@ namespace Mibelia
         /// </summary>
         public void FilterMinigamesByDifficulty()
         {
-            DifficultyData diff = RehabooData.Instance.DifficultyLevels[RehabooData.Instance.currentDifficultyLevel];
+            DifficultyData diff = MibevikData.Instance.DifficultyLevels[MibevikData.Instance.currentDifficultyLevel];
 
             filteredMinigames = new List<SelectableMinigameScriptableObject>();
 
@@ -225,7 +224,7 @@ namespace Mibelia
                 return;
             }
             // Low cognitive levels always get the tutorial, whatever the play count says.
-            if(RehabooData.Difficulty.cognitiveDifficulty <= 0.3f)
+            if(MibevikData.Difficulty.cognitiveDifficulty <= 0.3f)
             {
                 showTutorial = true;
             }
@@ -423,7 +422,7 @@ namespace Mibelia
 
 			if(minigamePlayCount != null)
 			{
-				if(RehabooData.Difficulty.cognitiveDifficulty <= 0.3f)
+				if(MibevikData.Difficulty.cognitiveDifficulty <= 0.3f)
 				{
 					showTutorial = true;
 				}
@@ -442,7 +441,7 @@ namespace Mibelia
                 minigameIndex = 0;
                 // In casual mode the list is reshuffled after each full round; prescribed
                 // exercises keep their order so the scene and exercise lists stay aligned.
-                if(RehabooData.Instance.exercises == null || RehabooData.Instance.exercises.Length == 0)
+                if(MibevikData.Instance.exercises == null || MibevikData.Instance.exercises.Length == 0)
                 {
                     RandomizeMinigameOrder();
                 }
@@ -496,7 +495,7 @@ namespace Mibelia
 
             if(GameEventManager.instance != null)
             {
-                GameEventManager.instance.AddEvent(RehabooEvent.MinigameStart, filteredMinigames[currentMinigameIndex].minigameName);
+                GameEventManager.instance.AddEvent(MibevikEvent.MinigameStart, filteredMinigames[currentMinigameIndex].minigameName);
             }
 
             if(particleObject)

@@ -25,7 +25,7 @@ namespace Mibelia
             generator = FindObjectOfType<TrackGenerator>();
             if(generator) generator.onSegmentAdd += new TrackGenerator.OnSegmentAdd(OnTrackSegmentAdd);
             scoreController = FindObjectOfType<ScoreController>();
-            if(RehabooData.Instance.exercises != null)
+            if(MibevikData.Instance.exercises != null)
             {
                 // With prescribed exercises a portal is considered after every segment instead of
                 // every third.
@@ -100,7 +100,7 @@ namespace Mibelia
 
         public void PlaceOnSpline(SplineComputer spline)
         {
-            if(RehabooData.Difficulty.enableBenches)
+            if(MibevikData.Difficulty.enableBenches)
             {
                 return;
             }

@@ -1,4 +1,3 @@
-using Rehaboo;
 using System;
 using UnityEngine;
 

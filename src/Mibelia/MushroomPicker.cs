@@ -1,4 +1,3 @@
-using NeurotrainerUtils;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;

@@ -42,11 +42,11 @@ namespace Mibelia {
         {
             openTime = Time.time;
             string name = PlayerPrefs.GetString(nameKey, "");
-            // A name already held in RehabooData takes precedence over the one saved in
+            // A name already held in MibevikData takes precedence over the one saved in
             // PlayerPrefs.
-            if(!string.IsNullOrEmpty(RehabooData.playerName))
+            if(!string.IsNullOrEmpty(MibevikData.playerName))
             {
-                name = RehabooData.playerName;
+                name = MibevikData.playerName;
             }
             if (string.IsNullOrEmpty(name))
             {
@@ -89,7 +89,7 @@ namespace Mibelia {
             // Name and team are joined with no separator, so "Ann" + "B1" and "AnnB" + "1" give
             // the same string.
             string full_name = string.Format("{0}{1}", nameInput.text, teamInput.text);
-            RehabooData.anonymousAvatar = full_name;
+            MibevikData.anonymousAvatar = full_name;
             Debug.Log("Name and Team string: " + full_name);
             PlayerPrefs.SetString(nameKey, nameInput.text);
             PlayerPrefs.SetString(teamKey, teamInput.text);
@@ -99,7 +99,7 @@ namespace Mibelia {
 
         public void Skip()
         {
-            RehabooData.anonymousAvatar = "";
+            MibevikData.anonymousAvatar = "";
             gameObject.SetActive(false);
         }
         private IEnumerator NameErrorFlash()

@@ -225,7 +225,7 @@ namespace Mibelia
         {
             // A non-empty player id selects the registered path, while a null or empty id starts a
             // guest game.
-            if (RehabooData.playerId != null && RehabooData.playerId.Length > 0)
+            if (MibevikData.playerId != null && MibevikData.playerId.Length > 0)
             {
                 StartNewGameRegistered(callback);
             }
@@ -244,11 +244,11 @@ namespace Mibelia
             // saved.
             if (license != null && license.Length > 0)
             {
-                startNewGameQuery.SetArgs(new { appName = "Rehaboo", license, playerId = RehabooData.playerId });
+                startNewGameQuery.SetArgs(new { appName = "Rehaboo", license, playerId = MibevikData.playerId });
             }
             else
             {
-                startNewGameQuery.SetArgs(new { appName = "Rehaboo", locationId = RehabooData.locationId, playerId = RehabooData.playerId });
+                startNewGameQuery.SetArgs(new { appName = "Rehaboo", locationId = MibevikData.locationId, playerId = MibevikData.playerId });
             }
 
             var result = await rehabooReference.Post(startNewGameQuery);
@@ -261,13 +261,13 @@ namespace Mibelia
 
             // totemId is included only when it is positive; otherwise the guest game is tied to
             // the location alone.
-            if (RehabooData.totemId > 0)
+            if (MibevikData.totemId > 0)
             {
-                startNewGameQuery.SetArgs(new { appName = "Rehaboo", locationId = RehabooData.locationId, totemId = RehabooData.totemId });
+                startNewGameQuery.SetArgs(new { appName = "Rehaboo", locationId = MibevikData.locationId, totemId = MibevikData.totemId });
             }
             else
             {
-                startNewGameQuery.SetArgs(new { appName = "Rehaboo", locationId = RehabooData.locationId });
+                startNewGameQuery.SetArgs(new { appName = "Rehaboo", locationId = MibevikData.locationId });
             }
 
             var result = await rehabooReference.Post(startNewGameQuery);
@@ -314,7 +314,7 @@ namespace Mibelia
                 Debug.LogError("Error, attempting to finish game without session id");
                 return;
             }
-            if (RehabooData.playerId != null && RehabooData.playerId.Length > 0)
+            if (MibevikData.playerId != null && MibevikData.playerId.Length > 0)
             {
                 FinishSessionRegistered(score, distance, stars, time, exerciseJson, eventsJson, metadataJson, null);
             }
@@ -375,7 +375,7 @@ namespace Mibelia
         }
 
         public void LeaveGameEarly(int score, int distance, int stars, float time,
-        string exerciseJson, string eventsJson, Action<QueryResponse> callback)
+        string exerciseJson, string eventsJson, Action<QueryResponse> callback = null)
         {
             if (currentGameSessionId != null && currentGameSessionId.Length > 0)
             {
@@ -486,7 +486,7 @@ namespace Mibelia
         {
             // The monthlyScores setting chooses between the AllScores query and the per-location
             // query, and both share the same callback.
-            if (RehabooData.Instance.monthlyScores)
+            if (MibevikData.Instance.monthlyScores)
             {
                 GetAllScores(location, callback);
             }
@@ -653,7 +653,7 @@ namespace Mibelia
                     // The difficulty levels are replaced only when a config array was read
                     // successfully.
                     List<DifficultyData> difficultyDataList = DifficultyData.DifficultyDataListFromConfig(configArray);
-                    RehabooData.Instance.DifficultyLevels = difficultyDataList;
+                    MibevikData.Instance.DifficultyLevels = difficultyDataList;
                 }
                 else
                 {
@@ -687,7 +687,7 @@ namespace Mibelia
             {
                 latestPlayerName = response.data.newScore.score.user.displayName;
                 latestPlayerScore = response.data.newScore.score.score;
-                RehabooData.Instance.latestPlayerName = response.data.newScore.score.user.displayName;
+                MibevikData.Instance.latestPlayerName = response.data.newScore.score.user.displayName;
                 Debug.Log("Latest player name: " + latestPlayerName);
             }
             else

@@ -377,14 +377,14 @@ namespace Mibelia
 
             // Assumes JSONHandler.instance and its config exist whenever exercises are set.
             // failsEndGame read here is overwritten again at the end of Start.
-            if (RehabooData.Instance.exercises != null)
+            if (MibevikData.Instance.exercises != null)
             {
                 failsEndGame = JSONHandler.instance.currentConfig.ProSettings.loseHearts;
 
                 bool isFlexion = false;
-                for (int i = 0; i < RehabooData.Instance.exercises.Length; i++)
+                for (int i = 0; i < MibevikData.Instance.exercises.Length; i++)
                 {
-                    if (RehabooData.Instance.exercises[i].name == "Flexion")
+                    if (MibevikData.Instance.exercises[i].name == "Flexion")
                     {
                         isFlexion = true;
                         break;
@@ -420,7 +420,7 @@ namespace Mibelia
 
             // This runs last, so this setting is the one that holds after Start; the config value
             // above does not survive.
-            failsEndGame = RehabooData.Difficulty.useHearts;
+            failsEndGame = MibevikData.Difficulty.useHearts;
         }
 
         /// <summary>
@@ -563,7 +563,7 @@ namespace Mibelia
         {
             disableUpdate = true;
             if(UIController.instance)
-                UIController.instance.EnableUiMinigameLoading();
+                UIController.instance.EnableUiMinigameLoading(true);
 
             cameraController.GetComponent<Camera>().enabled = false;
             RenderSettings.fog = false;
@@ -621,7 +621,7 @@ namespace Mibelia
             if (UIController.instance)
             {
                 UIController.instance.GetComponent<Canvas>().enabled = true;
-                UIController.instance.EnableUiMinigameScore();
+                UIController.instance.EnableUiMinigameScore(true);
             }
         }
 
@@ -634,7 +634,7 @@ namespace Mibelia
         {
             if (GameEventManager.instance != null)
             {
-                GameEventManager.instance.AddEvent(PriteFen.RehabooEvent.MinigameEnd, "");
+                GameEventManager.instance.AddEvent(PriteFen.MibevikEvent.MinigameEnd, "");
             }
 
             if (UIController.instance)
@@ -653,7 +653,7 @@ namespace Mibelia
 
             PlayAmbientAudio();
 
-            if (RehabooData.Instance.exercises != null && RehabooData.Instance.exercises.Length > 0)
+            if (MibevikData.Instance.exercises != null && MibevikData.Instance.exercises.Length > 0)
             {
                 MinigameLoader portal = FindObjectOfType<MinigameLoader>();
                 if (portal != null)
@@ -679,7 +679,7 @@ namespace Mibelia
                     atBench = false;
                     sitting = false;
 
-                    GameEventManager.instance.AddEvent(PriteFen.RehabooEvent.PlayerReachGoal, "");
+                    GameEventManager.instance.AddEvent(PriteFen.MibevikEvent.PlayerReachGoal, "");
                     TrackEndInstant();
                     return;
                 }
@@ -699,7 +699,7 @@ namespace Mibelia
             scoreController.GemCollected(points);
             lastStarCollectTime = Time.time;
             lastStarSpline = splineFollower.computer;
-            GameEventManager.instance.AddEvent(PriteFen.RehabooEvent.MinigameScore, points.ToString());
+            GameEventManager.instance.AddEvent(PriteFen.MibevikEvent.MinigameScore, points.ToString());
 
             if (uiGameplay)
             {
@@ -779,14 +779,14 @@ namespace Mibelia
                 {
                     if (GameEventManager.instance != null)
                     {
-                        GameEventManager.instance.AddEvent(PriteFen.RehabooEvent.MainTrackSquatSegment, "");
+                        GameEventManager.instance.AddEvent(PriteFen.MibevikEvent.MainTrackSquatSegment, "");
                     }
                 }
                 else if (splineChange.gamemode == Game.Paddle)
                 {
                     if (GameEventManager.instance != null)
                     {
-                        GameEventManager.instance.AddEvent(PriteFen.RehabooEvent.MainTrackBendSegment, "");
+                        GameEventManager.instance.AddEvent(PriteFen.MibevikEvent.MainTrackBendSegment, "");
                     }
                 }
                 else if (splineChange.gamemode == Game.Walk)
@@ -799,11 +799,11 @@ namespace Mibelia
                         {
                             if (splineChange.affectsDifficulty)
                             {
-                                GameEventManager.instance.AddEvent(PriteFen.RehabooEvent.MainTrackWalkSegment, "");
+                                GameEventManager.instance.AddEvent(PriteFen.MibevikEvent.MainTrackWalkSegment, "");
                             }
                             else
                             {
-                                GameEventManager.instance.AddEvent(PriteFen.RehabooEvent.MainTrackShortWalkSegment, "");
+                                GameEventManager.instance.AddEvent(PriteFen.MibevikEvent.MainTrackShortWalkSegment, "");
                             }
                         }
                     }
@@ -812,7 +812,7 @@ namespace Mibelia
                 {
                     if (GameEventManager.instance != null)
                     {
-                        GameEventManager.instance.AddEvent(PriteFen.RehabooEvent.MainTrackClimbSegment, "");
+                        GameEventManager.instance.AddEvent(PriteFen.MibevikEvent.MainTrackClimbSegment, "");
                     }
                 }
             }
@@ -905,7 +905,7 @@ namespace Mibelia
             }
 
             // Load random minigame after bridge
-            if (RehabooData.Instance.exercises != null && splineChange.transform.parent.name.Contains("Bridge"))
+            if (MibevikData.Instance.exercises != null && splineChange.transform.parent.name.Contains("Bridge"))
             {
                 MinigameLoader loader = FindObjectOfType<MinigameLoader>();
                 if (loader != null && !loader.AllMinigamesPlayedTimes(1))
@@ -971,14 +971,14 @@ namespace Mibelia
 
             // Scores are saved here only without configured exercises. TrackEndInstant always
             // saves them.
-            if (RehabooData.Instance.exercises == null)
+            if (MibevikData.Instance.exercises == null)
             {
                 scoreController.SaveScores("");
             }
 
-            RehabooData.Instance.latestMeters = scoreController.metersTravelled;
-            RehabooData.Instance.latestStars = scoreController.points;
-            RehabooData.Instance.latestSeconds = scoreController.GetPlayTime();
+            MibevikData.Instance.latestMeters = scoreController.metersTravelled;
+            MibevikData.Instance.latestStars = scoreController.points;
+            MibevikData.Instance.latestSeconds = scoreController.GetPlayTime();
 
             // The invocation-list check is redundant once the delegate is non-null, but a null
             // delegate is skipped.
@@ -1014,9 +1014,9 @@ namespace Mibelia
 
             scoreController.SaveScores("");
 
-            RehabooData.Instance.latestMeters = scoreController.metersTravelled;
-            RehabooData.Instance.latestStars = scoreController.points;
-            RehabooData.Instance.latestSeconds = scoreController.GetPlayTime();
+            MibevikData.Instance.latestMeters = scoreController.metersTravelled;
+            MibevikData.Instance.latestStars = scoreController.points;
+            MibevikData.Instance.latestSeconds = scoreController.GetPlayTime();
 
             if (onGameEnd != null && onGameEnd.GetInvocationList().Length > 0)
                 onGameEnd();
@@ -1052,7 +1052,7 @@ namespace Mibelia
                 Network.currentGameSessionId = "";
 
                 // Posenet smoothing for all the players
-                RehabooData.Instance.posenetSmoothFactor = 0;
+                MibevikData.Instance.posenetSmoothFactor = 0;
                 minigamesDone = 0;
 
                 gameNumber = 0;
@@ -1108,12 +1108,12 @@ namespace Mibelia
                 cart.transform.localPosition = Vector3.zero;
                 cart.transform.localRotation = Quaternion.identity;
 
-                RehabooData.Instance.latestMeters = 0;
-                RehabooData.Instance.latestStars = 0;
-                RehabooData.Instance.latestSeconds = 0f;
-                RehabooData.Instance.latestScore = -1;
-                RehabooData.Instance.latestPlayerName = "";
-                RehabooData.Instance.currentDifficultyLevel = 0;
+                MibevikData.Instance.latestMeters = 0;
+                MibevikData.Instance.latestStars = 0;
+                MibevikData.Instance.latestSeconds = 0f;
+                MibevikData.Instance.latestScore = -1;
+                MibevikData.Instance.latestPlayerName = "";
+                MibevikData.Instance.currentDifficultyLevel = 0;
 
                 if (EnvironmentController.instance && !EnvironmentController.instance.isDay)
                 {
@@ -1348,12 +1348,12 @@ namespace Mibelia
                     {
                         Time.timeScale = 1;
 
-                        if(RehabooData.Instance.exercises == null)
+                        if(MibevikData.Instance.exercises == null)
                         {
                             StopAllCoroutines();
                             if (GameEventManager.instance != null)
                             {
-                                GameEventManager.instance.AddEvent(PriteFen.RehabooEvent.GameEndUserLeft, "");
+                                GameEventManager.instance.AddEvent(PriteFen.MibevikEvent.GameEndUserLeft, "");
                             }
                             scoreController.StopTimer();
                             scoreController.LogUnfinishedGame();
@@ -1458,7 +1458,7 @@ namespace Mibelia
             // otherwise from the level (0.8*level - 2). Fixed tracks centre on maxSpeed: speed 0.5
             // with maxSpeed 5 gives 0.
             float difficultyModifier = 0;
-            if (RehabooData.Difficulty.infiniteTrack && trackDifficulty)
+            if (MibevikData.Difficulty.infiniteTrack && trackDifficulty)
             {
                 if (trackDifficulty.adjustDifficulty)
                 {
@@ -1471,7 +1471,7 @@ namespace Mibelia
             }
             else
             {
-                difficultyModifier = RehabooData.Difficulty.speed * maxSpeed - (maxSpeed * 0.5f);
+                difficultyModifier = MibevikData.Difficulty.speed * maxSpeed - (maxSpeed * 0.5f);
             }
             float speedBoost;
             if (activeSpeedBoost)
@@ -1712,11 +1712,11 @@ namespace Mibelia
                         // At very low bend difficulty the boat follows how far the wrists reach
                         // sideways from the hips, each side clamped to 0.8. Otherwise it follows
                         // the lean-right gesture value.
-                        if (RehabooData.Difficulty.bendDifficulty <= 0.1f)
+                        if (MibevikData.Difficulty.bendDifficulty <= 0.1f)
                         {
-                            Vector3 rightWrist = GestureManager.instance.poseManager.Pose.joints[(int)HumanPoseJoint.RightWrist].position.ToVector3();
-                            Vector3 leftWrist = GestureManager.instance.poseManager.Pose.joints[(int)HumanPoseJoint.LeftWrist].position.ToVector3();
-                            Vector3 hipsPosition = GestureManager.instance.poseManager.Pose.joints[(int)HumanPoseJoint.SpineBase].position.ToVector3();
+                            Vector3 rightWrist = GestureManager.instance.poseManager.Pose.joints[(int)Joints.RightHand].position.ToVector3();
+                            Vector3 leftWrist = GestureManager.instance.poseManager.Pose.joints[(int)Joints.LeftHand].position.ToVector3();
+                            Vector3 hipsPosition = GestureManager.instance.poseManager.Pose.joints[(int)Joints.SpineBase].position.ToVector3();
                             float rightWristOffset = Mathf.Clamp(leftWrist.x - hipsPosition.x, -0.8f, 0);
                             float leftWristOffset = Mathf.Clamp(rightWrist.x - hipsPosition.x, 0, 0.8f);
                             float avatarOffsetX = avatar.transform.localPosition.x;
@@ -1846,10 +1846,10 @@ namespace Mibelia
                     }
 
                     GenericPoseData pose = GenericPoseManager.instance.Pose;
-                    Vector2 flightLeftWrist = (Vector2)pose.joints[(int)HumanPoseJoint.LeftWrist].position.ToVector2();
-                    Vector2 flightRightWrist = (Vector2)pose.joints[(int)HumanPoseJoint.RightWrist].position.ToVector2();
-                    Vector2 leftElbow = (Vector2)pose.joints[(int)HumanPoseJoint.LeftElbow].position.ToVector2();
-                    Vector2 rightElbow = (Vector2)pose.joints[(int)HumanPoseJoint.RightElbow].position.ToVector2();
+                    Vector2 flightLeftWrist = (Vector2)pose.joints[(int)Joints.LeftHand].position.ToVector2();
+                    Vector2 flightRightWrist = (Vector2)pose.joints[(int)Joints.RightHand].position.ToVector2();
+                    Vector2 leftElbow = (Vector2)pose.joints[(int)Joints.LeftElbow].position.ToVector2();
+                    Vector2 rightElbow = (Vector2)pose.joints[(int)Joints.RightElbow].position.ToVector2();
                     Vector2 leftArm = flightLeftWrist - leftElbow;
                     Vector2 rightArm = flightRightWrist - rightElbow;
                     float leftAngle = Vector2.Angle(leftArm, Vector2.down);
@@ -1945,12 +1945,12 @@ namespace Mibelia
                 if (!uiController.uiIdleScreen.activeSelf)
                 {
                     Time.timeScale = 1;
-                    if (RehabooData.Instance.exercises == null)
+                    if (MibevikData.Instance.exercises == null)
                     {
                         StopAllCoroutines();
                         if (GameEventManager.instance != null)
                         {
-                            GameEventManager.instance.AddEvent(PriteFen.RehabooEvent.GameEndUserLeft, "");
+                            GameEventManager.instance.AddEvent(PriteFen.MibevikEvent.GameEndUserLeft, "");
                         }
                         scoreController.StopTimer();
                         scoreController.LogUnfinishedGame();
@@ -1980,7 +1980,7 @@ namespace Mibelia
         /// </summary>
         private float GetDifficultyModifierFor(Game gamemode)
         {
-            if(RehabooData.Instance.exercises != null)
+            if(MibevikData.Instance.exercises != null)
             {
                 return 0;
             }
@@ -2251,7 +2251,7 @@ namespace Mibelia
                 {
                     if (GameEventManager.instance != null)
                     {
-                        GameEventManager.instance.AddEvent(PriteFen.RehabooEvent.PlayerHitSquatObstacle, "");
+                        GameEventManager.instance.AddEvent(PriteFen.MibevikEvent.PlayerHitSquatObstacle, "");
                     }
 
                     other.enabled = false;
@@ -2414,7 +2414,7 @@ namespace Mibelia
                     case Game.Paddle:
                         if (GameEventManager.instance != null)
                         {
-                            GameEventManager.instance.AddEvent(PriteFen.RehabooEvent.PlayerHitRiverObstacle, "");
+                            GameEventManager.instance.AddEvent(PriteFen.MibevikEvent.PlayerHitRiverObstacle, "");
                         }
 
                         HitObstacle(other.transform.parent.gameObject);
@@ -2516,7 +2516,7 @@ namespace Mibelia
 
             // Without a Kinect the walk/run interval is 0.45*1.5 = 0.675 s. A step faster than
             // this with a high foot lift counts as running.
-            float timeModifier = RehabooData.Instance.kinectSensor ? 1f : walkSpeedRetainTime;
+            float timeModifier = MibevikData.Instance.kinectSensor ? 1f : walkSpeedRetainTime;
 
             bool walk = true;
             if(upperBodyTracking)
@@ -2563,7 +2563,7 @@ namespace Mibelia
             // 5.5. Forced walking or disabled running overrides this with a fixed 3.
             walkSpeed += difficultyModifier * 0.5f;
 
-            if (RehabooData.Instance.forceWalk || !RehabooData.Difficulty.canRun)
+            if (MibevikData.Instance.forceWalk || !MibevikData.Difficulty.canRun)
             {
                 walkSpeed = 3;
             }
@@ -2809,7 +2809,7 @@ namespace Mibelia
                             StartCoroutine(SimpleFinish(LocalizationManager.instance.GetText("GAMEOVER_LOSE")));
                             if (GameEventManager.instance != null)
                             {
-                                GameEventManager.instance.AddEvent(PriteFen.RehabooEvent.GameEndComplete, "");
+                                GameEventManager.instance.AddEvent(PriteFen.MibevikEvent.GameEndComplete, "");
                             }
                         }
                         else
@@ -3016,14 +3016,14 @@ namespace Mibelia
             {
                 if (GameEventManager.instance != null)
                 {
-                    GameEventManager.instance.AddEvent(PriteFen.RehabooEvent.PlayerPassedRiverObstacle, "");
+                    GameEventManager.instance.AddEvent(PriteFen.MibevikEvent.PlayerPassedRiverObstacle, "");
                 }
             }
             else if(game == Game.Squat)
             {
                 if (GameEventManager.instance != null)
                 {
-                    GameEventManager.instance.AddEvent(PriteFen.RehabooEvent.PlayerPassedSquatObstacle, "");
+                    GameEventManager.instance.AddEvent(PriteFen.MibevikEvent.PlayerPassedSquatObstacle, "");
                 }
             }
 
@@ -3089,7 +3089,7 @@ namespace Mibelia
                     }
                     uiGameplay.uiCoach.CoachCheer();
                     scoreController.ObstaclePassedInMode(game);
-                    RehabooData.Instance.AddResult("Bend", Mathf.Abs(avatar.transform.localPosition.x));
+                    MibevikData.Instance.AddResult("Bend", Mathf.Abs(avatar.transform.localPosition.x));
 
                     if (uiGameplay)
                     {
@@ -3111,7 +3111,7 @@ namespace Mibelia
                     scoreController.ObstaclePassed(false);
                     uiGameplay.uiCoach.CoachCheer();
                     scoreController.ObstaclePassedInMode(game);
-                    RehabooData.Instance.AddResult("Jump", 0);
+                    MibevikData.Instance.AddResult("Jump", 0);
                     if (uiGameplay)
                     {
                         uiGameplay.UpdateGemsText(scoreController.points);
@@ -3159,7 +3159,7 @@ namespace Mibelia
                         }
                         uiGameplay.uiCoach.CoachCheer();
                         scoreController.ObstaclePassedInMode(game);
-                        RehabooData.Instance.AddResult("Squat", avgAngle);
+                        MibevikData.Instance.AddResult("Squat", avgAngle);
 
                         if (uiGameplay)
                         {
@@ -3195,7 +3195,7 @@ namespace Mibelia
         {
             if (GameEventManager.instance != null)
             {
-                GameEventManager.instance.AddEvent(PriteFen.RehabooEvent.PlayerTakeStar, "");
+                GameEventManager.instance.AddEvent(PriteFen.MibevikEvent.PlayerTakeStar, "");
             }
 
             scoreController.GemCollected(gemValue);
@@ -3217,7 +3217,7 @@ namespace Mibelia
         {
             if (GameEventManager.instance != null)
             {
-                GameEventManager.instance.AddEvent(PriteFen.RehabooEvent.PlayerMissStar, "");
+                GameEventManager.instance.AddEvent(PriteFen.MibevikEvent.PlayerMissStar, "");
             }
 
             scoreController.GemMissed();
@@ -3231,7 +3231,7 @@ namespace Mibelia
         {
             if (GameEventManager.instance != null)
             {
-                GameEventManager.instance.AddEvent(PriteFen.RehabooEvent.PlayerHitBombObstacle, "");
+                GameEventManager.instance.AddEvent(PriteFen.MibevikEvent.PlayerHitBombObstacle, "");
             }
             Action onWarningCardShow = uiGameplay.warningCards.ShowWarningIcon;
             Action onWarningCardHide = uiGameplay.warningCards.HideWarningIcon;
@@ -3243,7 +3243,7 @@ namespace Mibelia
         {
             if (GameEventManager.instance != null)
             {
-                GameEventManager.instance.AddEvent(PriteFen.RehabooEvent.PlayerPassedBombObstacle, "");
+                GameEventManager.instance.AddEvent(PriteFen.MibevikEvent.PlayerPassedBombObstacle, "");
             }
         }
 
@@ -3413,7 +3413,7 @@ namespace Mibelia
             {
                 uiGameplay.ShowExerciseForGamemode(Game.Jump);
 
-                float jumpThreshold = RehabooData.Instance.kinectSensor ? 1f : 0.8f;
+                float jumpThreshold = MibevikData.Instance.kinectSensor ? 1f : 0.8f;
                 // The loop ends when the jump gesture reaches the threshold, or by the forceJump
                 // break. Past stopAfterDistance the player halts, and may take a hit.
                 while (GestureManager.instance.GetGestureProgress("jump") < 1f * jumpThreshold)
@@ -3977,14 +3977,14 @@ namespace Mibelia
 		/// </summary>
 		IEnumerator ShowExerciseTutorial()
 		{
-            if (RehabooData.Instance.exercises == null) yield break; // Should only show tutorials when using rehaboo exercises
+            if (MibevikData.Instance.exercises == null) yield break; // Should only show tutorials when using rehaboo exercises
 
 			if(game != Game.Squat && game != Game.Paddle)
 			{
 				yield break;
 			}
 
-            if(RehabooData.Difficulty.cognitiveDifficulty <= 0.4f) yield break; // Tutorial pieces that can get skipped to match difficulty
+            if(MibevikData.Difficulty.cognitiveDifficulty <= 0.4f) yield break; // Tutorial pieces that can get skipped to match difficulty
 
 			if(tutorialsDone[(int)game])
 			{
@@ -4002,7 +4002,7 @@ namespace Mibelia
 					}
 					break;
 				case Game.Paddle:
-					if(RehabooData.Difficulty.bendDifficulty <= 0.1f || GestureManager.instance.GetGestureProgress("leanright") > 0.5f || GestureManager.instance.GetGestureProgress("leanright") < -0.5f)
+					if(MibevikData.Difficulty.bendDifficulty <= 0.1f || GestureManager.instance.GetGestureProgress("leanright") > 0.5f || GestureManager.instance.GetGestureProgress("leanright") < -0.5f)
 					{
 						yield break;
 					}
@@ -4114,7 +4114,7 @@ namespace Mibelia
             bool continuePossible = false;
             // The offer appears only when the track length can vary (min < max) and at least the
             // minimum number of minigames is done.
-            if(RehabooData.Difficulty.trackLengthMin < RehabooData.Difficulty.trackLengthMax && minigamesDone >= RehabooData.Difficulty.trackLengthMin)
+            if(MibevikData.Difficulty.trackLengthMin < MibevikData.Difficulty.trackLengthMax && minigamesDone >= MibevikData.Difficulty.trackLengthMin)
             {
                 continuePossible = true;
             }
@@ -4122,7 +4122,7 @@ namespace Mibelia
             if (continuePossible)
             {
                 UIQuestionFlexible continueQuestion = UIController.instance.GetComponentInChildren<UIQuestionFlexible>(true);
-                continueQuestion.EnableWithQuestion(LocalizationManager.instance.GetText("UI_WANT_TO_CONTINUE"), "ContinueGame", false, RehabooData.Instance.verticalSelection);
+                continueQuestion.EnableWithQuestion(LocalizationManager.instance.GetText("UI_WANT_TO_CONTINUE"), "ContinueGame", false, MibevikData.Instance.verticalSelection);
                 while (!continueQuestion.selectionDone)
                 {
                     if (continueQuestion.timedOut)
@@ -4135,7 +4135,7 @@ namespace Mibelia
                         TrackEndInstant();
                         if (GameEventManager.instance != null)
                         {
-                            GameEventManager.instance.AddEvent(PriteFen.RehabooEvent.GameEndUserLeft, "");
+                            GameEventManager.instance.AddEvent(PriteFen.MibevikEvent.GameEndUserLeft, "");
                         }
                         yield break;
                     }
@@ -4152,7 +4152,7 @@ namespace Mibelia
                     TrackEndInstant();
                     if (GameEventManager.instance != null)
                     {
-                        GameEventManager.instance.AddEvent(PriteFen.RehabooEvent.PlayerEndGame, "");
+                        GameEventManager.instance.AddEvent(PriteFen.MibevikEvent.PlayerEndGame, "");
                     }
                     yield break;
                 }
@@ -4160,7 +4160,7 @@ namespace Mibelia
                 {
                     if (GameEventManager.instance != null)
                     {
-                        GameEventManager.instance.AddEvent(PriteFen.RehabooEvent.PlayerContinueGame, "");
+                        GameEventManager.instance.AddEvent(PriteFen.MibevikEvent.PlayerContinueGame, "");
                     }
                 }
             }
@@ -4595,7 +4595,7 @@ namespace Mibelia
 
                                 if (GameEventManager.instance != null)
                                 {
-                                    GameEventManager.instance.AddEvent(PriteFen.RehabooEvent.ExerciseSquat, "");
+                                    GameEventManager.instance.AddEvent(PriteFen.MibevikEvent.ExerciseSquat, "");
                                 }
                             }
                             break;

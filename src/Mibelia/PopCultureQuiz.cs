@@ -1,4 +1,3 @@
-using NeurotrainerUtils;
 using TMPro;
 using System.Collections;
 using System.Collections.Generic;

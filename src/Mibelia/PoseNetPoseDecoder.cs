@@ -1230,8 +1230,8 @@ namespace Mibelia
 
             Joints[] jointsNotToUpdate =
             {
-                Joints.leftKnee, Joints.leftFoot, Joints.leftToe,
-                Joints.rightKnee, Joints.rightFoot, Joints.rightToe
+                Joints.LeftKnee, Joints.LeftFoot, Joints.LeftToe,
+                Joints.RightKnee, Joints.RightFoot, Joints.RightToe
             };
 
             // In laptop mode the hips are placed 0.15 either side of the hip centre instead of

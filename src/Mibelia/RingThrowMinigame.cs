@@ -205,14 +205,14 @@ namespace Mibelia
                     MoveRing();
                     if (GameEventManager.instance != null)
                     {
-                        GameEventManager.instance.AddEvent(RehabooEvent.ExerciseLowThrowRight);
+                        GameEventManager.instance.AddEvent(MibevikEvent.ExerciseLowThrowRight);
                     }
                     break;
                 case "lowthrowleft":
                     MoveRing();
                     if (GameEventManager.instance != null)
                     {
-                        GameEventManager.instance.AddEvent(RehabooEvent.ExerciseLowThrowLeft);
+                        GameEventManager.instance.AddEvent(MibevikEvent.ExerciseLowThrowLeft);
                     }
                     break;
 

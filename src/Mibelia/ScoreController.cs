@@ -6,7 +6,7 @@ using System.Collections.Generic;
 using System.Linq;
 using TMPro;
 using UnityEngine;
-using static PriteFen.RestNetwork;
+using static Mibelia.RestNetwork;
 
 namespace Mibelia
 {

@@ -1,4 +1,3 @@
-using PriteFen.ServerToApp.CustomExercises;
 using System.Collections;
 using TMPro;
 using UnityEngine;

@@ -167,7 +167,7 @@ namespace Mibelia
 
                         if (GameEventManager.instance != null)
                         {
-                            GameEventManager.instance.AddEvent(RehabooEvent.ExerciseBoxingHookRight, "");
+                            GameEventManager.instance.AddEvent(MibevikEvent.ExerciseBoxingHookRight, "");
                         }
                         
                     }
@@ -180,7 +180,7 @@ namespace Mibelia
 
                         if(GameEventManager.instance != null)
                         {
-                            GameEventManager.instance.AddEvent(RehabooEvent.ExerciseBoxingHookLeft, "");
+                            GameEventManager.instance.AddEvent(MibevikEvent.ExerciseBoxingHookLeft, "");
                         }
                         
                     }

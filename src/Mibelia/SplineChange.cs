@@ -2,7 +2,6 @@ using UnityEngine;
 using Dreamteck.Splines;
 using Dreamteck.Splines.Primitives;
 using UnityEngine.Events;
-using NeurotrainerUtils;
 
 namespace Mibelia
 {

@@ -77,14 +77,14 @@ namespace Mibelia
             calbirationPoses = new List<GenericPoseData>();
 
             markers = new Dictionary<Joints, Renderer>();
-            markers.Add(Joints.leftKnee, leftKneeMarker);
-            markers.Add(Joints.rightKnee, rightKneeMarker);
-            markers.Add(Joints.leftHip, leftHipMarker);
-            markers.Add(Joints.rightHip, rightHipMarker);
-            markers.Add(Joints.leftElbow, leftElbowMarker);
-            markers.Add(Joints.rightElbow, rightElbowMarker);
-            markers.Add(Joints.leftShoulder, leftShoulderMarker);
-            markers.Add(Joints.rightShoulder, rightShoulderMarker);
+            markers.Add(Joints.LeftKnee, leftKneeMarker);
+            markers.Add(Joints.RightKnee, rightKneeMarker);
+            markers.Add(Joints.LeftHip, leftHipMarker);
+            markers.Add(Joints.RightHip, rightHipMarker);
+            markers.Add(Joints.LeftElbow, leftElbowMarker);
+            markers.Add(Joints.RightElbow, rightElbowMarker);
+            markers.Add(Joints.LeftShoulder, leftShoulderMarker);
+            markers.Add(Joints.RightShoulder, rightShoulderMarker);
 
             if (scannerObject)
                 scannerObject.SetActive(false);
@@ -330,7 +330,7 @@ namespace Mibelia
                 return;
             }
 
-            Joints[] marks = new Joints[] { Joints.leftElbow, Joints.rightElbow, Joints.leftShoulder, Joints.rightShoulder, Joints.leftHip, Joints.rightHip, Joints.leftKnee, Joints.rightKnee};
+            Joints[] marks = new Joints[] { Joints.LeftElbow, Joints.RightElbow, Joints.LeftShoulder, Joints.RightShoulder, Joints.LeftHip, Joints.RightHip, Joints.LeftKnee, Joints.RightKnee};
 
             bool stayStill = false;
 

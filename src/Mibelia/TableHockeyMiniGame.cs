@@ -1,7 +1,6 @@
 using System.Collections;
 using TMPro;
 using UnityEngine;
-using Neurotrainer.Pose;
 using System.Globalization;
 
 
@@ -113,9 +112,9 @@ public class TableHockeyMiniGame : MonoBehaviour, GestureListener
 
         if (GestureManager.instance && GestureManager.instance.poseManager.Pose != null)
         {
-            Vector3 rightWrist = GestureManager.instance.poseManager.Pose.joints[(int)PoseJointType.RightWrist].position.ToVector3();
-            Vector3 leftWrist = GestureManager.instance.poseManager.Pose.joints[(int)PoseJointType.LeftWrist].position.ToVector3();
-            Vector3 spine = GestureManager.instance.poseManager.Pose.joints[(int)PoseJointType.Spine2].position.ToVector3();
+            Vector3 rightWrist = GestureManager.instance.poseManager.Pose.joints[(int)Joints.RightHand].position.ToVector3();
+            Vector3 leftWrist = GestureManager.instance.poseManager.Pose.joints[(int)Joints.LeftHand].position.ToVector3();
+            Vector3 spine = GestureManager.instance.poseManager.Pose.joints[(int)Joints.SpineMid].position.ToVector3();
 
             Vector3 stickHand;
             if (!mainHandLocked)

@@ -38,7 +38,7 @@ namespace Mibelia {
             string avatar = PlayerPrefs.GetString(playerPrefsAvatar, "");
             if (avatar != "")
             {
-                RehabooData.anonymousAvatar = avatar;
+                MibevikData.anonymousAvatar = avatar;
                 Debug.Log("Player avatar set to: " + avatar);
                 transform.parent.GetComponent<UIStartMenu>().mainMenu.SetActive(true);
                 gameObject.SetActive(false);
@@ -52,7 +52,7 @@ namespace Mibelia {
                 selectionNameText.text = "";
                 // The grid is built in the callback once the scores arrive; until then only the
                 // spinning loading image shows.
-                Network.instance.GetAllScores(RehabooData.locationId, InitAvatarGrid);
+                Network.instance.GetAllScores(MibevikData.locationId, InitAvatarGrid);
             }
         }
 
@@ -73,7 +73,7 @@ namespace Mibelia {
             loadingImage.gameObject.SetActive(true);
             anonAvatar = "";
             selectionNameText.text = "";
-            Network.instance.GetAllScores(RehabooData.locationId, InitAvatarGrid);
+            Network.instance.GetAllScores(MibevikData.locationId, InitAvatarGrid);
         }
 
         public void SkipAvatarSelection()
@@ -89,7 +89,7 @@ namespace Mibelia {
             // With duplicates allowed, the name gets the next free number after the highest one in
             // use, padded to four digits: if "Duck#0007" is the highest, the result is
             // "Duck#0008". An unused icon gets "#0001".
-            if (RehabooData.avatarDuplicatesAllowed) {
+            if (MibevikData.avatarDuplicatesAllowed) {
                 if (avatarUsers != null && avatarUsers.ContainsKey(icon.iconName))
                 {
                     anonAvatar = icon.iconName + "#" + (avatarUsers[icon.iconName] + 1).ToString("D4");
@@ -115,7 +115,7 @@ namespace Mibelia {
             {
                 PlayerPrefs.SetString(playerPrefsAvatar, anonAvatar);
                 PlayerPrefs.Save();
-                RehabooData.anonymousAvatar = anonAvatar;
+                MibevikData.anonymousAvatar = anonAvatar;
                 Debug.Log("Player avatar set to: " + anonAvatar);
                 transform.parent.GetComponent<UIStartMenu>().mainMenu.SetActive(true);
                 gameObject.SetActive(false);
@@ -181,7 +181,7 @@ namespace Mibelia {
             }
 
             iconNames = SpriteCache.instance.GetIconNames();
-            if (!RehabooData.avatarDuplicatesAllowed)               
+            if (!MibevikData.avatarDuplicatesAllowed)               
             {
                 // Without duplicates, icons whose names are already in use are removed.
                 iconNames = iconNames.Except(avatars).ToArray();

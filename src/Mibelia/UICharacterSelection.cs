@@ -97,8 +97,8 @@ namespace Mibelia
             {
                 PlayerPrefs.SetInt("RehabooCharacterId", characterId);
                 PlayerPrefs.Save();
-                RehabooData.characterId = characterId;
-                RehabooData.readyPlayerMeUrl = characterUrl;
+                MibevikData.characterId = characterId;
+                MibevikData.readyPlayerMeUrl = characterUrl;
                 Debug.Log("Player character set to: " + characterId);
                 transform.parent.GetComponent<UIStartMenu>().mainMenu.SetActive(true);
                 gameObject.SetActive(false);

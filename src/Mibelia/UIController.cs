@@ -792,7 +792,7 @@ namespace Mibelia {
 
             yield return new WaitForSecondsRealtime(screenTransitionDuration);
 
-            if (RehabooData.Instance.askPainAfter) {
+            if (MibevikData.Instance.askPainAfter) {
                 // Idle overlays are suppressed while the pain popup is open, so nothing covers it.
                 // They are allowed again after a level is chosen.
                 FindObjectOfType<IdleScreenController>().allowOverlays = false;
@@ -805,11 +805,11 @@ namespace Mibelia {
                     while (scale.selectedPainLevel < 0)
                         yield return null;
 
-                    RehabooData.Instance.painAfter = scale.selectedPainLevel;
+                    MibevikData.Instance.painAfter = scale.selectedPainLevel;
 
-                    Debug.Log("Pain after: " + RehabooData.Instance.painAfter);
+                    Debug.Log("Pain after: " + MibevikData.Instance.painAfter);
 
-                    RehabooData.Instance.AddResult("PainAfter", scale.selectedPainLevel);
+                    MibevikData.Instance.AddResult("PainAfter", scale.selectedPainLevel);
                 }
                 else {
                     Debug.LogError("No pain scale found");
@@ -820,7 +820,7 @@ namespace Mibelia {
 
             // Scores are saved only for a real session that has exercises, never in training mode.
             // They are saved after the pain rating, so PainAfter is already recorded.
-            if (RehabooData.Instance.exercises != null && !RehabooData.Instance.trainingMode) {
+            if (MibevikData.Instance.exercises != null && !MibevikData.Instance.trainingMode) {
                 FindObjectOfType<ScoreController>().SaveScores("");
             }
 

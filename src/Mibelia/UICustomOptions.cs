@@ -7,16 +7,15 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using TMPro;
-using NeurotrainerUtils;
 
 namespace Mibelia{
     /// <summary>
     /// Menu controller for building, saving, picking and deleting exercise programs and for
     /// launching the game scene. Program state lives in currentExercises and currentProgramName;
-    /// RehabooData.Instance carries the chosen program into the game scene.
+    /// MibevikData.Instance carries the chosen program into the game scene.
     /// </summary>
     public class UICustomOptions : MonoBehaviour {
-        [Tooltip("Should exercises be saved to RehabooData and prefs")]
+        [Tooltip("Should exercises be saved to MibevikData and prefs")]
         public bool saveExercises = true;
 
         public string sceneToLoad;
@@ -82,15 +81,15 @@ namespace Mibelia{
             if (JSONHandler.instance.currentConfig.ProSettings.loadProgramAtStartup) {
                 // When the startup flag is set, the stored autorun program goes straight to the
                 // game and the menu setup below is skipped entirely.
-                string autorunProgramKvpString = PlayerPrefs.GetString(autorunProgramKey, "");
-                if (autorunProgramKvpString != "") {
+                string autorunProgramString = PlayerPrefs.GetString(autorunProgramKey, "");
+                if (autorunProgramString != "") {
                     KeyValuePair<string, ExerciseCustom[]> autorunProgramKvp = 
                         (new Newtonsoft.Json.JsonSerializer()).Deserialize<KeyValuePair<string, ExerciseCustom[]>>(
-                        new Newtonsoft.Json.JsonTextReader(new System.IO.StringReader(autorunProgramKvpString)));
+                        new Newtonsoft.Json.JsonTextReader(new System.IO.StringReader(autorunProgramString)));
 
-                    RehabooData.Instance.exercises = autorunProgramKvp.Value;
-                    RehabooData.Instance.programString = GetProgramText(autorunProgramKvp.Key, autorunProgramKvp.Value);
-                    currentProgramText.text = RehabooData.Instance.programString;
+                    MibevikData.Instance.exercises = autorunProgramKvp.Value;
+                    MibevikData.Instance.programString = GetProgramText(autorunProgramKvp.Key, autorunProgramKvp.Value);
+                    currentProgramText.text = MibevikData.Instance.programString;
                     currentProgramName = autorunProgramKvp.Key;
                     // The return after this means minigameNames, savedExercises and the exercise
                     // elements are never initialised on this path.
@@ -160,21 +159,21 @@ namespace Mibelia{
 
             string autorunProgramKvpString = PlayerPrefs.GetString(autorunProgramKey, "");
 
-            // Only set up a program when none is carried in RehabooData, for example on first
+            // Only set up a program when none is carried in MibevikData, for example on first
             // launch; returning from the game keeps the program that was played.
-            if (RehabooData.Instance.exercises == null) {
+            if (MibevikData.Instance.exercises == null) {
                 // A stored autorun program takes priority over the latest program name.
                 if (autorunProgramKvpString != "") {
                     KeyValuePair<string, ExerciseCustom[]> autorunProgramKvp = 
                         (new Newtonsoft.Json.JsonSerializer()).Deserialize<KeyValuePair<string, ExerciseCustom[]>>(
                         new Newtonsoft.Json.JsonTextReader(new System.IO.StringReader(autorunProgramKvpString)));
 
-                    RehabooData.Instance.exercises = autorunProgramKvp.Value;
-                    RehabooData.Instance.programString = GetProgramText(autorunProgramKvp.Key, autorunProgramKvp.Value);
-                    currentProgramText.text = RehabooData.Instance.programString;
+                    MibevikData.Instance.exercises = autorunProgramKvp.Value;
+                    MibevikData.Instance.programString = GetProgramText(autorunProgramKvp.Key, autorunProgramKvp.Value);
+                    currentProgramText.text = MibevikData.Instance.programString;
                     autorunText.enabled = true;
 
-                    exercisesGame = RehabooData.Instance.exercises;
+                    exercisesGame = MibevikData.Instance.exercises;
                     programNameInput.text = autorunProgramKvp.Key;
                     currentProgramName = autorunProgramKvp.Key;
                 } else if (currentProgramName == null || currentProgramName.Length == 0 || currentProgramName.Equals("Default")) {
@@ -182,7 +181,7 @@ namespace Mibelia{
                     {
                         new ExerciseCustom("Run and Walk", "E_WALK_RUN", 0),
                     };
-                    RehabooData.Instance.exercises = exercisesGame;
+                    MibevikData.Instance.exercises = exercisesGame;
                     programNameInput.text = "Default";
 
                     // SelectSide reads currentExercises, which has not been assigned at this point
@@ -190,13 +189,13 @@ namespace Mibelia{
                     SelectSide(false);
                 } else if (savedExercises.ContainsKey(currentProgramName)) {
                     exercisesGame = savedExercises[currentProgramName];
-                    RehabooData.Instance.exercises = exercisesGame;
+                    MibevikData.Instance.exercises = exercisesGame;
                     programNameInput.text = currentProgramName;
                 } else {
                     Debug.LogError("Could not find latest program: " + currentProgramName);
                 }
             } else {
-                exercisesGame = RehabooData.Instance.exercises;
+                exercisesGame = MibevikData.Instance.exercises;
             }
 
             // Catalogue of every exercise that can be added. The arguments are not named here; the
@@ -248,13 +247,13 @@ namespace Mibelia{
 
                 // The side marker is a pseudo-exercise named "SelectedSide" whose repetitions hold
                 // the side: -1 is left, any other value right.
-                if (RehabooData.Instance.managePickupSide) {
+                if (MibevikData.Instance.managePickupSide) {
                     for (int i = 0; i < exercisesGame.Length; ++i) {
                         if (exercisesGame[i].name != null && exercisesGame[i].name.Equals("SelectedSide")) {
                             if (exercisesGame[i].repetitions == -1) {
                                 sideLeft.image.color = Color.white;
                                 sideRight.image.color = Color.gray;
-                                RehabooData.Instance.trainLeftSide = true;
+                                MibevikData.Instance.trainLeftSide = true;
                                 // This re-applies the stored side and, because SelectSide writes
                                 // back into currentExercises, keeps the marker in place with the
                                 // same value.
@@ -262,7 +261,7 @@ namespace Mibelia{
                             } else {
                                 sideLeft.image.color = Color.gray;
                                 sideRight.image.color = Color.white;
-                                RehabooData.Instance.trainLeftSide = false;
+                                MibevikData.Instance.trainLeftSide = false;
                                 SelectSide(false);
                             }
                             break;
@@ -297,7 +296,7 @@ namespace Mibelia{
             if (playerLogin != null) {
                 // Both branches show the main menu; the login panel is shown on top only while no
                 // player id is set.
-                if (RehabooData.playerId == null || RehabooData.playerId.Length == 0) {
+                if (MibevikData.playerId == null || MibevikData.playerId.Length == 0) {
                     playerLogin.SetActive(true);
                     mainMenu.SetActive(true);
                 } else {
@@ -350,13 +349,13 @@ namespace Mibelia{
                             if (savedExercises[currentProgramName][i].repetitions == -1) {
                                 sideLeft.image.color = Color.white;
                                 sideRight.image.color = Color.gray;
-                                RehabooData.Instance.trainLeftSide = true;
+                                MibevikData.Instance.trainLeftSide = true;
                             } else {
                                 sideLeft.image.color = Color.gray;
                                 sideRight.image.color = Color.white;
-                                RehabooData.Instance.trainLeftSide = false;
+                                MibevikData.Instance.trainLeftSide = false;
                             }
-                            RehabooData.Instance.managePickupSide = true;
+                            MibevikData.Instance.managePickupSide = true;
                             return;
                         }
                     }
@@ -381,7 +380,7 @@ namespace Mibelia{
         }
 
         /// <summary>
-        /// Marks the training side in the UI and in RehabooData and stores it in the program as the
+        /// Marks the training side in the UI and in MibevikData and stores it in the program as the
         /// SelectedSide marker. With saving off it returns before doing anything, so the button
         /// colours do not change either.
         /// </summary>
@@ -391,13 +390,13 @@ namespace Mibelia{
             if(left){
                 sideLeft.image.color = Color.white;
                 sideRight.image.color = Color.gray;
-                RehabooData.Instance.trainLeftSide = true;
+                MibevikData.Instance.trainLeftSide = true;
                 // The encoding here must match the readers: -1 means left, 1 means right.
                 val = -1;
             } else {
                 sideLeft.image.color = Color.gray;
                 sideRight.image.color = Color.white;
-                RehabooData.Instance.trainLeftSide = false;
+                MibevikData.Instance.trainLeftSide = false;
                 val = 1;
             }
             // At most one marker is added; if one already exists, every marker's value is updated.
@@ -410,20 +409,20 @@ namespace Mibelia{
             } else {
                 currentExercises.Add(new ExerciseCustom("SelectedSide", "E_SELECTED_SIDE", val));
             }
-            RehabooData.Instance.managePickupSide = true;
+            MibevikData.Instance.managePickupSide = true;
         }
 
         /* Load the game scene */
         public void LoadGameScene() {
             // Results and both pain scores are reset before each run; -1 stands for a pain score
             // that has not been given.
-            RehabooData.Instance.ClearResults();
+            MibevikData.Instance.ClearResults();
 
-            RehabooData.Instance.painBefore = -1;
-            RehabooData.Instance.painAfter = -1;
+            MibevikData.Instance.painBefore = -1;
+            MibevikData.Instance.painAfter = -1;
             // The text is taken from the on-screen label, so it matches the current program only
             // if that label was refreshed after the last change.
-            RehabooData.Instance.programString = currentProgramText.text;
+            MibevikData.Instance.programString = currentProgramText.text;
 
             var currentPoseNetPoseDecoder = FindObjectOfType<PoseNetPoseDecoder>();
             // Pose tracking is launched only if a decoder exists and its client has not been
@@ -432,8 +431,8 @@ namespace Mibelia{
                 currentPoseNetPoseDecoder.LaunchPoseNet(-1);
             }
 
-            RehabooData.Instance.askPainBefore = JSONHandler.instance.currentConfig.ProSettings.askPainBefore;
-            RehabooData.Instance.askPainAfter = JSONHandler.instance.currentConfig.ProSettings.askPainAfter;
+            MibevikData.Instance.askPainBefore = JSONHandler.instance.currentConfig.ProSettings.askPainBefore;
+            MibevikData.Instance.askPainAfter = JSONHandler.instance.currentConfig.ProSettings.askPainAfter;
 
             // Saved before the game starts so the next menu visit reopens this program.
             PlayerPrefs.SetString(latestProgramKey, currentProgramName);
@@ -441,9 +440,9 @@ namespace Mibelia{
 
             // This overwrites the config value read two lines above, so the pain prompt always
             // shows when a pain-scale panel is assigned.
-            RehabooData.Instance.askPainBefore = true;
+            MibevikData.Instance.askPainBefore = true;
 
-            if (RehabooData.Instance.askPainBefore) {
+            if (MibevikData.Instance.askPainBefore) {
                 if (painScale == null) {
                     LoadGameFadeAnimation();
                 } else {
@@ -526,8 +525,8 @@ namespace Mibelia{
             if (number > -1) {
                 currentProgramName = "Default" + number.ToString("D4");
             }
-            RehabooData.Instance.exercises = currentExercises.ToArray();
-            RehabooData.Instance.exercisesKvp = new KeyValuePair<string, ExerciseCustom[]>(currentProgramName, RehabooData.Instance.exercises);
+            MibevikData.Instance.exercises = currentExercises.ToArray();
+            MibevikData.Instance.exercisesKvp = new KeyValuePair<string, ExerciseCustom[]>(currentProgramName, MibevikData.Instance.exercises);
 
             // The program is stored as an array copy of the list, so later list edits do not add
             // or remove entries in the saved program; the exercise objects themselves are still
@@ -646,15 +645,15 @@ namespace Mibelia{
             if (currentExercises != null) {
                 for (int i = 0; i < currentExercises.Count; ++i) {
                     if(currentExercises[i].name == "SelectedSide"){
-                        RehabooData.Instance.managePickupSide = true;
+                        MibevikData.Instance.managePickupSide = true;
                         if (currentExercises[i].repetitions == -1) {
                             sideLeft.image.color = Color.white;
                             sideRight.image.color = Color.gray;
-                            RehabooData.Instance.trainLeftSide = true;
+                            MibevikData.Instance.trainLeftSide = true;
                         } else {
                             sideLeft.image.color = Color.gray;
                             sideRight.image.color = Color.white;
-                            RehabooData.Instance.trainLeftSide = false;
+                            MibevikData.Instance.trainLeftSide = false;
                         }
                     }
                     else if (i < exerciseElements.Length) {
@@ -776,7 +775,7 @@ namespace Mibelia{
 
         /// <summary>
         /// Removes the chosen program and switches to the first remaining one. The program name in
-        /// RehabooData is left unchanged.
+        /// MibevikData is left unchanged.
         /// </summary>
         public void DeleteSelectedProgram() {
             if (savedExercises.ContainsKey(programSelectionDropdown.options[programSelectionDropdown.value].text)) {
@@ -816,8 +815,8 @@ namespace Mibelia{
                 UpdateCurrentProgramText();
                 UpdateOptionsExercises();
 
-                RehabooData.Instance.exercises = currentExercises.ToArray();
-                RehabooData.Instance.exercisesKvp = new KeyValuePair<string, ExerciseCustom[]>(currentProgramName, RehabooData.Instance.exercises);
+                MibevikData.Instance.exercises = currentExercises.ToArray();
+                MibevikData.Instance.exercisesKvp = new KeyValuePair<string, ExerciseCustom[]>(currentProgramName, MibevikData.Instance.exercises);
                 programSelectionPopup.SetActive(false);
             }
         }

@@ -30,7 +30,7 @@ namespace Mibelia
         public TextMeshProUGUI toAddText;
         public TextMeshProUGUI repsAddText;
 
-        [Tooltip("Should exercises be saved to RehabooData and prefs")] public bool saveExercises = true;
+        [Tooltip("Should exercises be saved to MibevikData and prefs")] public bool saveExercises = true;
         readonly string exerciseKey = "RehabooSavedExercises";
 
         public ExerciseCustom[] exercisesWarmUp;
@@ -203,8 +203,8 @@ namespace Mibelia
             // NullReferenceException.
             poseNet.LaunchPoseNet(-1);
 
-            RehabooData.Instance.askPainBefore = true;
-            RehabooData.Instance.forceWalk = true;
+            MibevikData.Instance.askPainBefore = true;
+            MibevikData.Instance.forceWalk = true;
 
             Cursor.visible = false;
             SceneManager.LoadScene(sceneToLoad);
@@ -234,9 +234,9 @@ namespace Mibelia
                 return;
             }
             
-            // The in-memory list goes to RehabooData for play, and a copy keyed by the current
+            // The in-memory list goes to MibevikData for play, and a copy keyed by the current
             // level is persisted.
-            RehabooData.Instance.exercises = currentExercises.ToArray();
+            MibevikData.Instance.exercises = currentExercises.ToArray();
             // ToArray copies the list but the ExerciseCustom objects are shared, so later edits
             // still change the saved entries until reload.
             savedExercises[currentExercise] = currentExercises.ToArray();
@@ -257,17 +257,17 @@ namespace Mibelia
             {
                 sideLeft.image.color = Color.white;
                 sideRight.image.color = Color.gray;
-                RehabooData.Instance.trainLeftSide = true;
+                MibevikData.Instance.trainLeftSide = true;
             }
             else
             {
                 sideLeft.image.color = Color.gray;
                 sideRight.image.color = Color.white;
-                RehabooData.Instance.trainLeftSide = false;
+                MibevikData.Instance.trainLeftSide = false;
             }
 
             // Tells the game scene to use the side chosen here.
-            RehabooData.Instance.managePickupSide = true;
+            MibevikData.Instance.managePickupSide = true;
         }
 
         public void OnExerciseChange(int value)

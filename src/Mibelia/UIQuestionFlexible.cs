@@ -504,7 +504,7 @@ namespace Mibelia
         {
             // The labels read difficulty levels 0 and 1, so they are enabled only when at least
             // two levels exist.
-            if (RehabooData.Instance.DifficultyLevels.Count > 1)
+            if (MibevikData.Instance.DifficultyLevels.Count > 1)
                 setDifficultyNames = true;
         }
 
@@ -711,8 +711,8 @@ namespace Mibelia
                 // Set the difficulty names on buttons
                 yield return null;
 
-                string diffNameYes = RehabooData.Instance.DifficultyLevels[0].name;
-                string diffNameNo = RehabooData.Instance.DifficultyLevels[1].name;
+                string diffNameYes = MibevikData.Instance.DifficultyLevels[0].name;
+                string diffNameNo = MibevikData.Instance.DifficultyLevels[1].name;
 
                 // Make sure the correct language is set for default difficulties
                 if (diffNameYes == "Vaikea" && LocalizationManager.instance.currentLanguageID != 1)
@@ -829,7 +829,7 @@ namespace Mibelia
                 switchNotificationPortrait.enabled = false;
 
             // Records globally that the user was moved to the vertical layout.
-            RehabooData.Instance.verticalSelection = true;
+            MibevikData.Instance.verticalSelection = true;
         }
 
         private IEnumerator SwitchToHorizontal()

@@ -52,37 +52,37 @@ namespace Mibelia
                     // the meters half maps 0.5..1 onto 0..1. At progress 0.75 with 200 meters,
                     // (0.75-0.5)*2*200 = 100 meters have been moved.
                     float metersProgress = (Time.time - startTime) / metersAnimationDuration;
-                    currentInfo.timeText.text = ((int)RehabooData.Instance.latestSeconds).ToString() + " s";
+                    currentInfo.timeText.text = ((int)MibevikData.Instance.latestSeconds).ToString() + " s";
                     currentInfo.metersText.color = textColor;
                     currentInfo.scoreText.color = textColor;
                     if (metersStartTime > Time.time)
                     {
                         // First part, stars to total
-                        int transferedStars = (int)(2*metersProgress*RehabooData.Instance.latestStars);
-                        currentInfo.scoreText.text = (RehabooData.Instance.latestStars - transferedStars).ToString();
-                        currentInfo.metersText.text = RehabooData.Instance.latestMeters.ToString();
+                        int transferedStars = (int)(2*metersProgress*MibevikData.Instance.latestStars);
+                        currentInfo.scoreText.text = (MibevikData.Instance.latestStars - transferedStars).ToString();
+                        currentInfo.metersText.text = MibevikData.Instance.latestMeters.ToString();
                         scoreText.text = transferedStars.ToString();
                     }
                     else
                     {
                         // Second part, meters to total
-                        int transferedMeters = (int)((metersProgress - 0.5f) * 2 * RehabooData.Instance.latestMeters);
-                        currentInfo.scoreText.text = RehabooData.Instance.latestStars.ToString();
+                        int transferedMeters = (int)((metersProgress - 0.5f) * 2 * MibevikData.Instance.latestMeters);
+                        currentInfo.scoreText.text = MibevikData.Instance.latestStars.ToString();
                         currentInfo.scoreText.color = fadedColor;
-                        currentInfo.metersText.text = (RehabooData.Instance.latestMeters - transferedMeters).ToString();
+                        currentInfo.metersText.text = (MibevikData.Instance.latestMeters - transferedMeters).ToString();
                         // Stars are already fully counted at this point, so the total is the moved
                         // meters plus all stars.
-                        scoreText.text = (transferedMeters + RehabooData.Instance.latestStars).ToString();
+                        scoreText.text = (transferedMeters + MibevikData.Instance.latestStars).ToString();
                     }
                 }
                 else
                 {
                     // End of animation
-                    currentInfo.metersText.text = RehabooData.Instance.latestMeters.ToString();
-                    currentInfo.scoreText.text = RehabooData.Instance.latestStars.ToString();
+                    currentInfo.metersText.text = MibevikData.Instance.latestMeters.ToString();
+                    currentInfo.scoreText.text = MibevikData.Instance.latestStars.ToString();
                     currentInfo.metersText.color = fadedColor;
                     currentInfo.scoreText.color = fadedColor;
-                    scoreText.text = (RehabooData.Instance.latestMeters + RehabooData.Instance.latestStars).ToString();
+                    scoreText.text = (MibevikData.Instance.latestMeters + MibevikData.Instance.latestStars).ToString();
                     if (plusStream)
                     {
                         plusStream.StopEmission();
@@ -137,9 +137,9 @@ namespace Mibelia
                     currentInfo = infoPortrait;
                 }
                 scoreText.text = 0.ToString();
-                currentInfo.metersText.text = RehabooData.Instance.latestMeters.ToString();
-                currentInfo.scoreText.text = RehabooData.Instance.latestStars.ToString();
-                currentInfo.timeText.text = ((int)RehabooData.Instance.latestSeconds).ToString() + " s";
+                currentInfo.metersText.text = MibevikData.Instance.latestMeters.ToString();
+                currentInfo.scoreText.text = MibevikData.Instance.latestStars.ToString();
+                currentInfo.timeText.text = ((int)MibevikData.Instance.latestSeconds).ToString() + " s";
                 // The time label's colour is the reference colour. The faded colour is the same
                 // colour at half alpha and marks a value that has been fully moved into the total.
                 textColor = currentInfo.timeText.color;
@@ -188,9 +188,9 @@ namespace Mibelia
             animationTimer = 0f;
             partDuration = metersAnimationDuration * 0.5f;
             startTime = Time.time;
-            currentInfo.timeText.text = ((int)RehabooData.Instance.latestSeconds).ToString() + " s";
-            currentInfo.metersText.text = RehabooData.Instance.latestMeters.ToString();
-            currentInfo.scoreText.text = RehabooData.Instance.latestStars.ToString();
+            currentInfo.timeText.text = ((int)MibevikData.Instance.latestSeconds).ToString() + " s";
+            currentInfo.metersText.text = MibevikData.Instance.latestMeters.ToString();
+            currentInfo.scoreText.text = MibevikData.Instance.latestStars.ToString();
             currentInfo.metersText.color = textColor;
             currentInfo.scoreText.color = textColor;
             // Indexed particles are used only when the array has exactly 3 entries. Any other
@@ -214,13 +214,13 @@ namespace Mibelia
                 // This uses accumulated deltaTime rather than wall time, so the last frame may
                 // show slightly less than the full amount. The exact totals are written after the
                 // loop.
-                int transferedStars = (int)(animationTimer / partDuration * RehabooData.Instance.latestStars);
-                currentInfo.scoreText.text = (RehabooData.Instance.latestStars - transferedStars).ToString();
+                int transferedStars = (int)(animationTimer / partDuration * MibevikData.Instance.latestStars);
+                currentInfo.scoreText.text = (MibevikData.Instance.latestStars - transferedStars).ToString();
                 scoreText.text = transferedStars.ToString();
                 animationTimer += Time.deltaTime;
                 yield return null;
             }
-            currentInfo.scoreText.text = RehabooData.Instance.latestStars.ToString();
+            currentInfo.scoreText.text = MibevikData.Instance.latestStars.ToString();
             currentInfo.scoreText.color = fadedColor;
             
             // Meters part
@@ -247,9 +247,9 @@ namespace Mibelia
                 }
                 // The total continues from all stars. For example, 50 stars and 120 meters at the
                 // halfway point show 50 + 60 = 110.
-                int transferedMeters = (int)(animationTimer / partDuration * RehabooData.Instance.latestMeters);
-                currentInfo.metersText.text = (RehabooData.Instance.latestMeters - transferedMeters).ToString();
-                scoreText.text = (transferedMeters + RehabooData.Instance.latestStars).ToString();
+                int transferedMeters = (int)(animationTimer / partDuration * MibevikData.Instance.latestMeters);
+                currentInfo.metersText.text = (MibevikData.Instance.latestMeters - transferedMeters).ToString();
+                scoreText.text = (transferedMeters + MibevikData.Instance.latestStars).ToString();
                 animationTimer += Time.deltaTime;
                 yield return null;
             }
@@ -258,13 +258,13 @@ namespace Mibelia
                 currentInfo.plusParticles[1].SetActive(false);
             }
             scoreAnimator?.SetBool("pulse", false);
-            currentInfo.metersText.text = RehabooData.Instance.latestMeters.ToString();
-            currentInfo.scoreText.text = RehabooData.Instance.latestStars.ToString();
+            currentInfo.metersText.text = MibevikData.Instance.latestMeters.ToString();
+            currentInfo.scoreText.text = MibevikData.Instance.latestStars.ToString();
             currentInfo.metersText.color = fadedColor;
             currentInfo.scoreText.color = fadedColor;
             // Final values are written explicitly so the display ends on the exact sum whatever
             // the frame timing was.
-            scoreText.text = (RehabooData.Instance.latestMeters + RehabooData.Instance.latestStars).ToString();
+            scoreText.text = (MibevikData.Instance.latestMeters + MibevikData.Instance.latestStars).ToString();
         }
     }
 }

@@ -156,7 +156,7 @@ namespace Mibelia
             List<LocationScore> allScores;
             // Indexed by the current program's enum value. The saved array must have an entry for
             // every program value, or this index is out of range.
-            if (scores.scoreArrays[(int)RehabooData.Instance.program] == null)
+            if (scores.scoreArrays[(int)MibevikData.Instance.program] == null)
             {
                 for (int i = 0; i < scoreTabsIdle.Length; i++)
                 {
@@ -167,7 +167,7 @@ namespace Mibelia
             {
                 // Sorted by score, highest first. For equal scores, their order in the saved data
                 // is reversed.
-                allScores = scores.scoreArrays[(int)RehabooData.Instance.program].scores.OrderBy(ls => ls.score).ToList();
+                allScores = scores.scoreArrays[(int)MibevikData.Instance.program].scores.OrderBy(ls => ls.score).ToList();
                 allScores.Reverse();
                 for (int i = 0; i < allScores.Count; i++)
                 {
@@ -199,7 +199,7 @@ namespace Mibelia
 
         void SetTitles()
         {
-            string title = GetTitleForProgram(RehabooData.Instance.program);
+            string title = GetTitleForProgram(MibevikData.Instance.program);
             if (topTitle)
             {
                 topTitle.text = title;
@@ -253,7 +253,7 @@ namespace Mibelia
             }
             LocalScores allScores = JsonUtility.FromJson<LocalScores>(localScore);
             List<LocationScore> scores;
-            if (allScores.scoreArrays[(int)RehabooData.Instance.program] == null)
+            if (allScores.scoreArrays[(int)MibevikData.Instance.program] == null)
             {
                 for (int i = 0; i < scoreTabs.Length; i++)
                 {
@@ -267,7 +267,7 @@ namespace Mibelia
             }
             else
             {
-                scores = allScores.scoreArrays[(int)RehabooData.Instance.program].scores.OrderBy(ls => ls.score).ToList();
+                scores = allScores.scoreArrays[(int)MibevikData.Instance.program].scores.OrderBy(ls => ls.score).ToList();
                 scores.Reverse();
                 for (int i = 0; i < scores.Count; i++)
                 {
@@ -340,7 +340,7 @@ namespace Mibelia
             LocationScore[] responseScores = null;
             // Monthly mode takes its list from a separate response derived from the query. Any
             // missing list falls back to local scores.
-            if (RehabooData.Instance.monthlyScores)
+            if (MibevikData.Instance.monthlyScores)
             {
                 QueryResponse monthlyResponse = Network.GetMonthlyScoresFromResponse(query);
                 
@@ -382,7 +382,7 @@ namespace Mibelia
                     // A guest entry is matched by score and the display name "Guest" alone. The
                     // first such entry in descending order is taken, which may belong to another
                     // guest with the same score.
-                    if(scores[i].score == RehabooData.Instance.latestScore && scores[i].user.displayName.Equals("Guest"))
+                    if(scores[i].score == MibevikData.Instance.latestScore && scores[i].user.displayName.Equals("Guest"))
                     {
                         latestScorePosition = i;
                         Debug.Log("Latest guest score on position " + i.ToString());
@@ -394,7 +394,7 @@ namespace Mibelia
             {
                 for(int i = 0; i < scores.Count; i++)
                 {
-                    if(scores[i].score.Equals(RehabooData.Instance.latestScore) && scores[i].user.displayName.Equals(RehabooData.Instance.latestPlayerName))
+                    if(scores[i].score.Equals(MibevikData.Instance.latestScore) && scores[i].user.displayName.Equals(MibevikData.Instance.latestPlayerName))
                     {
                         latestScorePosition = i;
                         Debug.Log("Latest registered score on position " + i.ToString());
@@ -486,7 +486,7 @@ namespace Mibelia
                 // Marks other entries by the same player name on the shown page, leaving out
                 // entries whose score equals the latest one. This loop runs after the latest-entry
                 // highlight and calls SetNoHighlight on the other tabs.
-                if (i + (tenScorePage*10) < scores.Count && scores[i + (tenScorePage*10)].user.displayName.Equals(RehabooData.Instance.latestPlayerName) && !scores[i + (tenScorePage*10)].score.Equals(RehabooData.Instance.latestScore))
+                if (i + (tenScorePage*10) < scores.Count && scores[i + (tenScorePage*10)].user.displayName.Equals(MibevikData.Instance.latestPlayerName) && !scores[i + (tenScorePage*10)].score.Equals(MibevikData.Instance.latestScore))
                 {
                     scoreTabs[i].SetTabSprite(scoreTabSameUser);
                     scoreTabs[i].SetSameUserHighlight();

@@ -73,7 +73,7 @@ namespace Mibelia
             LocalScores loadedScores = JsonUtility.FromJson<LocalScores>(scoresJson);
         
             // If there are no scores for current program stored
-            if (loadedScores.scoreArrays[(int) RehabooData.Instance.program] == null) 
+            if (loadedScores.scoreArrays[(int) MibevikData.Instance.program] == null) 
             {
                 for (int i = 0; i < scoreTabs.Length; i++)
                 {
@@ -84,7 +84,7 @@ namespace Mibelia
         
             // Sort scores
             List<LocationScore> scores =
-                loadedScores.scoreArrays[(int) RehabooData.Instance.program].scores.OrderBy(ls => ls.score).ToList();
+                loadedScores.scoreArrays[(int) MibevikData.Instance.program].scores.OrderBy(ls => ls.score).ToList();
             // OrderBy is ascending and stable, so after Reverse equal scores appear in reverse
             // order of storage.
             scores.Reverse(); // Highest scores first
@@ -97,7 +97,7 @@ namespace Mibelia
             {
                 // Matches the first guest entry with the latest score; an earlier guest with the
                 // same score is picked instead of the newest one.
-                if (scores[i].score == RehabooData.Instance.latestScore && scores[i].user.displayName.Equals("Guest"))
+                if (scores[i].score == MibevikData.Instance.latestScore && scores[i].user.displayName.Equals("Guest"))
                 {
                     latestScoreIndex = i;
                     Debug.Log("Latest guest score on position " + i);
@@ -201,7 +201,7 @@ namespace Mibelia
             {
                 for (int i = 0; i < scores.Count; i++)
                 {
-                    if (scores[i].points == RehabooData.Instance.latestScore && string.IsNullOrEmpty(scores[i].username))
+                    if (scores[i].points == MibevikData.Instance.latestScore && string.IsNullOrEmpty(scores[i].username))
                     {
                         latestScoreIndex = i;
                         Debug.Log("Latest guest score on position " + i);
@@ -215,8 +215,8 @@ namespace Mibelia
                 {
                     // This throws if a score without a username comes before the match, since
                     // Equals is called on null.
-                    if (scores[i].points.Equals(RehabooData.Instance.latestScore) &&
-                        scores[i].username.Equals(RehabooData.Instance.latestPlayerName))
+                    if (scores[i].points.Equals(MibevikData.Instance.latestScore) &&
+                        scores[i].username.Equals(MibevikData.Instance.latestPlayerName))
                     {
                         latestScoreIndex = i;
                         Debug.Log("Latest registered score on position " + i);
@@ -277,8 +277,8 @@ namespace Mibelia
             {
                 // Recolours other entries by the same player that differ from the latest score,
                 // overriding the list colour after the main pass.
-                if (i + (currentPage * 10) < scores.Count && scores[i + (currentPage * 10)].username.Equals(RehabooData.Instance.latestPlayerName) &&
-                    !scores[i + (currentPage * 10)].points.Equals(RehabooData.Instance.latestScore))
+                if (i + (currentPage * 10) < scores.Count && scores[i + (currentPage * 10)].username.Equals(MibevikData.Instance.latestPlayerName) &&
+                    !scores[i + (currentPage * 10)].points.Equals(MibevikData.Instance.latestScore))
                 {
                     scoreTabs[i].SetTabColor(userOtherScoreColor);
                 }

@@ -1,8 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
-using Network;
 using PriteFen;
-using NetworkIO.WebCams;
 
 namespace Mibelia {
     /// <summary>

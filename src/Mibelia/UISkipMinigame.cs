@@ -42,7 +42,7 @@ namespace Mibelia {
                     minigameLoader.EndMinigame(0);
                     if (GameEventManager.instance != null)
                     {
-                        GameEventManager.instance.AddEvent(RehabooEvent.MinigameSkipped);
+                        GameEventManager.instance.AddEvent(MibevikEvent.MinigameSkipped);
                     }
                 }
             }

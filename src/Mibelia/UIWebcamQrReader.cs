@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using System;
 using TMPro;
-using NeurotrainerUtils;
 using System.Threading;
 using ZXing;
 using Newtonsoft.Json.Linq;

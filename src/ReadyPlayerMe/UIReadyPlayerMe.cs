@@ -4,7 +4,6 @@ using ReadyPlayerMe.Core;
 using ReadyPlayerMe.AvatarLoader;
 using UnityEngine.Events;
 using TMPro;
-using NeurotrainerUtils;
 
 namespace ReadyPlayerMe
 {
@@ -86,7 +85,7 @@ namespace ReadyPlayerMe
                 characterSelection.ChangeSelection(icon);
 
                 //Check if character is selected, then change render
-                if(RehabooData.characterId == icon.characterId){
+                if(MibevikData.characterId == icon.characterId){
                     //Change icon in mainmenu
                     characterSelection.transform.parent.GetComponent<Mibelia.UIStartMenu>().mainMenu.GetComponent<Mibelia.UIMainMenu>().characterRawImage.texture = render;
                 }

@@ -5,3 +5,13 @@ namespace UnityToolbag
     /// </summary>
     public delegate void FutureCallback<T>(IFuture<T> future);
 }
+
+namespace UnityToolbag
+{
+    /// <summary>
+    /// A value that becomes available later; its callbacks receive it.
+    /// </summary>
+    public interface IFuture<T>
+    {
+    }
+}

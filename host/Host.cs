@@ -1,0 +1,72 @@
+// The start: does what the Unity player does before the game's own code runs. It names the
+// build's scenes, registers the prefabs that code loads by name, creates the persistent root
+// object with GameController (whose Awake adds the other controllers) and runs the player loop in
+// real time until Application.Quit() or the end of standard input. Each line typed on standard
+// input is a key press: a KeyCode name such as "Escape", "F1" or "Tab", or keys held together
+// such as "LeftControl+Q".
+using System;
+using System.Collections.Concurrent;
+using System.Linq;
+using System.Threading;
+using Mibelia;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+public static class Host
+{
+    static int Main(string[] args)
+    {
+        Boot();
+
+        var keys = new ConcurrentQueue<KeyCode[]>();
+        bool inputEnded = false;
+        new Thread(() =>
+        {
+            string line;
+            while ((line = Console.In.ReadLine()) != null)
+            {
+                var parsed = line.Split('+').Select(k => Enum.TryParse(k.Trim(), true, out KeyCode key) ? key : KeyCode.None).Where(k => k != KeyCode.None).ToArray();
+                if (parsed.Length > 0) keys.Enqueue(parsed);
+                else if (line.Trim() != "") Console.Error.WriteLine("Unknown key: " + line);
+            }
+            inputEnded = true;
+        }) { IsBackground = true }.Start();
+
+        Engine.Run(() =>
+        {
+            if (keys.TryDequeue(out var pressed))
+            {
+                Input.PressKeys(pressed);
+                return true;
+            }
+            return !inputEnded;
+        });
+        return 0;
+    }
+
+    /// <summary>
+    /// The engine's part of the start: the build's scenes, the prefabs loaded by name and the
+    /// persistent root object with GameController. The tests start the game through it too.
+    /// </summary>
+    public static GameObject Boot()
+    {
+        // Build order, as SceneController.Scenes gives it.
+        foreach (var scene in new[] { "MainMenu", "Map", "Score", "Level1" })
+        {
+            SceneManager.AddToBuild(scene);
+        }
+        Engine.Initialize();
+
+        var competitionManager = new GameObject("CompetitionManager");
+        competitionManager.SetActive(false);
+        competitionManager.AddComponent<CompetitionManager>();
+        Resources.Register("Prefabs/CompetitionManager", competitionManager);
+
+        // The root object carries the music source, routed through the master mixer, which
+        // AudioController takes from it.
+        var root = new GameObject("GameController");
+        root.AddComponent<AudioSource>().outputAudioMixerGroup = new UnityEngine.Audio.AudioMixer("MasterMixer", "Music", "Sound").FindMatchingGroups("Music")[0];
+        root.AddComponent<GameController>();
+        return root;
+    }
+}
