@@ -62,6 +62,7 @@ namespace UnityEngine
         {
             if (typeof(Transform).IsAssignableFrom(componentType)) return transform;
             var c = (Component)Activator.CreateInstance(componentType, true);
+            Cloner.InitSerializedFields(c);
             Attach(c);
             foreach (RequireComponent rc in componentType.GetCustomAttributes(typeof(RequireComponent), true))
                 foreach (var t in rc.types)

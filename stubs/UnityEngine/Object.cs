@@ -165,12 +165,36 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>Like Unity's serializer, a new script has no null serialized field: arrays and
+        /// lists start empty, strings "", serializable classes as new objects.</summary>
+        internal static void InitSerializedFields(object target, int depth = 0)
+        {
+            if (depth > 7) return;
+            for (var type = target.GetType(); type != null && type.Assembly != stubs && type != typeof(object); type = type.BaseType)
+                foreach (var f in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    if (f.IsInitOnly || f.IsNotSerialized || f.GetValue(target) != null || !(f.IsPublic || f.GetCustomAttribute<SerializeField>() != null)) continue;
+                    var t = f.FieldType;
+                    if (!Serializable(t) || typeof(Object).IsAssignableFrom(t) || typeof(Events.UnityEventBase).IsAssignableFrom(t) && t.IsAbstract) continue;
+                    object value = null;
+                    if (t == typeof(string)) value = "";
+                    else if (t.IsArray) value = Array.CreateInstance(t.GetElementType(), 0);
+                    else if (!t.IsValueType && t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null)
+                    {
+                        value = Activator.CreateInstance(t, true);
+                        if (!(value is IList) && !(value is Events.UnityEventBase)) InitSerializedFields(value, depth + 1);
+                    }
+                    if (value != null) f.SetValue(target, value);
+                }
+        }
+
         static bool Serializable(Type t)
         {
             if (t.IsPrimitive || t.IsEnum || t == typeof(string) || typeof(Object).IsAssignableFrom(t)) return true;
             if (t.IsArray) return Serializable(t.GetElementType());
             if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) return Serializable(t.GetGenericArguments()[0]);
-            if (typeof(Delegate).IsAssignableFrom(t) || t.IsInterface || t.IsAbstract) return false;
+            if (typeof(Delegate).IsAssignableFrom(t) || t.IsInterface || t.IsAbstract || t.IsGenericType) return false;
+            if (t.Namespace != null && t.Namespace.StartsWith("System")) return t.IsValueType;
             return t.IsSerializable || t.IsValueType && t.Namespace == "UnityEngine";
         }
 
