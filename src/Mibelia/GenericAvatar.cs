@@ -343,6 +343,24 @@ namespace Mibelia
             realJoints.Add("LeftAnkle", animator.GetBoneTransform(HumanBodyBones.LeftFoot));
             realJoints.Add("RightAnkle", animator.GetBoneTransform(HumanBodyBones.RightFoot));
 
+            jointNameToBone = new Dictionary<string, HumanBodyBones>
+            {
+                { "SpineBase", HumanBodyBones.Hips }, { "SpineMid", HumanBodyBones.Spine }, { "Neck", HumanBodyBones.Neck },
+                { "LeftShoulder", HumanBodyBones.LeftUpperArm }, { "RightShoulder", HumanBodyBones.RightUpperArm },
+                { "LeftHip", HumanBodyBones.LeftUpperLeg }, { "RightHip", HumanBodyBones.RightUpperLeg },
+                { "LeftElbow", HumanBodyBones.LeftLowerArm }, { "RightElbow", HumanBodyBones.RightLowerArm },
+                { "LeftWrist", HumanBodyBones.LeftHand }, { "RightWrist", HumanBodyBones.RightHand },
+                { "LeftKnee", HumanBodyBones.LeftLowerLeg }, { "RightKnee", HumanBodyBones.RightLowerLeg },
+                { "LeftAnkle", HumanBodyBones.LeftFoot }, { "RightAnkle", HumanBodyBones.RightFoot },
+            };
+
+            // The legs, left to the animator unless the feet are tracked, and the arms, which 2D
+            // IK drives, by joint name and by bone.
+            lowerBodyJoints = new List<string> { "LeftHip", "RightHip", "LeftKnee", "RightKnee", "LeftAnkle", "RightAnkle" };
+            lowerBodyBones = new List<HumanBodyBones> { HumanBodyBones.LeftUpperLeg, HumanBodyBones.RightUpperLeg, HumanBodyBones.LeftLowerLeg, HumanBodyBones.RightLowerLeg, HumanBodyBones.LeftFoot, HumanBodyBones.RightFoot };
+            ikJoints = new List<string> { "LeftShoulder", "RightShoulder", "LeftElbow", "RightElbow", "LeftWrist", "RightWrist" };
+            ikBones = new List<HumanBodyBones> { HumanBodyBones.LeftUpperArm, HumanBodyBones.RightUpperArm, HumanBodyBones.LeftLowerArm, HumanBodyBones.RightLowerArm, HumanBodyBones.LeftHand, HumanBodyBones.RightHand };
+
             // Set avatar into T-Pose
             SetAvatarInTpose();
 
@@ -702,8 +720,7 @@ namespace Mibelia
                 if (!t)
                     continue;
                 // These are the same skips ApplyPose uses: lower body when feet are not tracked,
-                // and IK bones while 2D IK drives them. lowerBodyBones and ikBones must be
-                // assigned before this runs.
+                // and IK bones while 2D IK drives them.
                 if (lowerBodyBones.Contains(humanBodyBone) && !trackFeet)
                     continue;
                 if (ikBones.Contains(humanBodyBone) && useIK && !usingDepth)
@@ -769,7 +786,7 @@ namespace Mibelia
                 if (entry.Value.rotation != Quaternion.identity)
                 {
                     // The tracked world rotation is applied on top of the T-pose default for this
-                    // bone. jointNameToBone must contain every key that reaches this point.
+                    // bone.
                     targetRotation = entry.Value.rotation * defaultRotations[jointNameToBone[entry.Key]];
                 }
                 

@@ -23,7 +23,7 @@ public class BootTests : GameTest
         // No config on the command line and no DefaultConfig.json: the one in Resources.
         Assert.Equal("default", JSONHandler.instance.currentConfig.GameSettings.name);
         Assert.Equal("ENGLISH", LocalizationManager.instance.CurrentLanguage());
-        Assert.Equal(new[] { "Easy", "Normal" }, MibevikData.Instance.DifficultyLevels.Select(d => d.name));
+        Assert.Equal(new[] { "Vaikea", "Helppo" }, MibevikData.Instance.DifficultyLevels.Select(d => d.name));
         Assert.NotNull(NameDays.GetNameDay(24, 12));
     }
 

@@ -1,0 +1,156 @@
+using Dreamteck.Splines;
+using Mibelia;
+using UnityEngine;
+
+/// <summary>
+/// The main (track) scene as it holds its objects: the UI with its screens, the camera, the pose
+/// pipeline, the player on a generated track of walk segments, the minigame portal and the
+/// scoring objects. Built after the start (Boot), as loading the level scene would.
+/// </summary>
+public class MainScene
+{
+    public UIController ui;
+    public PlayerController player;
+    public IdleScreenController idle;
+    public TrackGenerator track;
+    public MinigameLoader portal;
+    public ScoreController score;
+
+    public static MainScene Build()
+    {
+        var scene = new MainScene();
+        SceneBuilder.Companions[typeof(UIGlowFlash)] = new[] { typeof(UnityEngine.UI.Image), typeof(Animator) };
+        SceneBuilder.Parts[typeof(UIGameplay)] = new[] { typeof(UITimer) };
+        SceneBuilder.Singles.UnionWith(new[] { typeof(PlayerController), typeof(UIController), typeof(IdleScreenController), typeof(ScoreController),
+            typeof(TrackGenerator), typeof(MinigameLoader), typeof(CameraController), typeof(GenericAvatar) });
+        SceneBuilder.Build<GenericPoseManager>(setup: p => p.decoder = SceneBuilder.Build<DebugPoseDecoder>());
+        SceneBuilder.Build<GestureManager>(setup: g => g.poseManager = GenericPoseManager.instance);
+        SceneBuilder.Build<PoseNetPoseDecoder>().enabled = false;
+        SceneBuilder.Build<CameraController>(setup: c => { c.gameObject.AddComponent<Camera>(); c.tag = "MainCamera"; });
+        SceneBuilder.Build<RobotController>(parent: new GameObject("Robot").transform, setup: r =>
+        {
+            r.faceRenderer = r.gameObject.AddComponent<MeshRenderer>();
+            r.faceRenderer.materials = new[] { new Material(Shader.Find("Standard")), new Material(Shader.Find("Standard")) };
+            r.faceTextures = new Texture[5];
+        });
+
+        var root = new GameObject("UI");
+        SceneBuilder.Build<UIMinigameCanvas>(parent: root.transform, setup: c =>
+        {
+            c.cornerExerciseInstruction = SceneBuilder.Build<UIExerciseInstruction>("CornerExercise", c.transform).gameObject;
+            c.cornerExerciseInstructionPortrait = SceneBuilder.Build<UIExerciseInstruction>("CornerExercisePortrait", c.transform).gameObject;
+        });
+        scene.ui = SceneBuilder.Build<UIController>(parent: root.transform, setup: c =>
+        {
+            c.gameObject.AddComponent<Canvas>();
+            c.gameObject.AddComponent<AudioSource>();
+            SceneBuilder.Build<UINotifications>("Notifications", c.transform);
+            SceneBuilder.Wire(c.gameObject.AddComponent<AchievementController>());
+            // The countdown text sits two levels under the panel that the idle screen shows.
+            var countdown = new GameObject("Countdown");
+            countdown.SetActive(false);
+            countdown.transform.SetParent(c.transform, false);
+            var circle = new GameObject("Circle", typeof(UnityEngine.UI.Image));
+            circle.transform.SetParent(new GameObject("Panel").transform, false);
+            circle.transform.parent.SetParent(countdown.transform, false);
+            SceneBuilder.Build<UICountdown>("Number", circle.transform, n => n.gameObject.AddComponent<TMPro.TextMeshProUGUI>());
+            SceneBuilder.Build<UIQuestionFlexible>("QuestionFlexible", c.transform, AnswerButtons);
+            SceneBuilder.Build<UITutorialDisplay>("Tutorial", c.transform);
+            c.uiLogo = new GameObject("Logo", typeof(CanvasGroup));
+            c.uiLogo.SetActive(false);
+            c.uiInteraction = new GameObject("Interaction");
+            c.uiInteraction.transform.SetParent(c.transform, false);
+            SceneBuilder.Build<GenericCursor>("CursorLeft", c.uiInteraction.transform, g => g.rightHand = false);
+            SceneBuilder.Build<GenericCursor>("CursorRight", c.uiInteraction.transform, g => g.rightHand = true);
+        });
+
+        var start = SplineOf(new GameObject("Run_Start"), 20);
+        var segment = new GameObject("Walk segment");
+        segment.SetActive(false);
+        segment.AddComponent<TrackSegment>().exercise = Game.Walk;
+        segment.GetComponent<TrackSegment>().parTime = 10;
+        var spline = SplineOf(new GameObject("Walk"), 30);
+        spline.transform.SetParent(segment.transform, false);
+        var change = new GameObject("SplineChange") { tag = "SplineChange" };
+        change.transform.SetParent(segment.transform, false);
+        change.AddComponent<BoxCollider>().isTrigger = true;
+        var splineChange = change.AddComponent<SplineChange>();
+        splineChange.splineComputer = spline;
+        splineChange.gamemode = Game.Walk;
+        Resources.Register("Prefabs/Track/Walk segment", segment);
+
+        // The end piece: a spline change with no target spline, which ends the run.
+        var end = new GameObject("Track end");
+        end.SetActive(false);
+        var last = new GameObject("SplineChange", typeof(BoxCollider), typeof(SplineChange)) { tag = "SplineChange" };
+        last.transform.SetParent(end.transform, false);
+        last.GetComponent<BoxCollider>().isTrigger = true;
+        Resources.Register("Prefabs/Track/Track end", end);
+
+        scene.track = SceneBuilder.Build<TrackGenerator>(setup: t =>
+        {
+            t.startSpline = start;
+            t.segmentPrefabs = new[] { segment.GetComponent<TrackSegment>() };
+            t.endPrefab = end;
+        }, depth: 0);
+        SceneBuilder.Build<TrackDifficulty>();
+        SceneBuilder.Build<RestNetwork>();
+        scene.score = SceneBuilder.Build<ScoreController>();
+        scene.player = SceneBuilder.Build<PlayerController>("Player", setup: p =>
+        {
+            p.GetComponent<SplineFollower>().computer = start;
+            p.GetComponent<SplineFollower>().followSpeed = 0;
+            p.game = Game.Walk;
+            p.trackMeters = true;
+            p.avatar = Avatar(p.transform);
+            p.animator = p.avatar.GetComponent<Animator>();
+            p.stepParticle = new GameObject("Step dust", typeof(ParticleSystem), typeof(ParticleEmitter)).GetComponent<ParticleSystem>();
+            p.stepParticle.transform.SetParent(p.transform, false);
+        });
+        scene.portal = SceneBuilder.Build<MinigameLoader>();
+        SceneBuilder.Build<MinigamePortalPlacer>(setup: p => { p.minigameLoader = scene.portal; p.gameObject.AddComponent<BoxCollider>(); });
+        scene.idle = SceneBuilder.Build<IdleScreenController>(setup: i => i.Glow = new GameObject("Glow", typeof(SpriteRenderer)));
+        return scene;
+    }
+
+    /// <summary>The player's humanoid avatar: an animator over a skeleton with the bones' names.</summary>
+    static GameObject Avatar(Transform player)
+    {
+        var avatar = new GameObject("Avatar", typeof(Animator));
+        avatar.SetActive(false);
+        avatar.transform.SetParent(player, false);
+        foreach (HumanBodyBones bone in System.Enum.GetValues(typeof(HumanBodyBones)))
+            if (bone != HumanBodyBones.LastBone) new GameObject(bone.ToString()).transform.SetParent(avatar.transform, false);
+        avatar.AddComponent<GenericAvatar>();
+        avatar.AddComponent<RunAnimation>();
+        avatar.SetActive(true);
+        return avatar;
+    }
+
+    /// <summary>Each yes/no button of a question, under the holder the layout moves, with its
+    /// label; a click answers.</summary>
+    static void AnswerButtons(UIQuestionFlexible question)
+    {
+        foreach (var layout in new[] { "landscape", "portrait" })
+            foreach (var answer in new[] { "Yes", "No" })
+            {
+                var holder = new GameObject(layout + answer);
+                holder.transform.SetParent(question.transform, false);
+                var button = new GameObject(layout + answer + "Button", typeof(UnityEngine.UI.Button));
+                button.transform.SetParent(holder.transform, false);
+                new GameObject("Label", typeof(TMPro.TextMeshProUGUI)).transform.SetParent(button.transform, false);
+                var click = button.GetComponent<UnityEngine.UI.Button>();
+                click.onClick.AddListener(answer == "Yes" ? (UnityEngine.Events.UnityAction)question.AnswerYes : question.AnswerNo);
+                SceneBuilder.Set(question, layout + answer + "Button", button);
+                SceneBuilder.Set(question, layout + answer, click);
+            }
+    }
+
+    /// <summary>A straight spline along +x (the way the track runs), of the given length in meters.</summary>
+    static SplineComputer SplineOf(GameObject go, float length)
+    {
+        var spline = go.AddComponent<SplineComputer>();
+        spline.SetPoints(new[] { new SplinePoint(Vector3.zero), new SplinePoint(new Vector3(length / 2, 0, 0)), new SplinePoint(new Vector3(length, 0, 0)) });
+        return spline;
+    }
+}
