@@ -309,6 +309,10 @@ namespace Mibelia
             // Stops the tutorial loops. HideHearts is called here and not in the delayed part, so
             // the hearts are hidden at once.
             StopAllCoroutines();
+            if (minigameCanvas == null && UIController.instance != null)
+            {
+                minigameCanvas = UIController.instance.GetMinigameCanvas();
+            }
             minigameCanvas.HideHearts();
             StartCoroutine(StartGameDelayed());
         }
