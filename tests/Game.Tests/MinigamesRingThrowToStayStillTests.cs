@@ -115,4 +115,35 @@ public class MinigamesRingThrowToStayStillTests : MinigameTest
         Assert.Equal(10, RunUntilPoints(5));
         Assert.False(game.sitting);
     }
+
+    [Fact]
+    public void ShapeMemoryGivesFifteenPointsForTheRightAnswerToItsQuestionAboutTheSeries()
+    {
+        var pose = UserPose();
+        var game = SceneBuilder.Build<ShapeMemoryMinigame>(setup: g => g.colors = new[] { Color.red, Color.blue, Color.green, Color.yellow });
+        var question = game.handRaiseQuestion;
+        question.portraitYes.onClick.AddListener(question.AnswerYes);
+        question.portraitNo.onClick.AddListener(question.AnswerNo);
+        question.gameObject.SetActive(false);
+        Random.InitState(1);
+        Start(SceneBuilder.Build<ShapeMemoryManager>());
+
+        // The player watches the series until the yes/no question comes up.
+        var seen = new System.Collections.Generic.List<string>();
+        Assert.True(Engine.RunUntil(() =>
+        {
+            if (game.landscapeQuestion.text.Contains(":") && !seen.Contains(game.landscapeQuestion.text)) seen.Add(game.landscapeQuestion.text);
+            return question.gameObject.activeSelf;
+        }, 30));
+        Assert.Equal(new[] { "1: green square", "2: red circle", "3: green triangle", "4: red circle" }, seen);
+        Assert.Equal("Did the series have 2 squares?", game.landscapeQuestion.text);
+
+        // One square was shown: the left hand answers no.
+        Engine.RunFor(0.5f);
+        Move(pose, Joints.LeftHand, -0.5f, 2);
+        Engine.RunFor(1);
+        Move(pose, Joints.LeftHand, -0.5f, 0);
+        Assert.False(question.selection);
+        Assert.Equal(15, RunUntilPoints(30));
+    }
 }
