@@ -212,7 +212,6 @@ namespace Mibelia
 
         public void ShowTutorial()
         {
-            // The canvas is looked up only here.
             if(minigameCanvas == null && UIController.instance != null)
             {
                 minigameCanvas = UIController.instance.GetMinigameCanvas();
@@ -270,6 +269,10 @@ namespace Mibelia
             // This ends the tutorial loop and close checker, and also any pending cooldown or
             // delayed target spawn.
             StopAllCoroutines();
+            if(minigameCanvas == null && UIController.instance != null)
+            {
+                minigameCanvas = UIController.instance.GetMinigameCanvas();
+            }
             StartCoroutine(StartGameDelayed());
         }
 
