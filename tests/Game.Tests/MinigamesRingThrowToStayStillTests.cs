@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using Dreamteck.Splines;
 using Mibelia;
 using UnityEngine;
@@ -173,10 +174,10 @@ public class MinigamesRingThrowToStayStillTests : MinigameTest
         Engine.RunFor(1);
         Assert.True(game.player.localPosition.x > 1);
 
-        var stars = Object.FindObjectsOfType<PickupStar>();
-        Assert.Equal(7 * 3 + 1, stars.Length);
+        var stars = Object.FindObjectsOfType<PickupStar>().Where(s => s.gameObject != star).ToArray();
+        Assert.Equal(7 * 3, stars.Length);
+        stars[0].SendMessage("OnTriggerEnter", body);
         stars[1].SendMessage("OnTriggerEnter", body);
-        stars[2].SendMessage("OnTriggerEnter", body);
         skier.SendMessage("OnTriggerEnter", Tagged("Rock"));
         Assert.Equal(2, game.hearts);
         skier.SendMessage("OnTriggerEnter", Tagged("End"));
