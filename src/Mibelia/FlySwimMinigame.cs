@@ -703,6 +703,7 @@ namespace Mibelia
 
             float speedTime = 0.1f;
             float maxScale = 1.75f;
+            currentExercise = minigameCanvas.GetCurrentExerciseInstruction();
 
             while (currentExercise.transform.localScale.x < maxScale) {
 

@@ -123,4 +123,95 @@ public class MinigamesDodgeballToHoleTests : MinigameTest
         Assert.Equal(10, RunUntilPoints());
         Assert.InRange(Time.time - started, 63, 63.2f);
     }
+
+    [Fact]
+    public void FishingScoresACatchPulledWhileAFishIsHookedWhenTimeRunsOut()
+    {
+        Track();
+        var bait = SceneBuilder.Build<FishingBait>("Bait", depth: 0, setup: b => new GameObject("BaitModel", typeof(Animator)).transform.SetParent(b.transform));
+        var game = SceneBuilder.Build<FishingMinigame>(setup: g =>
+        {
+            g.lineTop = new GameObject("LineTop", typeof(LineRenderer)).transform;
+            g.handSelection = new GameObject("HandSelection");
+            g.handRaiseQuestion = SceneBuilder.Build<UIHandRaiseQuestion>(parent: g.handSelection.transform);
+            g.handSelection.SetActive(false);
+        });
+        Start(SceneBuilder.Build<FishingManager>());
+
+        // The hand question (its buttons answer it): the left hand.
+        Engine.RunFor(1f);
+        Assert.True(game.handSelection.activeSelf);
+        game.handRaiseQuestion.AnswerNo();
+        Engine.RunFor(1.1f);
+        Assert.True(game.mainHandLocked && !game.mainHandRight);
+
+        // A lift with the bait off the ripples pulls nothing.
+        Gesture(game, new FishingHandLiftLeftGesture());
+        Assert.Equal("0", game.pointsText.text);
+        var ripples = Tagged<BoxCollider>("Gem");
+        bait.SendMessage("OnTriggerEnter", ripples);
+        Assert.True(Engine.RunUntil(() => { bait.SendMessage("OnTriggerStay", ripples); return game.fishHooked; }, 3f));
+        Gesture(game, new FishingHandLiftRightGesture());
+        Assert.False(game.fishHooked);
+        int caught = int.Parse(game.pointsText.text);
+        Assert.InRange(caught, 5, 9);
+
+        Assert.Equal(caught, RunUntilPoints());
+        Assert.True(Time.time >= 45 + 2 + 3);
+    }
+
+    [Fact]
+    public void FixingDrainsThreeStagesAndCountsEachWrenchSwingUpAndDown()
+    {
+        var game = SceneBuilder.Build<FixingMinigame>();
+        Start(SceneBuilder.Build<FixingMinigameManager>());
+        Engine.RunFor(1.1f);
+        // Each stage takes six moves, one per 1.5 s of draining, then two seconds to switch.
+        void Stage(GenericGesture move)
+        {
+            for (int i = 0; i < 6; i++) { Gesture(game, move); Engine.RunFor(1.5f); }
+            Engine.RunFor(2.1f);
+        }
+
+        Gesture(game, new RaiseRightHandGesture());
+        Stage(new HighThrowRightGesture());
+        Assert.Equal(0, game.scoretextint);
+        Assert.True(game.rightwrench.activeSelf && !game.cams[0].enabled && game.cams[1].enabled);
+        Stage(new RaiseRightHandGesture());
+        Assert.Equal(12, game.scoretextint);
+        Assert.True(game.leftwrench.activeSelf && !game.rightwrench.activeSelf);
+        Stage(new RaiseLeftHandGesture());
+
+        Assert.Equal(24, RunUntilPoints(5));
+    }
+
+    [Fact]
+    public void FlySwimStartsAtTheFirstFlapAndAddsTwentyForLastingTheTime()
+    {
+        var game = SceneBuilder.Build<FlySwimMinigame>(setup: g =>
+        {
+            new GameObject("drone").transform.SetParent(g.transform);
+            new GameObject("Camera", typeof(Camera)).transform.SetParent(g.transform);
+        });
+        Start(SceneBuilder.Build<FlyWindmillManager>());
+
+        // Arms down without raising them first is no flap; the flap card stays up until the first one.
+        Gesture(game, new ArmsDownGesture());
+        Assert.True(game.IsWaitingForStart());
+        var card = canvas.GetCurrentExerciseInstruction().transform;
+        Assert.Equal(1.75f, card.localScale.x);
+        Gesture(game, new TPoseGesture());
+        float start = Time.time, y = game.transform.position.y;
+        Gesture(game, new ArmsDownGesture());
+        Engine.RunFor(1f);
+        Assert.True(game.transform.position.y > y);
+        Assert.Equal(1f, card.localScale.x);
+        var gem = Tagged<BoxCollider>("Gem");
+        game.SendMessage("OnCollisionEnter", new Collision(gem));
+        Assert.False(gem.gameObject.activeSelf);
+        Assert.Equal("1", game.pointsText.text);
+
+        Assert.Equal(21, RunUntilPoints());
+        Assert.InRange(Time.time - start, 30, 30.2f);
+    }
 }
