@@ -553,6 +553,11 @@ namespace Mibelia
         /// </summary>
         public void StartGame()
         {
+            if (this.minigameCanvas == null && UIController.instance != null)
+            {
+                this.minigameCanvas = UIController.instance.GetMinigameCanvas();
+            }
+
             this.StopAllCoroutines();
             this.gameStartTime = Time.time;
             this.minigameCanvas.OpenGameScreen();

@@ -149,7 +149,7 @@ namespace Mibelia
         {
             // Nothing advances while the pose tracker reports no user, so the countdown and game
             // timer pause when the player steps out.
-            if (tutorialShowing) return;
+            if (tutorialshowing) return;
             if (!GenericPoseManager.instance.UserDetected) return;
 
             if (!gameRunning && !gameEnding)
