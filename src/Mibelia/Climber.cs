@@ -223,6 +223,10 @@ namespace Mibelia
         {
             // Ignored during a running game; StopAllCoroutines also ends the tutorial loop.
             if (gameActive) return;
+            if (minigameCanvas == null && UIController.instance != null)
+            {
+                minigameCanvas = UIController.instance.GetMinigameCanvas();
+            }
             // Stop games from counting down or interfering.
             StopAllCoroutines();
             tutorialShowing = false;

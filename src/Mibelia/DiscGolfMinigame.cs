@@ -47,8 +47,8 @@ namespace Mibelia
     {
         private UIMinigameCanvas minigameCanvas;
         /// <summary>
-        /// Set from UIController on the first ShowTutorial; stays null in standalone mode, which
-        /// selects the standalone tutorial path.
+        /// Set from UIController on the first ShowTutorial or StartGame; stays null in standalone
+        /// mode, which selects the standalone tutorial path.
         /// </summary>
         private PoseNetPoseDecoder poseNet;
 
@@ -793,6 +793,11 @@ namespace Mibelia
 
         public void StartGame()
         {
+            if (minigameCanvas == null && UIController.instance != null)
+            {
+                minigameCanvas = UIController.instance.GetMinigameCanvas();
+            }
+
             // Stops the looping Tutorial coroutine and any checkers.
             StopAllCoroutines();
             StartCoroutine(StartGameDelayed());

@@ -330,6 +330,11 @@ namespace Mibelia
 
         public void StartGame()
         {
+            if (this.minigameCanvas == null && UIController.instance != null)
+            {
+                this.minigameCanvas = UIController.instance.GetMinigameCanvas();
+            }
+
             this.StopAllCoroutines();
             // Keeps Update idle until StartGameRoutine finishes its delay.
             this.tutorialShowing = true;

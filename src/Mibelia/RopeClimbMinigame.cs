@@ -599,6 +599,9 @@ namespace Mibelia
 
         public void StartGame()
         {
+            if (minigameCanvas == null && UIController.instance != null)
+                minigameCanvas = UIController.instance.GetMinigameCanvas();
+
             StopAllCoroutines();
 
             tutorialShowing = false;

@@ -89,6 +89,7 @@ public class RowerScript : MonoBehaviour, GestureListener, IMinigame
         if (Input.GetKeyDown(KeyCode.T)) {
             StartGame();
         }
+        if (gameActive) Timer();
     }
 
     void FixedUpdate() {
@@ -329,6 +330,15 @@ public class RowerScript : MonoBehaviour, GestureListener, IMinigame
     // Implement "GestureListener" interface
     public void OnGestureCompleted(GenericGesture gesture)
     {
+        switch (gesture.Name)
+        {
+            case "highthrowleft":
+                StartCoroutine(Row("left"));
+                break;
+            case "highthrowright":
+                StartCoroutine(Row("right"));
+                break;
+        }
     }
 
     // Implement "GestureListener" interface
@@ -340,6 +350,9 @@ public class RowerScript : MonoBehaviour, GestureListener, IMinigame
         // Already running games are not restarted; StopAllCoroutines otherwise halts the tutorial
         // loop and any movement coroutines.
         if (gameActive) { return; }
+        if (minigameCanvas == null && UIController.instance != null) {
+            minigameCanvas = UIController.instance.GetMinigameCanvas();
+        }
         StopAllCoroutines();
         tutorialShowing = false;
 
@@ -351,6 +364,7 @@ public class RowerScript : MonoBehaviour, GestureListener, IMinigame
     }
 
     void OnGameEnd() {
+        gameActive = false;
         StopAllCoroutines();
         StartCoroutine(GameEnding());
     }

@@ -352,6 +352,9 @@ namespace Mibelia
 
         public void StartGame()
         {
+            if (minigameCanvas == null && UIController.instance != null)
+                minigameCanvas = UIController.instance.GetMinigameCanvas();
+
             StopAllCoroutines();
             // Reuses the tutorial flag to pause Update until StartDelay finishes.
             tutorialShowing = true;

@@ -212,6 +212,9 @@ namespace Mibelia {
         }
 
         public void StartGame() {
+            if (minigameCanvas == null && UIController.instance != null) {
+                minigameCanvas = UIController.instance.GetMinigameCanvas();
+            }
             // Stops the tutorial loop and the close checker, and also any log slide that is still
             // running.
             StopAllCoroutines();
