@@ -1,14 +1,19 @@
 // The start: does what the Unity player does before the game's own code runs. It names the
 // build's scenes, registers the prefabs that code loads by name, creates the persistent root
-// object with GameController (whose Awake adds the other controllers) and runs the player loop in
-// real time until Application.Quit() or the end of standard input. Each line typed on standard
+// object with GameController (whose Awake adds the other controllers), loads the first scene with
+// its objects that the start reaches (the service clients and the start menu at its licence
+// login) and runs the player loop in real time until Application.Quit() or the end of standard
+// input. Each line typed on standard
 // input is a key press: a KeyCode name such as "Escape", "F1" or "Tab", or keys held together
 // such as "LeftControl+Q".
 using System;
 using System.Collections.Concurrent;
 using System.Linq;
 using System.Threading;
+using GraphQlClient.Core;
 using Mibelia;
+using ReadyPlayerMe;
+using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
@@ -17,6 +22,8 @@ public static class Host
     static int Main(string[] args)
     {
         Boot();
+        SceneManager.AddToBuild("MainMenu", MainMenu);
+        SceneManager.LoadScene(0);
 
         var keys = new ConcurrentQueue<KeyCode[]>();
         bool inputEnded = false;
@@ -68,5 +75,34 @@ public static class Host
         root.AddComponent<AudioSource>().outputAudioMixerGroup = new UnityEngine.Audio.AudioMixer("MasterMixer", "Music", "Sound").FindMatchingGroups("Music")[0];
         root.AddComponent<GameController>();
         return root;
+    }
+
+    /// <summary>
+    /// The first scene's objects that the start reaches (engine scenes are not written): the pose
+    /// manager, the GraphQL client (Network, its query asset from Resources/GraphQL/Rehaboo) and
+    /// the REST client, and the start menu, which shows its licence login until a licence passes.
+    /// </summary>
+    public static void MainMenu(Scene scene)
+    {
+        new GameObject("GenericPoseManager").AddComponent<GenericPoseManager>();
+        var network = new GameObject("Network");
+        network.AddComponent<QRFunctions>();
+        var api = ScriptableObject.CreateInstance<GraphApi>();
+        JsonUtility.FromJsonOverwrite(Resources.Load<TextAsset>("GraphQL/Rehaboo").text, api);
+        network.AddComponent<Network>().rehabooReference = api;
+        new GameObject("RestNetwork").AddComponent<RestNetwork>();
+
+        var menu = new GameObject("StartMenu");
+        menu.SetActive(false);
+        GameObject Panel(string name, GameObject parent, bool active = false) { var go = new GameObject(name); go.SetActive(active); go.transform.SetParent(parent.transform, false); return go; }
+        var start = menu.AddComponent<UIStartMenu>();
+        (start.eula, start.licenseLoginPortrait, start.mainMenu, start.options, start.optionsButton) = (Panel("Eula", menu), Panel("LicenseLoginPortrait", menu), Panel("MainMenu", menu), Panel("Options", menu), Panel("OptionsButton", menu));
+        start.characterSelection = Panel("CharacterSelection", menu);
+        start.characterSelection.AddComponent<UICharacterSelection>().readyPlayerMe = Panel("ReadyPlayerMe", start.characterSelection).AddComponent<UIReadyPlayerMe>();
+        start.licenseLogin = Panel("LicenseLogin", menu);
+        var login = start.licenseLogin.AddComponent<OnlineLogin>();
+        login.statusText = Panel("Status", start.licenseLogin, true).AddComponent<TextMeshProUGUI>();
+        login.inputField = Panel("LicenseInput", start.licenseLogin, true).AddComponent<TMP_InputField>();
+        menu.SetActive(true);
     }
 }

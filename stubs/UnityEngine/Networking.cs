@@ -1,7 +1,8 @@
 // Stand-in for the Unity engine (not Unity's code): UnityWebRequest handing on to System.Net.Http,
 // completing as an AsyncOperation a coroutine can wait for. The GAME_HOSTS environment variable
 // ("host=http://127.0.0.1:port;...") sends a request for a named host to this machine, so the
-// game's own URLs stay as written.
+// game's own URLs stay as written. A request for any other host than this machine goes nowhere:
+// it ends as a connection error, as offline.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -75,24 +76,30 @@ namespace UnityEngine.Networking
 
         public void SetRequestHeader(string name, string value) => headers[name] = value;
 
-        /// <summary>The URL with its host replaced by the address GAME_HOSTS maps it to, if any.</summary>
+        /// <summary>The URL with its host replaced by the address GAME_HOSTS maps it to; null for
+        /// another host than this machine.</summary>
         internal static string Route(string url)
         {
-            var map = Environment.GetEnvironmentVariable("GAME_HOSTS");
-            if (string.IsNullOrEmpty(map) || !Uri.TryCreate(url, UriKind.Absolute, out var uri)) return url;
-            foreach (var pair in map.Split(';', ','))
+            if (!Uri.TryCreate(url, UriKind.Absolute, out var uri)) return url;
+            foreach (var pair in (Environment.GetEnvironmentVariable("GAME_HOSTS") ?? "").Split(';', ','))
             {
                 var kv = pair.Split(new[] { '=' }, 2);
                 if (kv.Length == 2 && kv[0].Trim().Equals(uri.Host, StringComparison.OrdinalIgnoreCase))
                     return kv[1].Trim().TrimEnd('/') + uri.PathAndQuery;
             }
-            return url;
+            return uri.IsLoopback || !uri.Scheme.StartsWith("http") ? url : null;
         }
 
         public UnityWebRequestAsyncOperation SendWebRequest()
         {
             var op = new UnityWebRequestAsyncOperation { webRequest = this };
-            var msg = new HttpRequestMessage(new HttpMethod(method), Route(url));
+            var target = Route(url);
+            if (target == null)
+            {
+                Engine.Post(() => Complete(op, 0, null, Result.ConnectionError, "Cannot resolve destination host"));
+                return op;
+            }
+            var msg = new HttpRequestMessage(new HttpMethod(method), target);
             if (uploadHandler?.payload != null)
             {
                 msg.Content = new ByteArrayContent(uploadHandler.payload);
@@ -123,15 +130,17 @@ namespace UnityEngine.Networking
                     res = Result.ConnectionError;
                     err = (e.InnerException?.InnerException ?? e.InnerException ?? e).Message;
                 }
-                Engine.Post(() =>
-                {
-                    responseCode = code; result = res; error = err; isDone = true;
-                    if (downloadHandler != null && body != null) { downloadHandler.received = body; downloadHandler.isDone = true; }
-                    op.progress = 1;
-                    op.isDone = true;
-                });
+                Engine.Post(() => Complete(op, code, body, res, err));
             });
             return op;
+        }
+
+        void Complete(UnityWebRequestAsyncOperation op, long code, byte[] body, Result res, string err)
+        {
+            responseCode = code; result = res; error = err; isDone = true;
+            if (downloadHandler != null && body != null) { downloadHandler.received = body; downloadHandler.isDone = true; }
+            op.progress = 1;
+            op.isDone = true;
         }
 
         public void Abort() { }

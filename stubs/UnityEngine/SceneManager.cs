@@ -58,9 +58,9 @@ namespace UnityEngine.SceneManagement
         /// <summary>Stand-in only: adds a scene to the build (its index is the order of adding), with what builds its objects.</summary>
         public static void AddToBuild(string name, Action<Scene> builder = null)
         {
-            build.RemoveAll(b => b.name == name && builder != null);
-            if (build.All(b => b.name != name)) build.Add(new BuildScene { name = name, build = builder });
-            else if (builder != null) build.First(b => b.name == name).build = builder;
+            var scene = build.FirstOrDefault(b => b.name == name);
+            if (scene == null) build.Add(new BuildScene { name = name, build = builder });
+            else if (builder != null) scene.build = builder;
         }
 
         internal static Loaded Info(int handle) => loaded.FirstOrDefault(l => l.handle == handle);
