@@ -58,7 +58,8 @@ namespace Mibelia
     private string fetchUrl = "http://opendata.fmi.fi/wfs?service=WFS&version=2.0.0&request=getFeature&storedquery_id=fmi::forecast::harmonie::surface::point::multipointcoverage&place=kumpula&parameters=temperature,windspeedms&";
     public List<WeatherTimePoint> weatherTimePoints;
     public string latestFetchPlace; // In responses we want to know the actual Place this data is for
-    public OpenWeatherMapResponse latestOwsResponse;
+    // Not serialized, so it stays null until a reply comes, as GetCurrentWeatherOws expects.
+    [NonSerialized] public OpenWeatherMapResponse latestOwsResponse;
 
     private void Awake()
     {

@@ -181,7 +181,7 @@ namespace UnityEngine
 
     public static class JsonUtility
     {
-        /// <summary>Unity's JSON: public and [SerializeField] fields, no properties.</summary>
+        /// <summary>Unity's JSON: public and [SerializeField] fields, no properties; DateTime is not one of Unity's serializable types.</summary>
         class FieldsResolver : DefaultContractResolver
         {
             protected override List<MemberInfo> GetSerializableMembers(Type objectType)
@@ -189,7 +189,7 @@ namespace UnityEngine
                 var list = new List<MemberInfo>();
                 for (var t = objectType; t != null && t != typeof(object); t = t.BaseType)
                     list.InsertRange(0, t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
-                        .Where(f => !f.IsNotSerialized && !f.IsInitOnly && (f.IsPublic || f.GetCustomAttribute<SerializeField>() != null)));
+                        .Where(f => !f.IsNotSerialized && !f.IsInitOnly && (f.IsPublic || f.GetCustomAttribute<SerializeField>() != null) && f.FieldType != typeof(DateTime)));
                 return list;
             }
             protected override JsonProperty CreateProperty(MemberInfo member, MemberSerialization memberSerialization)

@@ -8,7 +8,6 @@ using Mibelia;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
-using ZXing;
 
 /// <summary>
 /// The jobs that talk to the outside services, against their stand-in (stubs/Backend) started as a
@@ -35,13 +34,13 @@ public class ServiceTests : GameTest
 
     public override void Dispose()
     {
-        if (backend != null && !backend.HasExited) backend.Kill();
         Environment.SetEnvironmentVariable("GAME_HOSTS", null);
         SceneManager.AddToBuild("MainMenu", _ => { });
         MibevikData.playerId = MibevikData.playerName = MibevikData.authToken = "";
         MibevikData.Instance.latestPlayerName = "";
         Network.currentGameSessionId = null;
         base.Dispose();
+        if (backend != null && !backend.HasExited) { backend.Kill(); backend.WaitForExit(); }
     }
 
     /// <summary>Starts the services' stand-in on the port GAME_HOSTS names.</summary>
@@ -52,7 +51,7 @@ public class ServiceTests : GameTest
             UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true,
         };
         backend = Process.Start(start);
-        backend.ErrorDataReceived += (_, e) => { };
+        backend.ErrorDataReceived += (_, e) => Console.WriteLine(e.Data);
         backend.BeginErrorReadLine();
         Assert.StartsWith("Backend stand-in listening", backend.StandardOutput.ReadLine());
     }
@@ -67,7 +66,7 @@ public class ServiceTests : GameTest
         Engine.Step();
     }
 
-    /// <summary>Runs the loop, in real time for the answers to come, until the condition holds.</summary>
+    /// <summary>Runs the loop in real time, as the answers come in real time, until the condition holds.</summary>
     static void Await(Func<bool> condition, float seconds = 15)
     {
         var clock = Stopwatch.StartNew();
@@ -75,7 +74,7 @@ public class ServiceTests : GameTest
         {
             if (clock.Elapsed.TotalSeconds > seconds) throw new TimeoutException("No answer in " + seconds + " s.");
             Engine.Step();
-            System.Threading.Thread.Sleep(2);
+            System.Threading.Thread.Sleep(20);
         }
     }
 
@@ -131,5 +130,196 @@ public class ServiceTests : GameTest
         login.emailInput.text = login.passwordInput.text = "";
         login.gameObject.SetActive(true);
         Assert.Equal(("player@example.com", "stand-in password"), (login.emailInput.text, login.passwordInput.text));
+    }
+
+    /// <summary>A leaderboard as a scene holds it: its tabs under the list layout.</summary>
+    static UIScoreListGeneric ScoreList() => SceneBuilder.Build<UIScoreListGeneric>(setup: l =>
+    {
+        l.listLayout = new GameObject("Layout").transform;
+        l.listLayout.SetParent(l.transform, false);
+        for (int i = 0; i < 3; i++) SceneBuilder.Build<UIScoreTab>(parent: l.listLayout);
+        (l.listColors, l.currentScoreColor) = (new[] { Color.white, Color.gray }, Color.yellow);
+    });
+
+    [Fact]
+    public void SessionsStartAndEndOverRestAndTheTopListShowsThem()
+    {
+        StartGame();
+        var rest = RestNetwork.instance;
+        // The track's player; its run is over.
+        var player = new GameObject("Player");
+        player.SetActive(false);
+        var run = player.AddComponent<PlayerController>();
+        run.gameFinished = true;
+        var score = SceneBuilder.Build<ScoreController>(depth: 0);
+        Engine.Step();
+        score.playerController = run;
+        foreach (var (meters, stars) in new[] { (250, 50), (100, 20) })
+        {
+            // The idle screen starts the session once the pre-game steps are done.
+            string previous = rest.sessionId;
+            rest.StartCoroutine(rest.StartSession());
+            Await(() => rest.sessionId != previous);
+            (score.startTime, score.metersTravelled, score.points) = (Time.time, meters, stars);
+            Engine.RunFor(30);
+            score.SaveScores();
+            Assert.Equal(meters + stars, MibevikData.Instance.latestScore);
+        }
+        Assert.Equal(rest.sessionId, rest.latestGuestSessionId);
+
+        // The idle screen's top list: best first, the latest game highlighted.
+        var list = ScoreList();
+        Await(() =>
+        {
+            rest.StartCoroutine(rest.GetScores(MibevikData.leaderboardId, list.PopulateScoreListWithQuery));
+            Engine.RunFor(0.5f);
+            return list.scoreTabs[1].gemsText.text == "120";
+        });
+        Assert.Equal(new[] { "300", "120", "" }, list.scoreTabs.Select(t => t.gemsText.text));
+        Assert.Equal(new[] { "Guest", "Guest", "" }, list.scoreTabs.Select(t => t.timeText.text));
+        Assert.Equal(Color.yellow, list.scoreTabs[1].tabImage.color);
+    }
+
+    [Fact]
+    public void AGuestScoreIsShownAsAQrCodeAndFoundClaimedOnceThePlayerClaimsIt()
+    {
+        StartGame();
+        var network = Network.instance;
+        Await(() => Network.IsConnected);
+        network.StartNewGame();
+        Await(() => !string.IsNullOrEmpty(Network.currentGameSessionId));
+        network.FinishSession(250, 40, 12, 1.5f, "", "events", "meta");
+        Await(() => network.latestCallbackUrl != "");
+
+        var identification = SceneBuilder.Build<UIUserIdentification>();
+        Assert.True(identification.qrDisplay.activeSelf);
+        // The code shown is the score's callback URL, which the player opens on a phone.
+        string code = network.latestCallbackUrl;
+        Assert.Equal(network.GetComponent<QRFunctions>().generateQR(code).GetPixels32(), ((Texture2D)identification.qrCodeImage.texture).GetPixels32());
+
+        // The score screen asks whether the score is claimed, before and after the player's phone opens the code.
+        var scoreScreenObject = new GameObject("ScoreScreen");
+        scoreScreenObject.SetActive(false);
+        var scoreScreen = scoreScreenObject.AddComponent<UIScoreScreen>();
+        string scoreId = network.GetLatestGuestScoreId();
+        foreach (bool claimed in new[] { false, true })
+        {
+            if (claimed) new WebClient().DownloadString(code + "?player=" + PlayerId);
+            bool answered = false;
+            network.CheckIfScoreClaimedByUser(scoreId, r => { scoreScreen.SaveScoreLink(r); answered = true; });
+            Await(() => answered);
+            Assert.Equal(claimed ? "Demo Player" : "", MibevikData.Instance.latestPlayerName);
+            Assert.Equal(claimed ? "" : scoreId, network.GetLatestGuestScoreId());
+        }
+    }
+
+    [Fact]
+    public void TheIdleScreenShowsTheWeatherReadAtTheStart()
+    {
+        StartGame();
+        Await(() => WeatherReader.instance.latestOwsResponse != null);
+        var weather = SceneBuilder.Build<UIWeather>();
+        weather.SetWeatherOws(WeatherReader.instance.GetCurrentWeatherOws());
+        Assert.Equal(new[] { "Helsinki", "4", "4.6", "broken clouds" },
+            new[] { weather.placeText, weather.temperatureText, weather.windText, weather.descriptionText }.Select(t => t.text));
+    }
+
+    [Fact]
+    public void NameDaysAndNotableDaysComeFromTheirDataFiles()
+    {
+        Boot();
+        LocalizationManager.instance.ChangeLang("FINNISH");
+        var notable = SceneBuilder.Build<NotableDays>();
+        Engine.Step();
+        // Feed dates are Finnish midnights, kept under the day they fall on here; both feeds fill one table.
+        DateTime Day(int month, int day) => new DateTimeOffset(2026, month, day, 0, 0, 0, TimeSpan.FromHours(2)).LocalDateTime;
+        Assert.Equal(("Lucia Day", "Christmas Eve", ""), (notable.GetNotableForDay(Day(12, 13)), notable.GetNotableForDay(Day(12, 24)), notable.GetNotableForDay(Day(12, 1))));
+
+        var ticker = SceneBuilder.Build<UINameDays>();
+        var today = NameDays.GetNameDay(DateTime.Now.Day, DateTime.Now.Month);
+        Assert.Equal(today == null ? "" : string.Join(", ", today.official_names), ticker.namesText.text);
+        Assert.Equal(today == null ? "" : notable.GetNotableDay(), ticker.notableDayText.text);
+    }
+
+    /// <summary>The QR reader opened while the camera shows a code: no camera here, so the frame comes from the camera helper.</summary>
+    static UIWebcamQrReader ShowCode(string text)
+    {
+        var decoder = Find<PoseNetPoseDecoder>() ?? SceneBuilder.Build<PoseNetPoseDecoder>();
+        (decoder.enabled, decoder.cam) = (false, null);
+        decoder.remoteCam = Network.instance.GetComponent<QRFunctions>().generateQR(text);
+        var reader = SceneBuilder.Build<UIWebcamQrReader>();
+        Await(() => !reader.gameObject.activeSelf);
+        return reader;
+    }
+
+    [Fact]
+    public void AQrCodeShownToTheCameraLogsThePlayerIn()
+    {
+        StartGame();
+        var reader = ShowCode("https://app.playerportal.example/p/" + PlayerId);
+        Assert.Equal((PlayerId, "Demo Player"), (MibevikData.playerId, MibevikData.playerName));
+        Assert.Equal("Hello Demo Player!", reader.nameText.text);
+    }
+
+    [Fact]
+    public void WhenNothingAnswersTheClientsSaySoAndTheLicenceCheckRetries()
+    {
+        PlayerPrefs.SetString("MibevikOnlineLicense", "any key at all");
+        StartGame(withBackend: false);
+        var login = Find<OnlineLogin>();
+        Await(() => login.statusText.text != "");
+        Assert.Equal("Something went wrong. Please try again.\n\nRetrying...", login.statusText.text);
+        Assert.False(Network.IsConnected);
+        Assert.Null(WeatherReader.instance.GetCurrentWeatherOws());
+
+        var playerLogin = SceneBuilder.Build<UIPlayerLogin>();
+        (playerLogin.emailInput.text, playerLogin.passwordInput.text) = ("player@example.com", "stand-in password");
+        playerLogin.PlayerLogin();
+        Await(() => playerLogin.statusText.text != "");
+        Assert.StartsWith("Error: ", playerLogin.statusText.text);
+        Assert.Equal("", MibevikData.playerId);
+
+        var list = ScoreList();
+        bool answered = false;
+        RestNetwork.instance.StartCoroutine(RestNetwork.instance.GetScores("", s => { list.PopulateScoreListWithQuery(s); answered = true; }));
+        Await(() => answered);
+        Assert.Equal("999", list.scoreTabs[0].gemsText.text);
+
+        // The service comes up: the licence check, tried again 30 s later, is answered and refused.
+        StartBackend();
+        Engine.RunFor(30);
+        Await(() => login.statusText.text.StartsWith("License is invalid"));
+    }
+
+    [Fact]
+    public void ErrorAnswersLeaveNothingStaleOnScreen()
+    {
+        StartGame();
+        // A finish the service refuses (this game is already finished) clears the last guest
+        // score, so the sign-in panel shows no earlier QR code and closes.
+        var network = Network.instance;
+        network.StartNewGame();
+        Await(() => !string.IsNullOrEmpty(Network.currentGameSessionId));
+        network.FinishSession(250, 40, 12, 1.5f, "", "events", "meta");
+        Await(() => network.latestCallbackUrl != "");
+        network.FinishSession(250, 40, 12, 1.5f, "", "events", "meta");
+        Await(() => network.latestCallbackUrl == "");
+        Assert.False(SceneBuilder.Build<UIUserIdentification>().gameObject.activeSelf);
+
+        // A player code the service doesn't know: greeted without a name.
+        var reader = ShowCode("https://app.playerportal.example/p/000000000000");
+        Assert.Equal(("", "Hello!"), (MibevikData.playerName, reader.nameText.text));
+
+        // Weather for a town the service doesn't know: nothing to show.
+        JSONHandler.instance.currentConfig.AdditionalSettings.weatherTown = "Atlantis";
+        WeatherReader.instance.latestOwsResponse = null;
+        string error = null;
+        Application.LogCallback onLog = (message, _, type) => { if (message.Contains("Atlantis")) error = message; };
+        Application.logMessageReceived += onLog;
+        Assert.Null(WeatherReader.instance.GetCurrentWeatherOws());
+        Await(() => error != null);
+        Application.logMessageReceived -= onLog;
+        Assert.Contains("HTTP Error", error);
+        Assert.Null(WeatherReader.instance.GetCurrentWeatherOws());
     }
 }
