@@ -1,11 +1,10 @@
 // The start: does what the Unity player does before the game's own code runs. It names the
 // build's scenes, registers the prefabs that code loads by name, creates the persistent root
 // object with GameController (whose Awake adds the other controllers), loads the first scene with
-// its objects that the start reaches (the service clients and the start menu at its licence
+// those of its objects that the start reaches (the service clients, the start menu at its licence
 // login) and runs the player loop in real time until Application.Quit() or the end of standard
-// input. Each line typed on standard
-// input is a key press: a KeyCode name such as "Escape", "F1" or "Tab", or keys held together
-// such as "LeftControl+Q".
+// input. Each line typed on standard input is a key press: a KeyCode name such as "Escape", "F1"
+// or "Tab", or keys held together such as "LeftControl+Q".
 using System;
 using System.Collections.Concurrent;
 using System.Linq;

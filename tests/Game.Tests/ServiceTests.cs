@@ -35,6 +35,7 @@ public class ServiceTests : GameTest
     public override void Dispose()
     {
         Environment.SetEnvironmentVariable("GAME_HOSTS", null);
+        // Other tests load the first scene empty; the player and session statics start blank.
         SceneManager.AddToBuild("MainMenu", _ => { });
         MibevikData.playerId = MibevikData.playerName = MibevikData.authToken = "";
         MibevikData.Instance.latestPlayerName = "";
@@ -169,10 +170,11 @@ public class ServiceTests : GameTest
 
         // The idle screen's top list: best first, the latest game highlighted.
         var list = ScoreList();
+        bool asking = false;
         Await(() =>
         {
-            rest.StartCoroutine(rest.GetScores(MibevikData.leaderboardId, list.PopulateScoreListWithQuery));
-            Engine.RunFor(0.5f);
+            // Asked again until the last game's end has reached the service.
+            if (!asking) { asking = true; rest.StartCoroutine(rest.GetScores(MibevikData.leaderboardId, s => { list.PopulateScoreListWithQuery(s); asking = false; })); }
             return list.scoreTabs[1].gemsText.text == "120";
         });
         Assert.Equal(new[] { "300", "120", "" }, list.scoreTabs.Select(t => t.gemsText.text));
