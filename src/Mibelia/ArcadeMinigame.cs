@@ -219,6 +219,10 @@ namespace Mibelia
 
         public void StartGame()
         {
+            if (minigameCanvas == null && UIController.instance != null)
+            {
+                minigameCanvas = UIController.instance.GetMinigameCanvas();
+            }
             // This also ends the tutorial loop and the close checker.
             StopAllCoroutines();
             minigameCanvas.HideTimer();
