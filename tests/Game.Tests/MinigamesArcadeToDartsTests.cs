@@ -46,4 +46,28 @@ public class MinigamesArcadeToDartsTests : MinigameTest
         Assert.Equal(7, RunUntilPoints());
         Assert.True(Time.time < 30);
     }
+
+    [Fact]
+    public void BaseballSwingsOnAThrowDrivesTheBallByTheBarAndReportsItsStarsWhenTimeRunsOut()
+    {
+        var game = SceneBuilder.Build<BaseballMinigame>(setup: g => SceneBuilder.Set(g, "gametime", 20));
+        Start(SceneBuilder.Build<BaseballManager>());
+
+        Engine.RunFor(1.5f);
+        Gesture(game, new LowThrowRightGesture());
+        Assert.True(game.animator.GetBool("Trigger"));
+        // The swung bat meets the ball: its impulse is 20 times the bar's fill; on the ground it is put back.
+        var check = game.collisioncheck;
+        float fill = check.fillBar.fillAmount;
+        check.SendMessage("OnTriggerEnter", Tagged<BoxCollider>("Bat"));
+        Assert.Equal(game.ball.transform.forward * 20 * fill, game.rb.velocity);
+        check.SendMessage("OnCollisionEnter", new Collision(Tagged<BoxCollider>("Ground")));
+        Engine.RunFor(2.1f);
+        Assert.Equal(Vector3.zero, game.rb.velocity);
+        Assert.True(game.cooldown);
+
+        // Nothing in the game raises its stars, so it reports none.
+        Assert.Equal(0, RunUntilPoints());
+        Assert.True(Time.time >= 21);
+    }
 }
