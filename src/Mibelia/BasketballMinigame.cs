@@ -365,7 +365,6 @@ namespace Mibelia
 
         public void ShowTutorial()
         {
-            // The canvas is looked up once; later tutorial and game calls assume it is set.
             if (minigameCanvas == null && UIController.instance != null)
             {
                 minigameCanvas = UIController.instance.GetMinigameCanvas();
@@ -414,6 +413,10 @@ namespace Mibelia
 
         public void StartGame()
         {
+            if (minigameCanvas == null && UIController.instance != null)
+            {
+                minigameCanvas = UIController.instance.GetMinigameCanvas();
+            }
             // Ends both tutorial coroutines before play begins.
             StopAllCoroutines();
             tutorialShowing = false;

@@ -70,4 +70,44 @@ public class MinigamesArcadeToDartsTests : MinigameTest
         Assert.Equal(0, RunUntilPoints());
         Assert.True(Time.time >= 21);
     }
+
+    [Fact]
+    public void BasketballScoresTenPerBallThroughTheHoopFromAboveAcrossItsThrowPoints()
+    {
+        BasketballBall ball = null;
+        var game = SceneBuilder.Build<BasketballMinigame>(setup: g =>
+        {
+            g.ballsForEachThrowPoint = 1;
+            ball = SceneBuilder.Build<BasketballBall>("Basketball", g.transform, b => { b.floor = 1 << 8; b.gameObject.AddComponent<Rigidbody>(); });
+            g.basketball = ball.gameObject;
+            // One icon per throw, its image on its first child.
+            g.basketballIcons = SceneBuilder.Build<BasketballIcons>(parent: g.transform, setup: icons =>
+            {
+                for (int i = 0; i < 3; i++)
+                {
+                    var icon = new GameObject("Icon" + i).transform;
+                    icon.SetParent(icons.transform, false);
+                    new GameObject("Image", typeof(UnityEngine.UI.Image)).transform.SetParent(icon, false);
+                }
+            });
+        });
+        var floor = new GameObject("Floor") { layer = 8 }.AddComponent<BoxCollider>();
+        Start(SceneBuilder.Build<BasketballManager>());
+
+        void Throw(GenericGesture gesture, params Collider[] exits)
+        {
+            Gesture(game, gesture);
+            Engine.RunFor(0.6f);
+            foreach (var trigger in exits) ball.SendMessage("OnTriggerExit", trigger);
+            ball.SendMessage("OnCollisionEnter", new Collision(floor));
+            Engine.RunFor(3f);
+        }
+        Throw(new BasketballThrowGesture(), ball.topTrigger, ball.bottomTrigger);
+        // At the hook point the two-hand throw is ignored; a hook that goes up through the hoop scores nothing.
+        Gesture(game, new BasketballThrowGesture());
+        Assert.True(ball.GetComponent<Rigidbody>().isKinematic);
+        Throw(new BasketballRightHookGesture(), ball.bottomTrigger, ball.topTrigger);
+        Throw(new BasketballThrowGesture(), ball.topTrigger, ball.bottomTrigger);
+        Assert.Equal(20, RunUntilPoints());
+    }
 }
