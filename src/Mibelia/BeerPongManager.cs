@@ -19,10 +19,14 @@ namespace Mibelia
 
 			MinigameLoader minigameLoader = FindObjectOfType<MinigameLoader>();
 			BeerPongMinigame beerPongMinigame = FindObjectOfType<BeerPongMinigame>();
+			// Started by a loader, the game reports its points instead of reloading its scene.
+			if (minigameLoader)
+			{
+				beerPongMinigame.SetStandAlone(false);
+			}
 			// The tutorial is shown only once per loader flag; the flag is cleared afterwards.
 			if (minigameLoader && minigameLoader.showTutorial)
 			{
-				beerPongMinigame.SetStandAlone(false);
 				beerPongMinigame.ShowTutorial();
 				minigameLoader.showTutorial = false;
 			}

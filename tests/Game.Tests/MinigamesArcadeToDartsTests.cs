@@ -110,4 +110,45 @@ public class MinigamesArcadeToDartsTests : MinigameTest
         Throw(new BasketballThrowGesture(), ball.topTrigger, ball.bottomTrigger);
         Assert.Equal(20, RunUntilPoints());
     }
+
+    [Fact]
+    public void BeerPongEndsWhenEveryCupIsHitAndScoresByTheTimeItTook()
+    {
+        var game = SceneBuilder.Build<BeerPongMinigame>(setup: g =>
+        {
+            g.ballPrefab = Prefab<BeerPongThrowObject>("Ball", b => b.gameObject.AddComponent<Rigidbody>());
+            // The robot's face is its renderer's second material.
+            g.robot = SceneBuilder.Build<RobotController>("Robot", g.transform, r =>
+                (r.faceRenderer = new GameObject("Face").AddComponent<MeshRenderer>()).materials = new[] { new Material((Shader)null), new Material((Shader)null) });
+            g.targetParent = new GameObject("Cups");
+            for (int i = 0; i < 2; i++)
+                SceneBuilder.Build<BeerPongTarget>("Cup" + i, g.targetParent.transform, t =>
+                {
+                    t.tag = "Obstacle";
+                    t.gameObject.AddComponent<Rigidbody>();
+                    t.gameObject.AddComponent<MeshRenderer>();
+                });
+        });
+        Start(SceneBuilder.Build<BeerPongManager>());
+
+        // H switches aiming from the hands to a random direction at the cups.
+        Input.PressKeys(KeyCode.H);
+        Engine.RunFor(2f);
+        float start = Time.time, end = 0;
+        // A ball lands in a cup (its collider tagged Obstacle) or on the floor that counts misses (Gem).
+        void Throw(Collider landing)
+        {
+            Gesture(game, new HighThrowRightGesture());
+            game.thrownBalls[game.thrownBalls.Count - 1].SendMessage("OnTriggerEnter", landing);
+            Engine.Step();
+            end = Time.time;
+            Engine.RunFor(4.5f);
+        }
+        Throw(GameObject.Find("Cup0").AddComponent<BoxCollider>());
+        Throw(Tagged<BoxCollider>("Gem"));
+        Assert.Equal(1, game.RemainingTargets());
+        Throw(GameObject.Find("Cup1").AddComponent<BoxCollider>());
+        Assert.Equal(3, game.thrownBalls.Count);
+        Assert.Equal((int)(150 - (end - start) * 0.5f), RunUntilPoints());
+    }
 }
