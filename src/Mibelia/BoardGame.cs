@@ -367,6 +367,10 @@ namespace Mibelia
 
         public void StartGame()
         {
+            if (minigameCanvas == null && UIController.instance != null)
+            {
+                minigameCanvas = UIController.instance.GetMinigameCanvas();
+            }
             StopAllCoroutines();
             minigameCanvas.OpenGameScreen();
             minigameCanvas.HideHearts();

@@ -151,4 +151,44 @@ public class MinigamesArcadeToDartsTests : MinigameTest
         Assert.Equal(3, game.thrownBalls.Count);
         Assert.Equal((int)(150 - (end - start) * 0.5f), RunUntilPoints());
     }
+
+    [Fact]
+    public void BoardGameMovesBySettledDiceAndScoresSeventyWhenThePlayerReachesTheLastSquareFirst()
+    {
+        var game = SceneBuilder.Build<BoardGame>(setup: g =>
+        {
+            g.squares = new Transform[14];
+            for (int i = 0; i < 14; i++) (g.squares[i] = new GameObject("Square" + i).transform).position = new Vector3(i, 0, 0);
+            g.text = SceneBuilder.Build<TMPro.TextMeshProUGUI>("Text", g.transform);
+        });
+        var zone = SceneBuilder.Build<DiceCheckZone>();
+        Start(SceneBuilder.Build<BoardGameManager>());
+        Engine.RunFor(2.5f);
+
+        // The face of a die in the zone counts once the die is still: Side1 is 6, Side3 is 4, Side6 is 1.
+        void Roll(int die, string face)
+        {
+            var side = new GameObject(face).AddComponent<BoxCollider>();
+            zone.SendMessage("OnTriggerStay", side);
+            game.Dice.rb[die].velocity = Vector3.zero;
+            Engine.RunFor(0.1f);
+            zone.SendMessage("OnTriggerStay", side);
+        }
+        void Turn(string face, string robotFace)
+        {
+            Gesture(game, new LowThrowRightGesture());
+            Roll(0, face);
+            Engine.RunFor(11.5f);
+            Roll(1, robotFace);
+            Engine.RunFor(3f);
+        }
+        Turn("Side1", "Side6");
+        Assert.Equal(new Vector3(6, 0.7f, -1), game.player.transform.position);
+        Assert.Equal(new Vector3(1, 0.7f, 1), game.rehabot.transform.position);
+        Turn("Side1", "Side6");
+        Gesture(game, new LowThrowLeftGesture());
+        Roll(0, "Side3");
+        Assert.Equal(70, RunUntilPoints());
+        Assert.Equal(new Vector3(13, 0.7f, -1), game.player.transform.position);
+    }
 }
