@@ -173,6 +173,10 @@ namespace Mibelia
 
         public void StartGame()
         {
+            if (minigamecanvas == null && UIController.instance != null)
+            {
+                minigamecanvas = UIController.instance.GetMinigameCanvas();
+            }
             // Stops the tutorial loop and its checker before the game screen opens.
             StopAllCoroutines();
             minigamecanvas.HideHearts();

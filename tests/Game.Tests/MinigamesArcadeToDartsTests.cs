@@ -51,6 +51,7 @@ public class MinigamesArcadeToDartsTests : MinigameTest
     public void BaseballSwingsOnAThrowDrivesTheBallByTheBarAndReportsItsStarsWhenTimeRunsOut()
     {
         var game = SceneBuilder.Build<BaseballMinigame>(setup: g => SceneBuilder.Set(g, "gametime", 20));
+        game.minigamecanvas = null; // The canvas is in the main scene, which the minigame's scene can't refer to.
         Start(SceneBuilder.Build<BaseballManager>());
 
         Engine.RunFor(1.5f);
