@@ -336,6 +336,10 @@ public class BootThrowMinigame : MonoBehaviour, GestureListener
 
     public void StartGame()
     {
+        if(minigameCanvas == null && UIController.instance != null)
+        {
+            minigameCanvas = UIController.instance.GetMinigameCanvas();
+        }
         // Stops the tutorial loop and checker before play begins.
         StopAllCoroutines();
         minigameCanvas.HideHearts();

@@ -192,4 +192,34 @@ public class MinigamesArcadeToDartsTests : MinigameTest
         Assert.Equal(70, RunUntilPoints());
         Assert.Equal(new Vector3(13, 0.7f, -1), game.player.transform.position);
     }
+
+    [Fact]
+    public void BootThrowScoresHalfTheDoubledDistanceOfEachOfItsThreeThrows()
+    {
+        var game = SceneBuilder.Build<BootThrowMinigame>(setup: g =>
+        {
+            g.zeroText = SceneBuilder.Build<TMPro.TextMeshProUGUI>("Zero", g.transform);
+            g.hundredText = SceneBuilder.Build<TMPro.TextMeshProUGUI>("Hundred", g.transform);
+        });
+        SceneBuilder.Set(game, "minigameCanvas", null); // In the main scene, out of the minigame scene's reach.
+        Start(SceneBuilder.Build<BootThrowManager>());
+        Engine.RunFor(2f);
+
+        // The boot lands (as physics would take it) the given distance from the start and is measured 8 s after the throw.
+        void Throw(float distance)
+        {
+            float fill = game.fillBar.fillAmount;
+            Gesture(game, new LowThrowRightGesture());
+            Assert.Equal(4.75f + 4.75f * fill, game.bootRB.velocity.z, 4);
+            game.boot.transform.position = game.BootStartPosition.transform.position + new Vector3(0, 0, distance);
+            // A throw while the boot is out is ignored.
+            Gesture(game, new LowThrowLeftGesture());
+            Engine.RunFor(9.5f);
+        }
+        Throw(7.3f);
+        Assert.Equal(7, game.points);
+        Throw(10.2f);
+        Throw(0.4f);
+        Assert.Equal(17, RunUntilPoints());
+    }
 }
