@@ -16,11 +16,20 @@ public class MinigamesArcadeToDartsTests : MinigameTest
         return go;
     }
 
-    /// <summary>A collider tagged as the scene tags the thing a message names.</summary>
-    static T Tagged<T>(string tag, string name = null) where T : Component
+    /// <summary>A new object with <typeparamref name="T"/>, under <paramref name="parent"/> when one is given.</summary>
+    static T Child<T>(Component parent, string name = null) where T : Component
     {
-        var go = new GameObject(name ?? tag) { tag = tag };
+        var go = new GameObject(name ?? typeof(T).Name);
+        if (parent) go.transform.SetParent(parent.transform, false);
         return go.AddComponent<T>();
+    }
+
+    /// <summary>A collider tagged as the scene tags the thing a message names.</summary>
+    static T Tagged<T>(string tag) where T : Component
+    {
+        var c = Child<T>(null, tag);
+        c.tag = tag;
+        return c;
     }
 
     [Fact]
@@ -84,15 +93,11 @@ public class MinigamesArcadeToDartsTests : MinigameTest
             // One icon per throw, its image on its first child.
             g.basketballIcons = SceneBuilder.Build<BasketballIcons>(parent: g.transform, setup: icons =>
             {
-                for (int i = 0; i < 3; i++)
-                {
-                    var icon = new GameObject("Icon" + i).transform;
-                    icon.SetParent(icons.transform, false);
-                    new GameObject("Image", typeof(UnityEngine.UI.Image)).transform.SetParent(icon, false);
-                }
+                for (int i = 0; i < 3; i++) Child<UnityEngine.UI.Image>(Child<Transform>(icons));
             });
         });
-        var floor = new GameObject("Floor") { layer = 8 }.AddComponent<BoxCollider>();
+        var floor = Child<BoxCollider>(null, "Floor");
+        floor.gameObject.layer = 8;
         Start(SceneBuilder.Build<BasketballManager>());
 
         void Throw(GenericGesture gesture, params Collider[] exits)
@@ -120,7 +125,7 @@ public class MinigamesArcadeToDartsTests : MinigameTest
             g.ballPrefab = Prefab<BeerPongThrowObject>("Ball", b => b.gameObject.AddComponent<Rigidbody>());
             // The robot's face is its renderer's second material.
             g.robot = SceneBuilder.Build<RobotController>("Robot", g.transform, r =>
-                (r.faceRenderer = new GameObject("Face").AddComponent<MeshRenderer>()).materials = new[] { new Material((Shader)null), new Material((Shader)null) });
+                (r.faceRenderer = Child<MeshRenderer>(r)).materials = new[] { new Material((Shader)null), new Material((Shader)null) });
             g.targetParent = new GameObject("Cups");
             for (int i = 0; i < 2; i++)
                 SceneBuilder.Build<BeerPongTarget>("Cup" + i, g.targetParent.transform, t =>
@@ -160,7 +165,7 @@ public class MinigamesArcadeToDartsTests : MinigameTest
         {
             g.squares = new Transform[14];
             for (int i = 0; i < 14; i++) (g.squares[i] = new GameObject("Square" + i).transform).position = new Vector3(i, 0, 0);
-            g.text = SceneBuilder.Build<TMPro.TextMeshProUGUI>("Text", g.transform);
+            g.text = Child<TMPro.TextMeshProUGUI>(g);
         });
         var zone = SceneBuilder.Build<DiceCheckZone>();
         Start(SceneBuilder.Build<BoardGameManager>());
@@ -198,8 +203,8 @@ public class MinigamesArcadeToDartsTests : MinigameTest
     {
         var game = SceneBuilder.Build<BootThrowMinigame>(setup: g =>
         {
-            g.zeroText = SceneBuilder.Build<TMPro.TextMeshProUGUI>("Zero", g.transform);
-            g.hundredText = SceneBuilder.Build<TMPro.TextMeshProUGUI>("Hundred", g.transform);
+            g.zeroText = Child<TMPro.TextMeshProUGUI>(g);
+            g.hundredText = Child<TMPro.TextMeshProUGUI>(g);
         });
         SceneBuilder.Set(game, "minigameCanvas", null); // In the main scene, out of the minigame scene's reach.
         Start(SceneBuilder.Build<BootThrowManager>());
@@ -221,5 +226,46 @@ public class MinigamesArcadeToDartsTests : MinigameTest
         Throw(10.2f);
         Throw(0.4f);
         Assert.Equal(17, RunUntilPoints());
+    }
+
+    [Fact]
+    public void BowlingScoresThreeFramesWithTheStrikeBonus()
+    {
+        TMPro.TMP_Text[] Texts(Component under) => new TMPro.TMP_Text[] { Child<TMPro.TextMeshProUGUI>(under), Child<TMPro.TextMeshProUGUI>(under), Child<TMPro.TextMeshProUGUI>(under) };
+        var board = SceneBuilder.Build<BowlingScoreboard>(setup: b =>
+        {
+            b.frames = new BowlingScoreboard.Frame[3];
+            for (int i = 0; i < 3; i++) b.frames[i].scores = Texts(b);
+            b.totalScores = Texts(b);
+        });
+        var pins = SceneBuilder.Build<BowlingPinManager>(setup: m => m.pinPrefab = Prefab<BowlingPin>("Pin", p => SceneBuilder.Set(p, "rb", p.gameObject.AddComponent<Rigidbody>())));
+        SceneBuilder.Build<BowlingHit>();
+        SceneBuilder.Build<PointManager>(setup: m => m.pointNotificationPrefab = Prefab<PointNotification>("Points", n =>
+        {
+            SceneBuilder.Set(n, "notification", Child<TMPro.TextMeshProUGUI>(n));
+            SceneBuilder.Set(n, "star", Child<UnityEngine.UI.Image>(n));
+        }));
+        var game = SceneBuilder.Build<BowlingGame>(setup: g => g.throwForce = 10);
+        game.minigameCanvas = null; // In the main scene, out of the minigame scene's reach.
+        Start(SceneBuilder.Build<BowlingManager>());
+        Engine.RunFor(1.5f);
+
+        // The ball knocks over the given number of standing pins; they are counted once none is falling.
+        void Bowl(int down)
+        {
+            Gesture(game, new LowThrowRightGesture());
+            int i = 0;
+            foreach (var pin in pins.GetComponentsInChildren<BowlingPin>())
+                if (pin.IsUpright() && i++ < down) pin.transform.rotation = Quaternion.Euler(90, 0, 0);
+            Engine.RunFor(6f);
+        }
+        Bowl(10);
+        Assert.Equal("X", board.frames[0].scores[0].text);
+        Bowl(3);
+        Bowl(4);
+        Assert.Equal("17", board.totalScores[0].text);
+        Bowl(2);
+        Bowl(5);
+        Assert.Equal(10 + 7 + 7 + 7, RunUntilPoints());
     }
 }
