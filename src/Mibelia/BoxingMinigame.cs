@@ -228,6 +228,7 @@ namespace Mibelia
 
         public void SkipExerciseInstructions()
         {
+            player = FindObjectOfType<PlayerController>();
             minigameCanvas.EnableCanvas();
             minigameCanvas.OpenGameScreen();
             minigameCanvas.ShowHearts();

@@ -268,4 +268,30 @@ public class MinigamesArcadeToDartsTests : MinigameTest
         Bowl(5);
         Assert.Equal(10 + 7 + 7 + 7, RunUntilPoints());
     }
+
+    [Fact]
+    public void BoxingScoresTwoPerPromptedPunchOrDodgeAndEndsWhenThreePromptsTimeOut()
+    {
+        // The track's player, paused while the minigame runs, and the UI's voice source.
+        SceneBuilder.Build<PlayerController>(depth: 0, setup: p => p.enabled = false);
+        UIController.instance.gameObject.AddComponent<AudioSource>();
+        var game = SceneBuilder.Build<BoxingMinigame>(setup: g =>
+        {
+            for (int i = 0; i < 3; i++) g.hearts.Add(Child<UnityEngine.UI.Image>(g));
+        });
+        Start(SceneBuilder.Build<BoxingManager>());
+
+        // The first prompt is a right hook and waits; a left hook doesn't answer it.
+        Gesture(game, new LeftHookGesture());
+        Gesture(game, new RightHookGesture());
+        // Each later prompt shows on the boxer: 0 right hook, 1 left hook, 2 dodge.
+        for (int i = 0; i < 3; i++)
+        {
+            Assert.True(Engine.RunUntil(() => game.boxerAnimator.GetInteger("Index") >= 0));
+            int prompt = game.boxerAnimator.GetInteger("Index");
+            Gesture(game, prompt == 0 ? new RightHookGesture() : prompt == 1 ? new LeftHookGesture() : (GenericGesture)new SquatGesture());
+        }
+        Assert.Equal(8, RunUntilPoints());
+        Assert.All(game.hearts, h => Assert.False(h.enabled));
+    }
 }
