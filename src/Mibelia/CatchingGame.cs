@@ -73,6 +73,7 @@ namespace Mibelia
             int index = UnityEngine.Random.Range(0, 3);
             
             GameObject fruit = Instantiate(fruits[index], new Vector3(FruitPosition, 7.01f, -20.9f), Quaternion.identity);
+            fruit.GetComponent<MoveFruit>().CatchingGame = this;
             
             // Each spawn schedules the next, forming an endless chain that only StopAllCoroutines
             // ends.
@@ -119,8 +120,6 @@ namespace Mibelia
         #region Minigame Management Functions
 
         public void ShowTutorial() {
-            // The canvas is fetched lazily here; StartGame assumes it is already set, so it must
-            // be reached after ShowTutorial or after the canvas is assigned.
             if(minigameCanvas == null && UIController.instance != null) {
                 minigameCanvas = UIController.instance.GetMinigameCanvas();
             }
@@ -166,6 +165,9 @@ namespace Mibelia
         }
 
         public void StartGame() {
+            if(minigameCanvas == null && UIController.instance != null) {
+                minigameCanvas = UIController.instance.GetMinigameCanvas();
+            }
             // Stops the tutorial loop and its checker, plus any running spawn chain.
             StopAllCoroutines();
             minigameCanvas.OpenGameScreen();

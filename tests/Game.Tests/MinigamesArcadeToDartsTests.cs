@@ -294,4 +294,23 @@ public class MinigamesArcadeToDartsTests : MinigameTest
         Assert.Equal(8, RunUntilPoints());
         Assert.All(game.hearts, h => Assert.False(h.enabled));
     }
+
+    [Fact]
+    public void CatchingScoresTenPerFruitThePlayerCatchesUntilTimeRunsOut()
+    {
+        var fruit = Prefab<MoveFruit>("Fruit", f => { f.RB = f.gameObject.AddComponent<Rigidbody>(); f.AudioSource = f.gameObject.AddComponent<AudioSource>(); });
+        var game = SceneBuilder.Build<CatchingGame>(setup: g => g.fruits = new[] { fruit, fruit, fruit });
+        var player = game.player.gameObject.AddComponent<BoxCollider>();
+        player.tag = "Player";
+        Start(SceneBuilder.Build<CatchingGameManager>());
+
+        // Fruit falls every 3 s after the 2 s lead-in; the player catches the first two.
+        for (int i = 0; i < 2; i++)
+        {
+            Engine.RunFor(3f);
+            UnityEngine.Object.FindObjectOfType<MoveFruit>().SendMessage("OnTriggerEnter", player);
+        }
+        Assert.Equal(20, RunUntilPoints());
+        Assert.True(Time.time >= 32);
+    }
 }
