@@ -60,7 +60,7 @@ public class MinigamesArcadeToDartsTests : MinigameTest
     public void BaseballSwingsOnAThrowDrivesTheBallByTheBarAndReportsItsStarsWhenTimeRunsOut()
     {
         var game = SceneBuilder.Build<BaseballMinigame>(setup: g => SceneBuilder.Set(g, "gametime", 20));
-        game.minigamecanvas = null; // The canvas is in the main scene, which the minigame's scene can't refer to.
+        game.minigamecanvas = null; // The canvas is in the main scene, out of the minigame scene's reach.
         Start(SceneBuilder.Build<BaseballManager>());
 
         Engine.RunFor(1.5f);
@@ -133,6 +133,7 @@ public class MinigamesArcadeToDartsTests : MinigameTest
                     t.tag = "Obstacle";
                     t.gameObject.AddComponent<Rigidbody>();
                     t.gameObject.AddComponent<MeshRenderer>();
+                    t.gameObject.AddComponent<BoxCollider>();
                 });
         });
         Start(SceneBuilder.Build<BeerPongManager>());
@@ -150,10 +151,10 @@ public class MinigamesArcadeToDartsTests : MinigameTest
             end = Time.time;
             Engine.RunFor(4.5f);
         }
-        Throw(GameObject.Find("Cup0").AddComponent<BoxCollider>());
+        Throw(game.targets[0].GetComponent<Collider>());
         Throw(Tagged<BoxCollider>("Gem"));
         Assert.Equal(1, game.RemainingTargets());
-        Throw(GameObject.Find("Cup1").AddComponent<BoxCollider>());
+        Throw(game.targets[1].GetComponent<Collider>());
         Assert.Equal(3, game.thrownBalls.Count);
         Assert.Equal((int)(150 - (end - start) * 0.5f), RunUntilPoints());
     }
@@ -312,5 +313,46 @@ public class MinigamesArcadeToDartsTests : MinigameTest
         }
         Assert.Equal(20, RunUntilPoints());
         Assert.True(Time.time >= 32);
+    }
+
+    [Fact]
+    public void DartsScoreByDistanceFromTheCentreForEachDartStuckByItsTipOverFiveDarts()
+    {
+        var game = SceneBuilder.Build<DartThrowMinigame>(setup: g =>
+        {
+            g.gameObject.AddComponent<DartThrowManager>();
+            g.dartPrefab = Prefab<DartThrowDart>("Dart", d =>
+            {
+                d.gameObject.AddComponent<Rigidbody>();
+                d.tipCollider = Child<CapsuleCollider>(d, "Tip");
+                d.bounceCollider = Child<CapsuleCollider>(d, "Body");
+            });
+            g.dartIconsLayout = new GameObject("DartIcons");
+            for (int i = 0; i < 5; i++) Child<UnityEngine.UI.Image>(Child<Transform>(g.dartIconsLayout.transform));
+        });
+        var board = Tagged<BoxCollider>("Obstacle");
+        board.transform.position = new Vector3(0, 1, 5);
+        Start(game.GetComponent<DartThrowManager>());
+        Engine.RunFor(1f);
+
+        // The dart flies (as physics would take it) to the board; only a contact of its tip sticks it and scores.
+        void Throw(Collider wall, float offset)
+        {
+            Gesture(game, new HighThrowRightGesture());
+            var dart = game.dartsParent.GetChild(game.dartsParent.childCount - 1).GetComponent<DartThrowDart>();
+            dart.transform.position = board.transform.position + new Vector3(offset, 0, -0.1f);
+            int before = game.points;
+            dart.SendMessage("OnCollisionEnter", new Collision(wall, new ContactPoint(dart.transform.position, dart.bounceCollider)));
+            Assert.Equal(before, game.points);
+            dart.SendMessage("OnCollisionEnter", new Collision(wall, new ContactPoint(dart.transform.position, dart.tipCollider)));
+            Engine.RunFor(1.5f);
+        }
+        Throw(board, 0.25f);
+        Assert.Equal(8, game.points);
+        Throw(board, 0.05f);
+        Throw(Tagged<BoxCollider>("Warning"), 3f);
+        Throw(board, 1.5f);
+        Throw(board, 0.55f);
+        Assert.Equal(8 + 10 + 0 + 1 + 5, RunUntilPoints());
     }
 }
