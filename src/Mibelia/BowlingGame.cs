@@ -218,7 +218,7 @@ public class BowlingGame : MonoBehaviour, GestureListener
             && frames[currentFrame-2].throws.Count==1
             && frames[currentFrame-2].totalScore==0)
             {
-                frames[currentFrame-2].totalScore = 30;
+                frames[currentFrame-2].totalScore = 20 + frames[currentFrame].throws[0];
                 BowlingScoreboard.instance.UpdateTotalScore(currentFrame-2, CalculateTotalPoints(currentFrame-1));
 
             }

@@ -230,7 +230,7 @@ public class MinigamesArcadeToDartsTests : MinigameTest
     }
 
     [Fact]
-    public void BowlingScoresThreeFramesWithTheStrikeBonus()
+    public void BowlingScoresThreeFramesWithStrikeBonusesOfTheNextTwoThrows()
     {
         TMPro.TMP_Text[] Texts(Component under) => new TMPro.TMP_Text[] { Child<TMPro.TextMeshProUGUI>(under), Child<TMPro.TextMeshProUGUI>(under), Child<TMPro.TextMeshProUGUI>(under) };
         var board = SceneBuilder.Build<BowlingScoreboard>(setup: b =>
@@ -260,14 +260,14 @@ public class MinigamesArcadeToDartsTests : MinigameTest
                 if (pin.IsUpright() && i++ < down) pin.transform.rotation = Quaternion.Euler(90, 0, 0);
             Engine.RunFor(6f);
         }
+        // A strike's bonus is the next two throws: two strikes, then 3 and 4 in the last frame.
         Bowl(10);
         Assert.Equal("X", board.frames[0].scores[0].text);
+        Bowl(10);
         Bowl(3);
+        Assert.Equal("23", board.totalScores[0].text);
         Bowl(4);
-        Assert.Equal("17", board.totalScores[0].text);
-        Bowl(2);
-        Bowl(5);
-        Assert.Equal(10 + 7 + 7 + 7, RunUntilPoints());
+        Assert.Equal(23 + 17 + 7, RunUntilPoints());
     }
 
     [Fact]
