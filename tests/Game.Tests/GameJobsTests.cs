@@ -6,13 +6,21 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>A test that also drops the game's shared MibevikData afterwards: it outlives scenes
-/// (and so tests), and the jobs here change it (exercise program, side, layout).</summary>
+/// <summary>
+/// A test whose game runs in its data folder as working directory (the game reads
+/// Competition.json and Difficulty.json and writes Logs/ there) and that drops the game's shared
+/// MibevikData afterwards: it outlives scenes (and so tests), and the jobs here change it.
+/// </summary>
 public abstract class JobTest : GameTest
 {
+    readonly string startDirectory = Environment.CurrentDirectory;
+
+    protected JobTest() => Environment.CurrentDirectory = dataRoot;
+
     public override void Dispose()
     {
         base.Dispose();
+        Environment.CurrentDirectory = startDirectory;
         typeof(MibevikData).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
     }
 }
