@@ -115,6 +115,8 @@ namespace Mibelia
             int mode = JSONHandler.instance.currentConfig.GraphicsSettings.windowMode;
 
             int lastMode = PlayerPrefs.GetInt("MibevikWindowMode", -1);
+            // A window mode chosen in the options (UIOptions.Apply) wins over the config's.
+            if (lastMode != -1) mode = lastMode;
 
             bool highQuality = false;
 

@@ -17,7 +17,7 @@ namespace Mibelia
 
         void Start()
         {
-            CloseLanguageSelection();
+            StartCoroutine(FadeIn());
         }
 
         // 0: English

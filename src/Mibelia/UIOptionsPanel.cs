@@ -176,9 +176,7 @@ namespace Mibelia
             }
             if (saveController)
             {
-                // Stores the listener volume rather than the slider value, so the save reflects
-                // what UpdateAudioVolume actually applied.
-                saveController.gameSave.volumeAmount = AudioListener.volume;
+                saveController.gameSave.volumeAmount = audioVolume.value;
             }
         }
     }
