@@ -1,9 +1,16 @@
 using System;
+using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Net;
 using System.Reflection;
+using System.Threading;
 using Mibelia;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using UnityEngine;
 using UnityEngine.UI;
+using UnityEngine.SceneManagement;
 using Xunit;
 
 /// <summary>
@@ -21,8 +28,11 @@ public abstract class JobTest : GameTest
     {
         base.Dispose();
         Environment.CurrentDirectory = startDirectory;
-        typeof(MibevikData).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+        ForgetSharedData();
     }
+
+    /// <summary>MibevikData starts afresh, as in a new process.</summary>
+    protected static void ForgetSharedData() => typeof(MibevikData).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 }
 
 /// <summary>Hand-driven UI: the pose pipeline as the scene holds it, the user's hands set on its pose.</summary>
@@ -180,5 +190,258 @@ public class HandUITests : JobTest
         GenericPoseManager.instance.Pose.joints[(int)Joints.RightHand].position.x = 1.2f;
         Engine.RunFor(0.3f);
         Assert.Equal("A", Current());
+    }
+}
+
+/// <summary>Music, the night mute and day and night on the track.</summary>
+public class AudioAndDayTests : JobTest
+{
+    [Fact]
+    public void MusicFollowsTheGamesStateAndTheConfigsNightWindowMutesTheGame()
+    {
+        // A night window from an hour ago to an hour from now.
+        var now = DateTime.Now.TimeOfDay;
+        string At(int hours)
+        {
+            var t = TimeSpan.FromMinutes(((now.TotalMinutes + hours * 60) % 1440 + 1440) % 1440);
+            return "[" + t.Hours + ", " + t.Minutes + ", " + t.Seconds + "]";
+        }
+        File.WriteAllText("DefaultConfig.json", "{\"AudioSettings\": {\"muteIdle\": false, \"muteForNight\": true, \"blankScreenWhenMuted\": true, "
+            + "\"muteStartTime\": " + At(-1) + ", \"muteEndTime\": " + At(1) + "}}");
+        Boot();
+        var ui = SceneBuilder.Build<UIController>(depth: 0, setup: c => c.gameObject.AddComponent<Canvas>());
+        var audio = AudioController.instance;
+        string Play(Music music)
+        {
+            audio.ChangeMusicTo(music);
+            return audio.musicSource.isPlaying ? audio.musicSource.clip.name : "-";
+        }
+        // The easy level's calm game music; a level of more thought gets the game song.
+        Assert.Equal("music5 Forest music2 -", string.Join(" ", new[] { Music.Idle, Music.Game, Music.Score, Music.None }.Select(Play)));
+        MibevikData.Instance.currentDifficultyLevel = 1;
+        Assert.Equal("gamesong2", Play(Music.Game));
+
+        Engine.RunFor(11f);
+        AudioController.masterMixer.GetFloat("masterVolume", out float volume);
+        Assert.Equal(-80, volume);
+        Assert.True(ui.blankIdle);
+    }
+
+    [Fact]
+    public void ADayNightTriggerOnTheTrackTurnsTheSceneToNightGraduallyAndOnce()
+    {
+        var environment = SceneBuilder.Build<EnvironmentController>();
+        var light = SceneBuilder.Build<MainTrackLight>(setup: l => l.gameObject.AddComponent<Light>()).GetComponent<Light>();
+        var player = SceneBuilder.Build<PlayerController>(depth: 0, setup: p => p.enabled = false);
+        var body = new GameObject("Body");
+        body.transform.SetParent(player.transform);
+        var trigger = SceneBuilder.Build<DayNightTrigger>(setup: t =>
+        {
+            t.duration = 2;
+            t.gameObject.AddComponent<BoxCollider>();
+        });
+
+        trigger.SendMessage("OnTriggerEnter", body.AddComponent<CapsuleCollider>());
+        Engine.RunFor(1f);
+        Assert.False(environment.isDay);
+        Assert.Equal(Color.Lerp(environment.dayFog, environment.nightFog, 0.5f).r, RenderSettings.fogColor.r, 1);
+        Engine.RunFor(1.1f);
+        Assert.Equal((environment.nightAmbient, environment.nightLight).ToString(), (RenderSettings.ambientLight, light.color).ToString());
+        Assert.False(trigger.GetComponent<Collider>().enabled);
+    }
+}
+
+/// <summary>Logs and game events.</summary>
+public class LogAndEventTests : JobTest
+{
+    [Fact]
+    public void LogsGoPerLevelUnderLogsWhenTheGameEndsAndGameEventsComeAsJson()
+    {
+        Boot();
+        var events = SceneBuilder.Build<GameEventManager>();
+        Engine.Step();
+        Debug.LogWarning("Camera lost");
+        Logger.instance.Log(LogLevel.Critical, "Disk full");
+        // A game start begins the list of a new game.
+        events.AddEvent(PriteFen.MibevikEvent.MinigameEnd);
+        events.AddEvent(PriteFen.MibevikEvent.GameStart);
+        events.AddEvent(PriteFen.MibevikEvent.MinigameStart, "Apple");
+        var list = JsonConvert.DeserializeObject<List<PriteFen.GameEvent>>(events.GetEventsJSON());
+        Assert.Equal(new[] { (int)PriteFen.MibevikEvent.GameStart, (int)PriteFen.MibevikEvent.MinigameStart }, list.Select(e => e.type));
+        Assert.Equal("Apple", list[1].message);
+        Assert.InRange(new DateTime(list[1].time), DateTime.UtcNow.AddMinutes(-1), DateTime.UtcNow);
+
+        Engine.Reset();
+        var files = Directory.GetFiles("Logs").Select(Path.GetFileName).OrderBy(f => f).ToList();
+        Assert.Equal(5, files.Count);
+        Assert.All(files, f => Assert.Matches(@"^\d{8}_\d{6}_(Critical|Error|Warning|Info|Pose)\.json$", f));
+        string Messages(string level)
+        {
+            var reader = new JsonTextReader(new StringReader(File.ReadAllText(Path.Combine("Logs", files.Single(f => f.EndsWith(level + ".json")))))) { SupportMultipleContent = true };
+            var messages = new List<string>();
+            while (reader.Read()) messages.AddRange(JToken.ReadFrom(reader)["entries"].Select(e => (string)e["message"]));
+            return string.Join("|", messages);
+        }
+        Assert.Contains("Camera lost", Messages("_Warning"));
+        Assert.Equal("Disk full", Messages("_Critical"));
+    }
+}
+
+/// <summary>Keyboard shortcuts, pressed as the start presses the keys typed on its input.</summary>
+public class KeyboardTests : MinigameTest
+{
+    [Fact]
+    public void KeysTypedOnTheStartsInputReachTheirShortcuts()
+    {
+        var setupView = SceneBuilder.Build<UISetupView>(setup: v => v.setupCanvas = v.gameObject.AddComponent<Canvas>());
+        setupView.setupCanvas.enabled = false;
+        var fps = new GameObject("FPS").AddComponent<FPSDisplay>();
+        var music = SceneBuilder.Build<MusicMoment>();
+        music.musicSource.clip = new AudioClip();
+        music.musicSource.Play();
+        var events = new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
+        new GameObject("Navigator").AddComponent<InputNavigator>();
+        var name = new GameObject("Name").AddComponent<Button>();
+        var email = new GameObject("Email").AddComponent<InputField>();
+        name.transform.position = new Vector3(0, 100);
+        events.SetSelectedGameObject(name.gameObject);
+        Engine.Step();
+
+        void Press(params KeyCode[] keys)
+        {
+            Input.PressKeys(keys);
+            Engine.RunFor(0.1f);
+        }
+        Press(KeyCode.LeftControl, KeyCode.Q);
+        Assert.True(setupView.setupCanvas.enabled);
+        Assert.Equal(new Color(1, 0, 0, 0.5f), setupView.positionGuide.color);
+        Press(KeyCode.F1);
+        Assert.True((bool)typeof(FPSDisplay).GetField("enabled", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(fps));
+        Press(KeyCode.F4);
+        Assert.False(music.musicSource.isPlaying);
+        Press(KeyCode.Tab);
+        Assert.Equal(email.gameObject, events.currentSelectedGameObject);
+        Press(KeyCode.Q);
+        Assert.True(setupView.setupCanvas.enabled);
+        Press(KeyCode.Escape);
+        Assert.True(Engine.QuitRequested);
+    }
+}
+
+/// <summary>The launcher's update check, the disc-golf menu and the benchmark.</summary>
+public class LauncherMenuBenchmarkTests : JobTest
+{
+    readonly List<string> log = new List<string>();
+
+    public LauncherMenuBenchmarkTests() => Application.logMessageReceived += Collect;
+    void Collect(string message, string stack, LogType type) => log.Add(message);
+
+    public override void Dispose()
+    {
+        Application.logMessageReceived -= Collect;
+        Environment.SetEnvironmentVariable("GAME_HOSTS", null);
+        base.Dispose();
+    }
+
+    /// <summary>A web server on this machine answering <paramref name="body"/> to every request,
+    /// standing for the download host (GAME_HOSTS sends the game's requests for it here).</summary>
+    static HttpListener Serve(string host, string body)
+    {
+        var probe = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
+        probe.Start();
+        string address = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port + "/";
+        probe.Stop();
+        var server = new HttpListener();
+        server.Prefixes.Add(address);
+        server.Start();
+        new Thread(() =>
+        {
+            try
+            {
+                while (true)
+                {
+                    var context = server.GetContext();
+                    var bytes = System.Text.Encoding.UTF8.GetBytes(body);
+                    context.Response.OutputStream.Write(bytes, 0, bytes.Length);
+                    context.Response.Close();
+                }
+            }
+            catch (Exception) { }
+        }) { IsBackground = true }.Start();
+        Environment.SetEnvironmentVariable("GAME_HOSTS", host + "=" + address);
+        return server;
+    }
+
+    /// <summary>Runs frames in real time until a log line starts with <paramref name="start"/>.</summary>
+    bool WaitForLog(string start) => Engine.RunUntil(() =>
+    {
+        Thread.Sleep(5);
+        return log.Any(l => l.StartsWith(start));
+    }, 20);
+
+    [Fact]
+    public void TheLauncherPromptsForAnUpdateOnlyWhenTheServersVersionDiffersFromTheBundledOne()
+    {
+        Resources.Register("version", new TextAsset("2.0"));
+        foreach (var latest in new[] { "2.0", "2.1" })
+        {
+            log.Clear();
+            using (Serve("downloads.example", latest))
+            {
+                var update = SceneBuilder.Build<UILauncherUpdate>(setup: u =>
+                {
+                    var prompt = new GameObject("Prompt");
+                    prompt.SetActive(false);
+                    prompt.transform.SetParent(u.transform);
+                });
+                Assert.True(WaitForLog("Game version"));
+                Assert.Equal(latest != "2.0", update.transform.GetChild(0).gameObject.activeSelf);
+            }
+        }
+    }
+
+    [Fact]
+    public void TheDiscGolfMenuRestoresItsLanguageAndPlayLoadsTheGameSceneBehindAProgressBar()
+    {
+        Boot();
+        SceneBuilder.Build<GenericPoseManager>(depth: 0);
+        PlayerPrefs.SetInt("DiscGolfLanguage", 4);
+        var menu = SceneBuilder.Build<DiscGolfMenu>();
+        menu.loadingView.SetActive(false);
+        Engine.Step();
+        Assert.Equal("SPANISH", LocalizationManager.instance.CurrentLanguage());
+
+        menu.OnPlay();
+        Engine.RunFor(0.5f);
+        Assert.True(menu.loadingView.activeSelf);
+        Assert.InRange(menu.loadingFill.fillAmount, 0.2f, 0.3f);
+        Assert.StartsWith("Loading", menu.loadingText.text);
+        Assert.True(Engine.RunUntil(() => SceneManager.GetActiveScene().buildIndex == 1, 2));
+    }
+
+    [Fact]
+    public void TheBenchmarkStartsAnAutoWalkingUnhittableRunAndLogsTheFrameRate()
+    {
+        Boot();
+        HandUITests.Poses().keyboardEnabled = false;
+        var ui = SceneBuilder.Build<UIController>(depth: 0, setup: c =>
+        {
+            c.gameObject.AddComponent<Canvas>();
+            c.uiIdleScreen = SceneBuilder.Build<UIIdleScreen>(parent: c.transform, depth: 0, setup: s => s.enabled = false).gameObject;
+        });
+        // The idle screen waiting for a user (its own running belongs to the game's flow).
+        SceneBuilder.Build<IdleScreenController>(depth: 0, setup: i =>
+        {
+            i.enabled = false;
+            SceneBuilder.Set(i, "uiIdleScreen", ui.uiIdleScreen.GetComponent<UIIdleScreen>());
+        });
+        var player = SceneBuilder.Build<PlayerController>(depth: 0, setup: p => p.enabled = false);
+        SceneBuilder.Build<Benchmark>();
+
+        Engine.RunFor(5f);
+        Assert.True(player.autoWalk && player.invincible && GenericPoseManager.instance.keyboardEnabled);
+        Assert.True(Engine.RunUntil(() => log.Any(l => l.StartsWith("Benchmark completed")), 31));
+        // The loop here runs 50 frames a second.
+        Assert.InRange(float.Parse(log.Last(l => l.StartsWith("Benchmark")).Split(' ').Last(), System.Globalization.CultureInfo.InvariantCulture), 49.9f, 50.1f);
     }
 }
