@@ -47,12 +47,13 @@ public class AchievementTests : JobTest
     [Fact]
     public void StarsCollectedInAWalkPopUpTheirAchievementAndTheQuestOfTheDayRewardsItsGoal()
     {
+        int day = DateTime.UtcNow.DayOfYear % 3;
         Scene();
         ui.uiCampaign.SetActive(true);
         Engine.RunFor(1.5f);
         var campaign = ui.uiCampaign.GetComponentInChildren<UICampaign>();
         // The quest turns with the day of the year: stars and meters, no hit for 90 s, 30 obstacles.
-        Assert.Equal(new[] { "340+", "3", "30+" }[DateTime.UtcNow.DayOfYear % 3], campaign.target2Text.text);
+        Assert.Equal(new[] { "340+", "3", "30+" }[day], campaign.target2Text.text);
         Assert.True(campaign.questPart3.activeSelf);
 
         for (int i = 0; i < 100; i++) score.GemCollected();
