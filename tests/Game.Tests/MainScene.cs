@@ -1,3 +1,4 @@
+using System.Linq;
 using Dreamteck.Splines;
 using Mibelia;
 using UnityEngine;
@@ -20,6 +21,7 @@ public class MainScene
     {
         var scene = new MainScene();
         SceneBuilder.Companions[typeof(UIGlowFlash)] = new[] { typeof(UnityEngine.UI.Image), typeof(Animator) };
+        SceneBuilder.Companions[typeof(ParticleEmitter)] = new[] { typeof(ParticleSystem) };
         SceneBuilder.Parts[typeof(UIGameplay)] = new[] { typeof(UITimer) };
         SceneBuilder.Singles.UnionWith(new[] { typeof(PlayerController), typeof(UIController), typeof(IdleScreenController), typeof(ScoreController),
             typeof(TrackGenerator), typeof(MinigameLoader), typeof(CameraController), typeof(GenericAvatar) });
@@ -40,11 +42,14 @@ public class MainScene
             c.cornerExerciseInstruction = SceneBuilder.Build<UIExerciseInstruction>("CornerExercise", c.transform).gameObject;
             c.cornerExerciseInstructionPortrait = SceneBuilder.Build<UIExerciseInstruction>("CornerExercisePortrait", c.transform).gameObject;
         });
-        scene.ui = SceneBuilder.Build<UIController>(parent: root.transform, setup: c =>
+        scene.ui = SceneBuilder.Build<UIController>(parent: root.transform, depth: 3, setup: c =>
         {
             c.gameObject.AddComponent<Canvas>();
             c.gameObject.AddComponent<AudioSource>();
             SceneBuilder.Build<UINotifications>("Notifications", c.transform);
+            // The gameplay screen (the other screens' fields refer to it), hidden until the game.
+            c.uiGameplay = SceneBuilder.Build<UIGameplay>("Gameplay", c.transform, depth: 3).gameObject;
+            c.uiGameplay.SetActive(false);
             SceneBuilder.Wire(c.gameObject.AddComponent<AchievementController>());
             // The countdown text sits two levels under the panel that the idle screen shows.
             var countdown = new GameObject("Countdown");
@@ -77,6 +82,19 @@ public class MainScene
         var splineChange = change.AddComponent<SplineChange>();
         splineChange.splineComputer = spline;
         splineChange.gamemode = Game.Walk;
+        // On the way: a star to collect and two rocks to walk into.
+        var star = new GameObject("Star", typeof(SphereCollider), typeof(Gem));
+        star.GetComponent<Gem>().pickup = Gem.Pickup.Star;
+        star.GetComponent<Gem>().destroyAfterAWhile = false;
+        star.transform.SetParent(spline.transform, false);
+        star.transform.localPosition = new Vector3(10, 0, 0);
+        foreach (var x in new[] { 18f, 24f })
+        {
+            var rock = new GameObject("Rock obstacle");
+            rock.transform.SetParent(spline.transform, false);
+            rock.transform.localPosition = new Vector3(x, 0, 0);
+            new GameObject("Rock", typeof(BoxCollider)) { tag = "Rock" }.transform.SetParent(rock.transform, false);
+        }
         Resources.Register("Prefabs/Track/Walk segment", segment);
 
         // The end piece: a spline change with no target spline, which ends the run.
@@ -96,8 +114,11 @@ public class MainScene
         SceneBuilder.Build<TrackDifficulty>();
         SceneBuilder.Build<RestNetwork>();
         scene.score = SceneBuilder.Build<ScoreController>();
+        SceneBuilder.Build<GemController>();
         scene.player = SceneBuilder.Build<PlayerController>("Player", setup: p =>
         {
+            p.tag = "Player";
+            p.gameObject.AddComponent<CapsuleCollider>();
             p.GetComponent<SplineFollower>().computer = start;
             p.GetComponent<SplineFollower>().followSpeed = 0;
             p.game = Game.Walk;
@@ -109,6 +130,9 @@ public class MainScene
         });
         scene.portal = SceneBuilder.Build<MinigameLoader>();
         SceneBuilder.Build<MinigamePortalPlacer>(setup: p => { p.minigameLoader = scene.portal; p.gameObject.AddComponent<BoxCollider>(); });
+        // The hearts animate.
+        var cards = Object.FindObjectOfType<UIWarningCards>(true);
+        foreach (var heart in cards.landscapeHeartImages.Concat(cards.heartImages)) heart.gameObject.AddComponent<UIAnimatorEffect>();
         scene.idle = SceneBuilder.Build<IdleScreenController>(setup: i => i.Glow = new GameObject("Glow", typeof(SpriteRenderer)));
         return scene;
     }
