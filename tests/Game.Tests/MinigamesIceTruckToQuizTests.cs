@@ -1,3 +1,5 @@
+using System;
+using System.Linq;
 using Mibelia;
 using UnityEngine;
 using Xunit;
@@ -11,6 +13,23 @@ public class MinigamesIceTruckToQuizTests : MinigameTest
         go.tag = tag;
         if (parent) go.transform.SetParent(parent, false);
         return go.AddComponent<T>();
+    }
+
+    /// <summary>A user in front of the camera: the pose manager reads the debug decoder in keyboard
+    /// mode, so its pose stays the one object the test moves; the UI's overlays are closed.</summary>
+    static GenericJointData[] UserInView()
+    {
+        GenericPoseManager.instance.decoder = SceneBuilder.Build<DebugPoseDecoder>();
+        GenericPoseManager.instance.keyboardEnabled = true;
+        var overlays = SceneBuilder.Build<UIOverlays>(parent: UIController.instance.transform, depth: 0,
+            setup: o =>
+        {
+            o.enabled = false;
+            o.overlayShadow = SceneBuilder.Build<UnityEngine.UI.Image>(parent: o.transform);
+        });
+        overlays.EnableOverlayShodow(false);
+        UIController.instance.uiOverlays = overlays;
+        return GenericPoseManager.instance.Pose.joints;
     }
 
     [Fact]
@@ -31,5 +50,34 @@ public class MinigamesIceTruckToQuizTests : MinigameTest
 
         // Reaching the end with the trailer still coupled adds 20.
         Assert.Equal(15 + 5 - 3 + 20, RunUntilPoints());
+    }
+
+    [Fact]
+    public void LeverGivesTwoPointsARepetitionLessTwoASecondOffThePath()
+    {
+        var joints = UserInView();
+        var game = SceneBuilder.Build<LeverMinigame>(setup: g =>
+        {
+            g.offtrackParticle = SceneBuilder.Build<Mibelia.ParticleEmitter>(setup: e => e.gameObject.AddComponent<ParticleSystem>());
+            g.lineRenderer = g.gameObject.AddComponent<LineRenderer>();
+            g.lineRenderer.positionCount = 3;
+            g.lineRenderer.SetPositions(new[] { Vector3.zero, Vector3.up, Vector3.up * 2 });
+        });
+        Start(SceneBuilder.Build<LeverManager>());
+
+        // The right wrist (joint 10) steers the copter along the path, relative to the elbow (joint 8),
+        // but for 0.6 s it swings far off.
+        float offFrom = 0;
+        Assert.True(Engine.RunUntil(() =>
+        {
+            if (offFrom == 0 && !game.gameStarting) offFrom = Time.time + 5;
+            float y = game.lineBase.transform.position.y, off = Time.time > offFrom && Time.time < offFrom + 0.6f ? 1 : 0;
+            joints[10].position.x = joints[8].position.x + off + Mathf.Lerp(game.previousAddedPoint2.x, game.previousAddedPoint1.x, (float)Math.Truncate(y) - y);
+            return points.HasValue;
+        }, 60));
+        // The damage bar drains over offtrackFailTime seconds off the path.
+        float outside = (1 - game.damageFill.fillAmount) * game.offtrackFailTime;
+        Assert.InRange(outside, 0.6f, 1.5f);
+        Assert.Equal(game.repetitions * 2 - (int)(outside * 2), points);
     }
 }
