@@ -80,4 +80,29 @@ public class MinigamesIceTruckToQuizTests : MinigameTest
         Assert.InRange(outside, 0.6f, 1.5f);
         Assert.Equal(game.repetitions * 2 - (int)(outside * 2), points);
     }
+
+    [Fact]
+    public void MathRunnerRunsTheEquationOnTheSideLeantToAndScoresTenPerLnOfTheNumber()
+    {
+        var joints = UserInView();
+        var game = SceneBuilder.Build<MathRunnerMinigame>();
+        game.gate1.transform.localPosition = new Vector3(0, 0, 12.5f);
+        game.gate2.transform.localPosition = new Vector3(0, 0, 25f);
+        Start(SceneBuilder.Build<MathRunnerManager>());
+
+        // Leaning right (the spine base left of the shoulders) takes the right equation, leaning left the left one.
+        foreach (var (gate, lean) in new[] { (game.gate1, -0.3f), (game.gate2, 0.3f) })
+        {
+            joints[0].position.x = lean;
+            Engine.RunUntil(() => gate.transform.position.z < 1);
+            int before = game.playerPoints;
+            var equation = lean < 0 ? gate.rightEquation : gate.leftEquation;
+            Engine.RunUntil(() => gate.transform.position.z > 20);
+            Assert.Equal(Mathf.Max(Mathf.RoundToInt(equation.Run(before)), 1), game.playerPoints);
+        }
+
+        int result = RunUntilPoints();
+        Assert.Equal(Mathf.Max(Mathf.RoundToInt(Mathf.Log(game.playerPoints)) * 10, 1), result);
+        Assert.True(Time.time - game.gameStartTime >= game.gameDuration);
+    }
 }
