@@ -105,4 +105,26 @@ public class MinigamesIceTruckToQuizTests : MinigameTest
         Assert.Equal(Mathf.Max(Mathf.RoundToInt(Mathf.Log(game.playerPoints)) * 10, 1), result);
         Assert.True(Time.time - game.gameStartTime >= game.gameDuration);
     }
+
+    [Fact]
+    public void RugBeatingEndsAtTenHitsOfFivePoints()
+    {
+        var game = SceneBuilder.Build<MatonTamppausMinigame>();
+        var beater = SceneBuilder.Build<MattoHit>();
+        Start(SceneBuilder.Build<MatonTamppausManager>());
+        Engine.RunFor(1.5f);
+
+        // Each overhead throw swings the beater; the swing enters the rug's Score trigger.
+        for (int i = 0; i < 10; i++)
+        {
+            Gesture(game, i % 2 == 0 ? (GenericGesture)new HighThrowRightGesture() : new HighThrowLeftGesture());
+            Assert.True(game.animator.GetBool("Trigger"));
+            game.animator.ResetTrigger("Trigger");
+            beater.SendMessage("OnTriggerEnter", Tagged<BoxCollider>("Score"));
+        }
+        Engine.Step();
+        Gesture(game, new HighThrowRightGesture());
+        Assert.False(game.animator.GetBool("Trigger"));
+        Assert.Equal(50, RunUntilPoints());
+    }
 }
