@@ -127,4 +127,42 @@ public class MinigamesIceTruckToQuizTests : MinigameTest
         Assert.False(game.animator.GetBool("Trigger"));
         Assert.Equal(50, RunUntilPoints());
     }
+
+    [Fact]
+    public void MinigolfGivesThirtyForEachCourseHoledAndEndsAtTheEnd()
+    {
+        T Ball<T>() where T : Component => SceneBuilder.Build<T>(setup: c => c.gameObject.AddComponent<Rigidbody>());
+        SceneBuilder.ArrayLength = 12;
+        var game = SceneBuilder.Build<MinigolfMinigame>(setup: g =>
+        {
+            SceneBuilder.Set(g, "gametime", 90f);
+            g.collisioncheck = Ball<MinigolfCollisionCheck>();
+            g.collisioncheck2 = Ball<MinigolfCollisionCheck2>();
+            (g.ball, g.ball2) = (g.collisioncheck.gameObject, g.collisioncheck2.gameObject);
+        });
+        SceneBuilder.ArrayLength = 3;
+        Start(SceneBuilder.Build<MinigolfManager>());
+        Engine.RunFor(1.1f);
+
+        // A low throw shoots the ball; a second one within the 5 s cool-down does not.
+        Gesture(game, new LowThrowLeftGesture());
+        Gesture(game, new LowThrowRightGesture());
+        Assert.Equal(4, game.shotsleft);
+        Assert.Equal(game.shotspeed, game.ball.GetComponent<Rigidbody>().velocity.magnitude, 3);
+        // The hole pays once however long the ball stays in it.
+        var hole = Tagged<BoxCollider>("Hole");
+        game.ball.SendMessage("OnTriggerStay", hole);
+        game.ball.SendMessage("OnTriggerStay", hole);
+        game.ball.SendMessage("OnTriggerStay", Tagged<BoxCollider>("LoadSecondLevel"));
+        Assert.True(game.secondcam.enabled);
+
+        // On the second course the space key shoots too.
+        Engine.RunFor(5);
+        Input.PressKeys(KeyCode.Space);
+        Engine.Step();
+        Assert.NotEqual(Vector3.zero, game.ball2.GetComponent<Rigidbody>().velocity);
+        game.ball2.SendMessage("OnTriggerStay", hole);
+        game.ball2.SendMessage("OnTriggerStay", Tagged<BoxCollider>("EndGame"));
+        Assert.Equal(60, RunUntilPoints());
+    }
 }
