@@ -350,8 +350,6 @@ namespace Mibelia
             {
                 minigameCanvas = UIController.instance.GetMinigameCanvas();
             }
-            // minigameCanvas is only fetched here, so StartGame and OnGameEnd rely on ShowTutorial
-            // having run first.
             minigameCanvas.EnableCanvas();
 
             StartCoroutine(Tutorial());
@@ -402,6 +400,10 @@ namespace Mibelia
         public void StartGame()
         {
             StopAllCoroutines();
+            if (minigameCanvas == null && UIController.instance != null)
+            {
+                minigameCanvas = UIController.instance.GetMinigameCanvas();
+            }
             // Reuses tutorialShowing as a one-second input lock so the gesture that closed the
             // tutorial does not also throw.
             tutorialShowing = true;

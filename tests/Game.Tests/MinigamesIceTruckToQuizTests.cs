@@ -165,4 +165,35 @@ public class MinigamesIceTruckToQuizTests : MinigameTest
         game.ball2.SendMessage("OnTriggerStay", Tagged<BoxCollider>("EndGame"));
         Assert.Equal(60, RunUntilPoints());
     }
+
+    [Fact]
+    public void MolkkyScoresThreeForEachPinLyingFlatAfterEachOfThreeThrows()
+    {
+        UserInView();
+        var game = SceneBuilder.Build<MolkkyMinigame>(setup: g =>
+        {
+            g.logPrefab = SceneBuilder.Build<Rigidbody>("Log").gameObject;
+            g.targetsParent = new GameObject("Targets");
+            for (int i = 0; i < 4; i++) SceneBuilder.Build<MolkkyTarget>(parent: g.targetsParent.transform, setup: t => t.rigid = t.gameObject.AddComponent<Rigidbody>());
+            g.throwIconsLayout = new GameObject("ThrowIcons");
+            for (int i = 0; i < 4; i++) SceneBuilder.Build<UnityEngine.UI.Image>(parent: new GameObject("Icon" + i).transform).transform.parent.SetParent(g.throwIconsLayout.transform);
+        });
+        Start(SceneBuilder.Build<MolkkyManager>());
+        Engine.RunFor(1.1f);
+
+        // Each throw flies with the power bar's force; the pins the log knocks flat score, one
+        // leaning on another does not. A throw while the last one is resolved is not taken.
+        var knocked = new[] { new[] { 90f, 90f, 45f }, new float[0], new[] { 0f, -90f } };
+        foreach (var angles in knocked)
+        {
+            Gesture(game, new LowThrowRightGesture());
+            var log = game.latestThrowLog;
+            Assert.InRange(log.GetComponent<Rigidbody>().velocity.magnitude, 3.2f, 4.71f);
+            Gesture(game, new LowThrowLeftGesture());
+            Assert.Same(log, game.latestThrowLog);
+            for (int i = 0; i < angles.Length; i++) game.targets[i].transform.rotation = Quaternion.Euler(0, 0, angles[i]);
+            Assert.True(Engine.RunUntil(() => !log, 5));
+        }
+        Assert.Equal((2 + 0 + 1) * 3, RunUntilPoints());
+    }
 }
