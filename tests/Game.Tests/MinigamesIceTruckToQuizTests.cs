@@ -196,4 +196,31 @@ public class MinigamesIceTruckToQuizTests : MinigameTest
         }
         Assert.Equal((2 + 0 + 1) * 3, RunUntilPoints());
     }
+
+    [Fact]
+    public void MushroomsCountTheGoodOnesPickedAndTenForLastingTheTime()
+    {
+        var joints = UserInView();
+        var game = SceneBuilder.Build<MushroomPicker>(parent: new GameObject("MushroomGame").transform);
+        Start(game.gameObject.AddComponent<MushroomManager>());
+
+        // A wrist stretched sideways picks the grown mushroom on that side: every good one, and one bad one.
+        int picked = 0;
+        bool badPicked = false;
+        bool Pick(bool grown, GameObject mushroom, bool good)
+        {
+            if (grown || !mushroom || game.tutorialShowing || !good && badPicked) return false;
+            if (good) picked++; else badPicked = true;
+            return true;
+        }
+        Assert.True(Engine.RunUntil(() =>
+        {
+            joints[9].position.x = Pick(game.leftGrowing, game.currentLeftMushroom, game.leftGood) ? -1 : -0.5f;
+            joints[10].position.x = Pick(game.rightGrowing, game.currentRightMushroom, game.rightGood) ? 1 : 0.5f;
+            return points.HasValue;
+        }, 60));
+        Assert.Equal(picked + 10, points);
+        Assert.Equal(badPicked ? 2 : 3, game.hearts);
+        Assert.True(picked > 0);
+    }
 }
