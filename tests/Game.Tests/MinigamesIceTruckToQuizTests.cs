@@ -223,4 +223,23 @@ public class MinigamesIceTruckToQuizTests : MinigameTest
         Assert.Equal(badPicked ? 2 : 3, game.hearts);
         Assert.True(picked > 0);
     }
+
+    [Fact]
+    public void MusicMomentWaitsForAUserPlaysUntilF4AndGivesTwentyFive()
+    {
+        Resources.Register("Audio/Music/Muistoja_Karpaateilta", new AudioClip());
+        var game = SceneBuilder.Build<MusicMoment>();
+        Start(SceneBuilder.Build<MusicMomentManager>());
+
+        // Nothing plays until a user is seen for 3 s; the music then plays until F4 stops it.
+        Engine.RunFor(5);
+        Assert.False(game.musicSource.isPlaying);
+        UserInView();
+        Engine.RunFor(4);
+        Assert.True(game.musicSource.isPlaying);
+        Input.PressKeys(KeyCode.F4);
+        float stopped = Time.time;
+        Assert.Equal(25, RunUntilPoints());
+        Assert.InRange(Time.time - stopped, 2, 3);
+    }
 }
