@@ -40,7 +40,7 @@ namespace Mibelia
 				}
 				else
 				{
-					FindObjectOfType<PongMinigame>().StartGame();
+					StartCoroutine(FindObjectOfType<PongMinigame>().StartGame());
 				}
 			}
 		}

@@ -242,4 +242,39 @@ public class MinigamesIceTruckToQuizTests : MinigameTest
         Assert.Equal(25, RunUntilPoints());
         Assert.InRange(Time.time - stopped, 2, 3);
     }
+
+    [Fact]
+    public void PongSquatMovesThePaddleAndScoresFifteenAPointLessThreeALossAfterAMinute()
+    {
+        var joints = UserInView();
+        GenericPoseManager.instance.Recalibrate();
+        var game = SceneBuilder.Build<PongMinigame>();
+        (game.playerPaddle.localPosition, game.enemyPaddle.localPosition) = (Vector3.back * 4, Vector3.forward * 4);
+        game.playerPaddle.tag = game.enemyPaddle.tag = "Player";
+        Start(SceneBuilder.Build<PongManager>());
+
+        // The engine's part: the ball bounces off the walls (x = ±4.5) and off a paddle it meets
+        // (z = ±4), else it leaves the field (z = ±5), while it is in play. The player squats to put the paddle's edge
+        // under the ball, but lets the first ball pass.
+        var ball = game.pongBall;
+        Collider wall = Tagged<BoxCollider>("Obstacle"), goal = Tagged<BoxCollider>("Rock");
+        Collider enemy = game.enemyPaddle.gameObject.AddComponent<BoxCollider>(), player = game.playerPaddle.gameObject.AddComponent<BoxCollider>();
+        int mine = 0, theirs = 0;
+        Assert.True(Engine.RunUntil(() =>
+        {
+            var (b, dir) = (ball.transform.localPosition, ball.moveDirerction);
+            float aim = theirs == 0 ? -3 : Mathf.Clamp(b.x + 1, -3, 3);
+            joints[3].position.y = joints[4].position.y = 0.95f - 0.35f * (aim + 3) / 6;
+            Collider hit = !ball.gameObject.activeSelf ? null : Mathf.Abs(b.x) > 4.5f && b.x * dir.x > 0 ? wall
+                : b.z > 4 && dir.z > 0 ? (Mathf.Abs(game.enemyPaddle.position.x - b.x) < 1 ? enemy : b.z > 5 ? goal : null)
+                : b.z < -4 && dir.z < 0 ? (Mathf.Abs(game.playerPaddle.position.x - b.x) < 1.5f ? player : b.z < -5 ? goal : null)
+                : null;
+            if (hit == goal) { if (b.z > 0) mine++; else theirs++; }
+            if (hit) ball.SendMessage("OnCollisionEnter", new Collision(hit, new ContactPoint(b, hit)));
+            return points.HasValue;
+        }, 120));
+        Assert.True(theirs > 0 && mine > 0);
+        Assert.Equal((mine, theirs), (game.points, game.enemyPoints));
+        Assert.Equal(Mathf.Max(15 + 15 * mine - 3 * theirs, 0), points);
+    }
 }
