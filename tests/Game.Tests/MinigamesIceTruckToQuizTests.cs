@@ -277,4 +277,33 @@ public class MinigamesIceTruckToQuizTests : MinigameTest
         Assert.Equal((mine, theirs), (game.points, game.enemyPoints));
         Assert.Equal(Mathf.Max(15 + 15 * mine - 3 * theirs, 0), points);
     }
+
+    [Fact]
+    public void QuizGivesFiveForEachAnswerPickedRightByRaisingTheHandOnItsSide()
+    {
+        var joints = UserInView();
+        GenericPoseManager.instance.Recalibrate();
+        UIController.instance.gameObject.AddComponent<AudioSource>();
+        var game = SceneBuilder.Build<QuizMinigame>();
+        var prompt = game.handRaiseQuestion;
+        prompt.portraitYes.onClick.AddListener(prompt.AnswerYes);
+        prompt.portraitNo.onClick.AddListener(prompt.AnswerNo);
+        Start(SceneBuilder.Build<QuizManager>());
+
+        // The right hand held up picks the answer on the right, the left hand the one on the left:
+        // the first question is answered right, the second wrong.
+        Assert.Equal(2, game.questions.Length);
+        for (int i = 0; i < 2; i++)
+        {
+            var question = game.questions[i];
+            Assert.Equal(question.question, game.landscapeQuestion.text);
+            bool right = game.landscapeAnswerB.text == question.correctAnswer == (i == 0);
+            joints[right ? 10 : 9].position.y = 1.2f;
+            Assert.True(Engine.RunUntil(() => game.questionCorrect.enabled, 3));
+            Assert.Equal(i == 0 ? "Oikein" : "Väärin", game.questionCorrect.text);
+            joints[right ? 10 : 9].position.y = 0;
+            Engine.RunUntil(() => game.landscapeQuestion.text != question.question, 6);
+        }
+        Assert.Equal(5, RunUntilPoints());
+    }
 }
