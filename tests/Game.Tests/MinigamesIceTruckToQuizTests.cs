@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 using Mibelia;
 using UnityEngine;
 using Xunit;
@@ -21,8 +20,7 @@ public class MinigamesIceTruckToQuizTests : MinigameTest
     {
         GenericPoseManager.instance.decoder = SceneBuilder.Build<DebugPoseDecoder>();
         GenericPoseManager.instance.keyboardEnabled = true;
-        var overlays = SceneBuilder.Build<UIOverlays>(parent: UIController.instance.transform, depth: 0,
-            setup: o =>
+        var overlays = SceneBuilder.Build<UIOverlays>(parent: UIController.instance.transform, depth: 0, setup: o =>
         {
             o.enabled = false;
             o.overlayShadow = SceneBuilder.Build<UnityEngine.UI.Image>(parent: o.transform);
@@ -253,9 +251,9 @@ public class MinigamesIceTruckToQuizTests : MinigameTest
         game.playerPaddle.tag = game.enemyPaddle.tag = "Player";
         Start(SceneBuilder.Build<PongManager>());
 
-        // The engine's part: the ball bounces off the walls (x = ±4.5) and off a paddle it meets
-        // (z = ±4), else it leaves the field (z = ±5), while it is in play. The player squats to put the paddle's edge
-        // under the ball, but lets the first ball pass.
+        // The engine's part: while in play, the ball bounces off the walls (x = ±4.5) and off a
+        // paddle it meets (z = ±4), else it leaves the field (z = ±5). The player squats to put
+        // the paddle's edge under the ball, but lets the first ball pass.
         var ball = game.pongBall;
         Collider wall = Tagged<BoxCollider>("Obstacle"), goal = Tagged<BoxCollider>("Rock");
         Collider enemy = game.enemyPaddle.gameObject.AddComponent<BoxCollider>(), player = game.playerPaddle.gameObject.AddComponent<BoxCollider>();
