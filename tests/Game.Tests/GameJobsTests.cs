@@ -216,10 +216,10 @@ public class AudioAndDayTests : JobTest
             audio.ChangeMusicTo(music);
             return audio.musicSource.isPlaying ? audio.musicSource.clip.name : "-";
         }
-        // The easy level's calm game music; a level of more thought gets the game song.
-        Assert.Equal("music5 Forest music2 -", string.Join(" ", new[] { Music.Idle, Music.Game, Music.Score, Music.None }.Select(Play)));
+        // The harder first level gets the game song; the easy one the calm ambient track.
+        Assert.Equal("music5 gamesong2 music2 -", string.Join(" ", new[] { Music.Idle, Music.Game, Music.Score, Music.None }.Select(Play)));
         MibevikData.Instance.currentDifficultyLevel = 1;
-        Assert.Equal("gamesong2", Play(Music.Game));
+        Assert.Equal("Forest", Play(Music.Game));
 
         Engine.RunFor(11f);
         AudioController.masterMixer.GetFloat("masterVolume", out float volume);
