@@ -30,6 +30,8 @@ public abstract class MinigameTest : GameTest
         SceneBuilder.Build<UIController>(parent: ui.transform, depth: 0, setup: c =>
         {
             c.gameObject.AddComponent<Canvas>();
+            // The UI object holds the AudioSource that AudioController.PlayClip2d plays on.
+            c.gameObject.AddComponent<AudioSource>();
             c.uiMinigameCanvas = canvas.gameObject;
         });
         loader = SceneBuilder.Build<MinigameLoader>(setup: l => l.showTutorial = false);
@@ -42,6 +44,29 @@ public abstract class MinigameTest : GameTest
         Engine.Step();
         manager.StartMinigame(p => points = p, exercise);
     }
+
+    /// <summary>A collider (or other component) on its own object with the tag the scene gives
+    /// the thing, under <paramref name="parent"/> if given.</summary>
+    protected static T Tagged<T>(string tag, Transform parent = null) where T : Component
+    {
+        var go = new GameObject(tag) { tag = tag };
+        if (parent) go.transform.SetParent(parent, false);
+        return go.AddComponent<T>();
+    }
+    protected static Collider Tagged(string tag) => Tagged<BoxCollider>(tag);
+
+    /// <summary>A calibrated user in view whose pose the test moves: the pose manager in its
+    /// keyboard mode, fed by the debug decoder, keeps its pose the one object the test changes.</summary>
+    protected static GenericPoseData UserPose()
+    {
+        var poses = GenericPoseManager.instance;
+        poses.decoder = SceneBuilder.Build<DebugPoseDecoder>();
+        poses.keyboardEnabled = true;
+        poses.UserCalibrated = true;
+        return poses.Pose;
+    }
+
+    protected static void Move(GenericPoseData pose, Joints joint, float x, float y) => pose.joints[(int)joint].position = new GenericPoseDataPosition(x, y);
 
     /// <summary>A gesture as GestureManager reports it: completed, then ended a moment later.</summary>
     protected static void Gesture(GestureListener listener, GenericGesture gesture)

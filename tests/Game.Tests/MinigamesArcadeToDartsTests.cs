@@ -24,14 +24,6 @@ public class MinigamesArcadeToDartsTests : MinigameTest
         return go.AddComponent<T>();
     }
 
-    /// <summary>A collider tagged as the scene tags the thing a message names.</summary>
-    static T Tagged<T>(string tag) where T : Component
-    {
-        var c = Child<T>(null, tag);
-        c.tag = tag;
-        return c;
-    }
-
     [Fact]
     public void ArcadeScoresSevenPerObstacleClearedAndEndsOnTheThirdHit()
     {
@@ -275,7 +267,6 @@ public class MinigamesArcadeToDartsTests : MinigameTest
     {
         // The track's player, paused while the minigame runs, and the UI's voice source.
         SceneBuilder.Build<PlayerController>(depth: 0, setup: p => p.enabled = false);
-        UIController.instance.gameObject.AddComponent<AudioSource>();
         var game = SceneBuilder.Build<BoxingMinigame>(setup: g =>
         {
             for (int i = 0; i < 3; i++) g.hearts.Add(Child<UnityEngine.UI.Image>(g));

@@ -6,13 +6,6 @@ using Xunit;
 
 public class MinigamesDodgeballToHoleTests : MinigameTest
 {
-    /// <summary>A collider on its own object with <paramref name="tag"/>, as the scene's balls, walls and zones are.</summary>
-    static T Tagged<T>(string tag) where T : Collider
-    {
-        var go = new GameObject(tag) { tag = tag };
-        return go.AddComponent<T>();
-    }
-
     /// <summary>The camera's part: one tracked, calibrated user standing at rest, whose joints the test moves.</summary>
     class TrackedUser : PoseDecoder
     {
@@ -39,8 +32,6 @@ public class MinigamesDodgeballToHoleTests : MinigameTest
         Resources.Register("Prefabs/" + go.name, go);
         return go;
     }
-
-    static void Move(GenericPoseData pose, Joints joint, float x, float y) => pose.joints[(int)joint].position = new GenericPoseDataPosition(x, y);
 
     /// <summary>Shoulders <paramref name="x"/> to the side of the hips (0.3: a full lean right).</summary>
     static void Lean(GenericPoseData pose, float x)

@@ -5,21 +5,12 @@ using Xunit;
 
 public class MinigamesIceTruckToQuizTests : MinigameTest
 {
-    /// <summary>A collider on a new object with <paramref name="tag"/>, under <paramref name="parent"/> if given.</summary>
-    static T Tagged<T>(string tag, Transform parent = null) where T : Component
-    {
-        var go = new GameObject(tag);
-        go.tag = tag;
-        if (parent) go.transform.SetParent(parent, false);
-        return go.AddComponent<T>();
-    }
-
     /// <summary>A user in front of the camera: the pose manager reads the debug decoder in keyboard
     /// mode, so its pose stays the one object the test moves; the UI's overlays are closed.</summary>
     static GenericJointData[] UserInView()
     {
-        GenericPoseManager.instance.decoder = SceneBuilder.Build<DebugPoseDecoder>();
-        GenericPoseManager.instance.keyboardEnabled = true;
+        var pose = UserPose();
+        GenericPoseManager.instance.UserCalibrated = false;
         var overlays = SceneBuilder.Build<UIOverlays>(parent: UIController.instance.transform, depth: 0, setup: o =>
         {
             o.enabled = false;
@@ -27,7 +18,7 @@ public class MinigamesIceTruckToQuizTests : MinigameTest
         });
         overlays.EnableOverlayShodow(false);
         UIController.instance.uiOverlays = overlays;
-        return GenericPoseManager.instance.Pose.joints;
+        return pose.joints;
     }
 
     [Fact]
@@ -281,7 +272,6 @@ public class MinigamesIceTruckToQuizTests : MinigameTest
     {
         var joints = UserInView();
         GenericPoseManager.instance.Recalibrate();
-        UIController.instance.gameObject.AddComponent<AudioSource>();
         var game = SceneBuilder.Build<QuizMinigame>();
         var prompt = game.handRaiseQuestion;
         prompt.portraitYes.onClick.AddListener(prompt.AnswerYes);

@@ -8,24 +8,6 @@ using Xunit;
 
 public class MinigamesRingThrowToStayStillTests : MinigameTest
 {
-    // The scene's UI object holds the AudioSource that AudioController.PlayClip2d plays on.
-    public MinigamesRingThrowToStayStillTests() => UIController.instance.gameObject.AddComponent<AudioSource>();
-
-    static Collider Tagged(string tag) => new GameObject(tag) { tag = tag }.AddComponent<BoxCollider>();
-
-    /// <summary>A calibrated user in front of the camera: the pose manager in its keyboard mode
-    /// (a debug decoder feeds it), whose pose the test moves.</summary>
-    static GenericPoseData UserPose()
-    {
-        var poses = GenericPoseManager.instance;
-        poses.decoder = new GameObject("Decoder").AddComponent<DebugPoseDecoder>();
-        poses.keyboardEnabled = true;
-        poses.Recalibrate();
-        return poses.Pose;
-    }
-
-    static void Move(GenericPoseData pose, Joints joint, float x, float y) => pose.joints[(int)joint].position = new GenericPoseDataPosition(x, y);
-
     [Fact]
     public void RingThrowScoresTenPerRingOnThePegAfterFiveThrows()
     {
@@ -105,6 +87,8 @@ public class MinigamesRingThrowToStayStillTests : MinigameTest
     public void SitReportsTenPointsOnceThePlayerHasSquattedAndStoodBackUp()
     {
         var pose = UserPose();
+        // Calibrated on the pose the user stands in: the leg lengths the squat is measured by.
+        GenericPoseManager.instance.Recalibrate();
         var game = SceneBuilder.Build<SitMinigame>();
         Start(SceneBuilder.Build<SitManager>());
 

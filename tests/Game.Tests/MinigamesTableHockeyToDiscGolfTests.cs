@@ -8,25 +8,6 @@ using Xunit;
 
 public class MinigamesTableHockeyToDiscGolfTests : MinigameTest
 {
-    /// <summary>A tracked user whose joints the test moves: the pose pipeline in keyboard mode feeds
-    /// GenericPoseManager's own pose back as user 1.</summary>
-    static GenericPoseData TrackedUser()
-    {
-        GenericPoseManager.instance.decoder = SceneBuilder.Build<DebugPoseDecoder>();
-        GenericPoseManager.instance.keyboardEnabled = true;
-        GenericPoseManager.instance.UserCalibrated = true;
-        return GenericPoseManager.instance.Pose;
-    }
-
-    static void Move(GenericPoseData pose, Joints joint, float x, float y) => pose.joints[(int)joint].position = new GenericPoseDataPosition(x, y);
-
-    static Collider Tagged(string tag)
-    {
-        var c = new GameObject(tag).AddComponent<BoxCollider>();
-        c.tag = tag;
-        return c;
-    }
-
     static void Hit(Component target, string tag) => target.SendMessage("OnCollisionEnter", new Collision(Tagged(tag)));
 
     /// <summary>A prefab as a scene field holds it: an asset, copied live by Instantiate.</summary>
@@ -49,7 +30,7 @@ public class MinigamesTableHockeyToDiscGolfTests : MinigameTest
             g.disc = SceneBuilder.Build<BallCollisionCheck>("Disc", setup: d => d.gameObject.AddComponent<Rigidbody>()).gameObject);
         game.moveLimitLeft.position = new Vector3(0, 0, 1);
         game.moveLimitRight.position = new Vector3(0, 0, -1);
-        var pose = TrackedUser();
+        var pose = UserPose();
         Start(SceneBuilder.Build<TableHockeyManager>());
 
         // The higher wrist drives the stick: far right of the spine moves it to the left limit.
@@ -139,7 +120,6 @@ public class MinigamesTableHockeyToDiscGolfTests : MinigameTest
     {
         var names = new[] { "moose", "fox", "deer" };
         // The game speaks through the UI's own audio source.
-        UIController.instance.gameObject.AddComponent<AudioSource>();
         var game = SceneBuilder.Build<AnimalsMinigame>(setup: g =>
         {
             g.animalPrefabs = names.Select(n => Prefab<Animal>(n, a =>
@@ -159,7 +139,7 @@ public class MinigamesTableHockeyToDiscGolfTests : MinigameTest
         game.question.SetActive(false);
         game.gameObject.SetActive(false);
         Start(SceneBuilder.Build<AnimalsManager>(setup: m => m.minigameObjects = new[] { game.gameObject }));
-        var pose = TrackedUser();
+        var pose = UserPose();
         Engine.RunFor(1);
         canvas.StartGameInTutorial();
 
@@ -186,7 +166,7 @@ public class MinigamesTableHockeyToDiscGolfTests : MinigameTest
     public void RopeClimbCountsArmRaisesOfBothArmsAndEndsOnTheExercisesRepetitions()
     {
         var game = SceneBuilder.Build<RopeClimbMinigame>();
-        var pose = TrackedUser();
+        var pose = UserPose();
         Start(Generic(game), new ExerciseCustom { repetitions = 2 });
 
         // An upper arm raised above the shoulder and lowered again is one repetition.
