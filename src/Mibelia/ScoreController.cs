@@ -478,11 +478,12 @@ namespace Mibelia
                 localScores.scoreArrays[(int)MibevikData.Instance.program] = new ScoreArray();
             }
             // Local entries are always stored as the guest with a fixed id and the localized guest
-            // name.
+            // name, and as the "Guest" user by which the score screen's list finds the latest one.
             LocationScore scoreStamp = new LocationScore
             {
                 userId = "000000000000",
                 userName = LocalizationManager.instance.GetText("QR_GUESTNAME"),
+                user = new User { displayName = "Guest" },
                 score = score,
                 anonymousAvatar = MibevikData.anonymousAvatar,
             };

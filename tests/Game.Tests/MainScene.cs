@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using Dreamteck.Splines;
 using Mibelia;
@@ -42,10 +43,12 @@ public class MainScene
             c.cornerExerciseInstruction = SceneBuilder.Build<UIExerciseInstruction>("CornerExercise", c.transform).gameObject;
             c.cornerExerciseInstructionPortrait = SceneBuilder.Build<UIExerciseInstruction>("CornerExercisePortrait", c.transform).gameObject;
         });
+        ScoreCanvas(root.transform);
         scene.ui = SceneBuilder.Build<UIController>(parent: root.transform, depth: 3, setup: c =>
         {
             c.gameObject.AddComponent<Canvas>();
             c.gameObject.AddComponent<AudioSource>();
+            c.uiMinigameCanvas = root.GetComponentInChildren<UIMinigameCanvas>(true).gameObject;
             SceneBuilder.Build<UINotifications>("Notifications", c.transform);
             // The gameplay screen (the other screens' fields refer to it), hidden until the game.
             c.uiGameplay = SceneBuilder.Build<UIGameplay>("Gameplay", c.transform, depth: 3).gameObject;
@@ -68,6 +71,8 @@ public class MainScene
             SceneBuilder.Build<GenericCursor>("CursorLeft", c.uiInteraction.transform, g => g.rightHand = false);
             SceneBuilder.Build<GenericCursor>("CursorRight", c.uiInteraction.transform, g => g.rightHand = true);
         });
+
+        RunFigures(scene.ui);
 
         var start = SplineOf(new GameObject("Run_Start"), 20);
         var segment = new GameObject("Walk segment");
@@ -128,8 +133,7 @@ public class MainScene
             p.stepParticle = new GameObject("Step dust", typeof(ParticleSystem), typeof(ParticleEmitter)).GetComponent<ParticleSystem>();
             p.stepParticle.transform.SetParent(p.transform, false);
         });
-        scene.portal = SceneBuilder.Build<MinigameLoader>();
-        SceneBuilder.Build<MinigamePortalPlacer>(setup: p => { p.minigameLoader = scene.portal; p.gameObject.AddComponent<BoxCollider>(); });
+        scene.portal = Portal();
         // The hearts animate.
         var cards = Object.FindObjectOfType<UIWarningCards>(true);
         foreach (var heart in cards.landscapeHeartImages.Concat(cards.heartImages)) heart.gameObject.AddComponent<UIAnimatorEffect>();
@@ -176,5 +180,104 @@ public class MainScene
         var spline = go.AddComponent<SplineComputer>();
         spline.SetPoints(new[] { new SplinePoint(Vector3.zero), new SplinePoint(new Vector3(length / 2, 0, 0)), new SplinePoint(new Vector3(length, 0, 0)) });
         return spline;
+    }
+
+    /// <summary>The minigame portal as the scene holds it: one object, off the track until its
+    /// placer's positioner puts it on a walk segment, whose collider the player runs into
+    /// (MinigameLoader); the track's main light, which the portal turns off during a minigame, and
+    /// the game's event list, which gets the minigame's start, points and end.</summary>
+    static MinigameLoader Portal()
+    {
+        new GameObject("Directional Light", typeof(Light), typeof(MainTrackLight));
+        SceneBuilder.Build<GameEventManager>();
+        return SceneBuilder.Build<MinigameLoader>("Minigame portal", setup: l =>
+        {
+            l.transform.position = new Vector3(0, 0, 50);
+            l.gameObject.AddComponent<BoxCollider>();
+            var placer = l.gameObject.AddComponent<MinigamePortalPlacer>();
+            (placer.minigameLoader, placer.positioner) = (l, l.gameObject.AddComponent<SplinePositioner>());
+        });
+    }
+
+    /// <summary>The score canvas beside the UI's canvas: its top list, ten tabs (rank, name,
+    /// score) in a layout, hidden until the score screen shows it.</summary>
+    static void ScoreCanvas(Transform root) => SceneBuilder.Build<UIScoreCanvas>("ScoreCanvas", root, c =>
+    {
+        c.scoreCanvas = c.gameObject.AddComponent<Canvas>();
+        c.scoreCanvas.enabled = false;
+        c.scoreList = SceneBuilder.Build<UIScoreListGeneric>("ScoreList", c.transform, l =>
+        {
+            l.listLayout = new GameObject("Layout").transform;
+            l.listLayout.SetParent(l.transform, false);
+            for (int i = 0; i < 10; i++) SceneBuilder.Build<UIScoreTab>("Tab" + i, l.listLayout);
+            (l.listColors, l.currentScoreColor, l.userOtherScoreColor) = (new[] { Color.white, Color.gray }, Color.yellow, Color.cyan);
+        });
+        c.scoreListTransform = c.scoreList.transform;
+    });
+
+    /// <summary>The score screen's panel of the run's figures (score, time, meters).</summary>
+    static void RunFigures(UIController ui)
+    {
+        var screen = ui.uiScoreScreen.GetComponent<UIScoreScreen>();
+        screen.otherInformationMeters = SceneBuilder.Build<UIScoreOtherInfo>("OtherInformationMeters", screen.transform).gameObject;
+        screen.otherInformationMeters.SetActive(false);
+    }
+
+    /// <summary>A user comes into view, calibrates and picks a difficulty by hand (yes: the second).</summary>
+    public UIQuestionFlexible ComeAndCalibrate(bool answerYes = true)
+    {
+        // Seen for a few seconds, then calibrated (what CalibrationGesture does on its pose).
+        Engine.RunFor(6f);
+        GenericPoseManager.instance.UserCalibrated = true;
+        Engine.RunFor(10f);
+        var question = ui.transform.Find("QuestionFlexible").GetComponent<UIQuestionFlexible>();
+        Xunit.Assert.True(question.gameObject.activeSelf);
+        (answerYes ? question.landscapeYes : question.landscapeNo).onClick.Invoke();
+        return question;
+    }
+
+    readonly HashSet<Collider> touched = new HashSet<Collider>();
+
+    /// <summary>Runs frames, raising the events the physics engine would when the player reaches a
+    /// collider (within a meter of it): OnTriggerEnter on both for a trigger, else
+    /// OnCollisionEnter on both.</summary>
+    public void Run(float seconds, System.Action eachHalfSecond = null, System.Func<bool> until = null)
+    {
+        var body = player.GetComponent<Collider>();
+        for (float t = 0; t < seconds && until?.Invoke() != true; t += 0.5f)
+        {
+            eachHalfSecond?.Invoke();
+            for (int i = 0; i < 25; i++)
+            {
+                Engine.Step();
+                foreach (var other in Object.FindObjectsOfType<Collider>().Where(c => c != body && c.enabled && !touched.Contains(c)))
+                {
+                    if (Vector3.Distance(other.transform.position, player.transform.position) >= 1f || !touched.Add(other)) continue;
+                    if (other.isTrigger)
+                    {
+                        player.SendMessage("OnTriggerEnter", other, SendMessageOptions.DontRequireReceiver);
+                        other.SendMessage("OnTriggerEnter", body, SendMessageOptions.DontRequireReceiver);
+                    }
+                    else
+                    {
+                        player.SendMessage("OnCollisionEnter", new Collision(other), SendMessageOptions.DontRequireReceiver);
+                        other.SendMessage("OnCollisionEnter", new Collision(body), SendMessageOptions.DontRequireReceiver);
+                    }
+                }
+            }
+        }
+    }
+
+    bool left;
+
+    /// <summary>Steps left and right, twice a second, until <paramref name="until"/> holds (at most two minutes).</summary>
+    public void Walk(System.Func<bool> until) =>
+        Run(120f, () => player.OnGestureCompleted((left = !left) ? (GenericGesture)new StepLeftGesture() : new StepRightGesture()), until);
+
+    /// <summary>Walks until the run is over, then lets a second pass.</summary>
+    public void WalkToTheEnd()
+    {
+        Walk(() => player.gameFinished);
+        Engine.RunFor(5f);
     }
 }
