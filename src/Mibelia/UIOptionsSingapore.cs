@@ -660,6 +660,8 @@ namespace Mibelia
             this.datetimeTicks = DateTime.UtcNow.Ticks;
         }
         
+        // Reads a stored result back (the score save reads the earlier ones) with its timestamp.
+        [JsonConstructor]
         public ExerciseResult(string exercise, float result, long ticks)
         {
             this.exercise = exercise;

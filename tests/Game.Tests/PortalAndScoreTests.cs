@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using Mibelia;
 using PriteFen;
 using UnityEngine;
@@ -14,10 +15,14 @@ public class PortalAndScoreTests : JobTest
     readonly MainScene scene;
     public PortalAndScoreTests() { Boot(); scene = MainScene.Build(); }
 
-    static SelectableMinigameScriptableObject Minigame(string scene, float cognitiveMin = 0, float cognitiveMax = 1)
+    /// <summary>A minigame asset as the portal's list holds it: its scene, a cognitive range of
+    /// 0 to 1 and no hand moves unless <paramref name="set"/> says otherwise.</summary>
+    static SelectableMinigameScriptableObject Minigame(string scene, System.Action<SelectableMinigameScriptableObject> set = null)
     {
         var minigame = ScriptableObject.CreateInstance<SelectableMinigameScriptableObject>();
-        (minigame.minigameName, minigame.sceneName, minigame.cognitiveDifficulty, minigame.cognitiveDifficultyMax) = (scene, "Assets/Scenes/Minigames/" + scene + ".unity", cognitiveMin, cognitiveMax);
+        (minigame.minigameName, minigame.sceneName, minigame.cognitiveDifficulty) = (scene, "Assets/Scenes/Minigames/" + scene + ".unity", 0);
+        minigame.canRaiseHand = minigame.canExtendHand = false;
+        set?.Invoke(minigame);
         return minigame;
     }
 
@@ -80,5 +85,90 @@ public class PortalAndScoreTests : JobTest
         Assert.Equal(new[] { "300", "120", MibevikData.Instance.latestScore + "", "50", "" }, tabs.Take(5).Select(t => t.gemsText.text));
         Assert.Equal(new[] { "Guest", "Guest", "Guest", "Guest", "" }, tabs.Take(5).Select(t => t.timeText.text));
         Assert.Equal(new[] { 2 }, Enumerable.Range(0, tabs.Length).Where(i => tabs[i].tabImage.color == canvas.scoreList.currentScoreColor));
+    }
+
+    [Fact]
+    public void ALevelKeepsTheMinigamesInItsCognitiveRangeWhoseMovesItAllowsAndNeverOpensWithStayStill()
+    {
+        MibevikData.Instance.DifficultyLevels[MibevikData.Instance.currentDifficultyLevel] = new DifficultyData
+        {
+            cognitiveDifficulty = 0.4f, canRaiseLeftHand = false, canExtendLeftHand = false, canExtendRightHand = false, canRun = true, squatDifficulty = 0.5f,
+        };
+        scene.portal.minigames.AddRange(new[]
+        {
+            Minigame("Edge", m => m.cognitiveDifficulty = m.cognitiveDifficultyMax = 0.4f), Minigame("TooHard", m => m.cognitiveDifficulty = 0.5f),
+            Minigame("TooEasy", m => m.cognitiveDifficultyMax = 0.3f), Minigame("RaiseHand", m => m.canRaiseHand = true),
+            Minigame("ExtendHand", m => m.canExtendHand = true), Minigame("Run", m => m.canRun = true), Minigame("Jump", m => m.canJump = true),
+            Minigame("Squat", m => m.canSquat = true), Minigame("Bend", m => m.canBend = true), Minigame("StayStill"),
+        });
+        scene.portal.FilterMinigamesByDifficulty();
+        var kept = new[] { "Edge", "RaiseHand", "Run", "Squat", "StayStill" };
+        Assert.Equal(kept, scene.portal.filteredMinigames.Select(m => m.minigameName));
+
+        var orders = new HashSet<string>();
+        for (int seed = 0; seed < 20; seed++)
+        {
+            Random.InitState(seed);
+            scene.portal.RandomizeMinigameOrder();
+            var order = scene.portal.filteredMinigames.Select(m => m.minigameName).ToArray();
+            Assert.NotEqual("StayStill", order[0]);
+            Assert.Equal(kept, order.OrderBy(n => n, System.StringComparer.Ordinal));
+            orders.Add(string.Join(",", order));
+        }
+        Assert.True(orders.Count > 10);
+    }
+
+    [Fact]
+    public void AFinishedRunIsScoredByMetersAndPointsSavedAndLoggedAnUnfinishedOneOnlyLogged()
+    {
+        Engine.Step();
+        var saves = SaveController.instance;
+        void Save(bool finished, float seconds, int meters, int points)
+        {
+            (scene.score.startTime, scene.score.metersTravelled, scene.score.points, scene.player.gameFinished) = (Time.time, meters, points, finished);
+            Engine.RunFor(seconds);
+            scene.score.SaveScores();
+        }
+
+        Save(true, 20, 120, 30);
+        Assert.Equal(150, MibevikData.Instance.latestScore);
+        var game = saves.gameSave.playDataGame;
+        Assert.Equal((30, 120, 150, "Mibelia.ScoringMeters"), (game.currency, game.meters, game.score, game.scoreType));
+        Assert.InRange(game.playtime, 19.9f, 20.1f);
+        // Unfinished: scored, but neither the last game nor the local list takes it; logged past 10 s.
+        Save(false, 12, 50, 7);
+        Assert.Equal(57, MibevikData.Instance.latestScore);
+        Save(false, 5, 50, 7);
+        Save(false, 0, 50, 7);
+        Assert.Equal(0, MibevikData.Instance.latestScore);
+        Assert.Same(game, saves.gameSave.playDataGame);
+        Save(true, 15, 60, 10);
+        var local = JsonUtility.FromJson<LocalScores>(PlayerPrefs.GetString("localscores"));
+        Assert.Equal(new[] { 150, 70 }, local.scoreArrays[(int)MibevikData.Instance.program].scores.Select(s => s.score));
+
+        // Program sessions also keep their exercise results, each session's under the time of its
+        // save, beside those read back from earlier sessions.
+        MibevikData.Instance.exercises = new[] { new ExerciseCustom { name = "Squat", repetitions = 5 } };
+        MibevikData.Instance.AddResult("Squat", 1);
+        Save(false, 1, 0, 0);
+        Save(false, 1, 0, 0);
+        var results = Newtonsoft.Json.JsonConvert.DeserializeObject<Dictionary<long, ExerciseResult[]>>(PlayerPrefs.GetString("MibevikExerciseResults"));
+        Assert.Equal(2, results.Count);
+        Assert.All(results.Values, r => Assert.True(r[0].exercise == "Squat" && r[0].result == 1 && r[0].datetimeTicks > 0));
+
+        // gamesave.xml keeps the overall totals of the finished games; a new start begins a new game and session.
+        saves.SaveToDisk();
+        saves.LoadFromDisk();
+        var overall = saves.gameSave.playDateOverall;
+        Assert.Equal((40, 180, 220), (overall.currency, overall.meters, overall.score));
+        Assert.InRange(overall.playtime, 34.9f, 35.1f);
+        Assert.Equal(0, saves.gameSave.playDataGame.meters + saves.gameSave.playDataSession.meters);
+
+        // The log, written out when the game ends: the two finished games and the one unfinished past 10 s.
+        Engine.Reset();
+        var log = string.Concat(Directory.GetFiles("Logs", "*_Info.json").Select(File.ReadAllText));
+        Assert.Equal(2, Regex.Matches(log, "\"Finished game: ").Count);
+        Assert.Single(Regex.Matches(log, "\"Unfinished game: ").Cast<Match>());
+        Assert.Contains("Unfinished game: {\\\"currency\\\":7,", log);
     }
 }
