@@ -28,47 +28,6 @@ public class FlowTests : GameTest
         return question;
     }
 
-    readonly HashSet<Collider> touched = new HashSet<Collider>();
-
-    /// <summary>Runs frames, raising the events the physics engine would when the player reaches a
-    /// collider (within a meter of it): OnTriggerEnter on both for a trigger, else
-    /// OnCollisionEnter on both.</summary>
-    void Run(float seconds, System.Action eachHalfSecond = null, System.Func<bool> until = null)
-    {
-        var body = scene.player.GetComponent<Collider>();
-        for (float t = 0; t < seconds && until?.Invoke() != true; t += 0.5f)
-        {
-            eachHalfSecond?.Invoke();
-            for (int i = 0; i < 25; i++)
-            {
-                Engine.Step();
-                foreach (var other in Object.FindObjectsOfType<Collider>().Where(c => c != body && c.enabled && !touched.Contains(c)))
-                {
-                    if (Vector3.Distance(other.transform.position, scene.player.transform.position) >= 1f || !touched.Add(other)) continue;
-                    if (other.isTrigger)
-                    {
-                        scene.player.SendMessage("OnTriggerEnter", other, SendMessageOptions.DontRequireReceiver);
-                        other.SendMessage("OnTriggerEnter", body, SendMessageOptions.DontRequireReceiver);
-                    }
-                    else
-                    {
-                        scene.player.SendMessage("OnCollisionEnter", new Collision(other), SendMessageOptions.DontRequireReceiver);
-                        other.SendMessage("OnCollisionEnter", new Collision(body), SendMessageOptions.DontRequireReceiver);
-                    }
-                }
-            }
-        }
-    }
-
-    /// <summary>Steps left and right, twice a second, until the run is over, then lets a
-    /// second pass.</summary>
-    void WalkToTheEnd()
-    {
-        bool left = false;
-        Run(120f, () => scene.player.OnGestureCompleted((left = !left) ? (GenericGesture)new StepLeftGesture() : new StepRightGesture()), () => scene.player.gameFinished);
-        Engine.RunFor(5f);
-    }
-
     [Fact]
     public void ADetectedCalibratedUserStartsTheGameFromTheIdleScreen()
     {
@@ -83,7 +42,7 @@ public class FlowTests : GameTest
     {
         ComeAndCalibrate();
         Engine.RunFor(15f);
-        WalkToTheEnd();
+        scene.WalkToTheEnd();
         // The end is 80 m along; the run ends on reaching its trigger.
         Assert.InRange(scene.score.metersTravelled, 78, 80);
         Assert.Equal(2, scene.score.starPoints);
@@ -103,7 +62,7 @@ public class FlowTests : GameTest
         var question = ComeAndCalibrate(answerYes: false);
         Engine.RunFor(15f);
         Assert.True(scene.player.failsEndGame);
-        WalkToTheEnd();
+        scene.WalkToTheEnd();
         Assert.Equal(3, scene.player.fails);
         Assert.Equal(0, scene.score.points);
         Assert.True(scene.player.gameOver);

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using Dreamteck.Splines;
 using Mibelia;
@@ -61,6 +62,9 @@ public class MainScene
             SceneBuilder.Build<UICountdown>("Number", circle.transform, n => n.gameObject.AddComponent<TMPro.TextMeshProUGUI>());
             SceneBuilder.Build<UIQuestionFlexible>("QuestionFlexible", c.transform, AnswerButtons);
             SceneBuilder.Build<UITutorialDisplay>("Tutorial", c.transform);
+            c.uiPainScale = PainScale(c.transform);
+            // The minigame canvas is the one beside the UI, not one of its own.
+            c.uiMinigameCanvas = root.GetComponentInChildren<UIMinigameCanvas>(true).gameObject;
             c.uiLogo = new GameObject("Logo", typeof(CanvasGroup));
             c.uiLogo.SetActive(false);
             c.uiInteraction = new GameObject("Interaction");
@@ -129,12 +133,82 @@ public class MainScene
             p.stepParticle.transform.SetParent(p.transform, false);
         });
         scene.portal = SceneBuilder.Build<MinigameLoader>();
+        // The portal's trigger, off the track until the placer puts it on a segment.
+        scene.portal.gameObject.AddComponent<BoxCollider>().isTrigger = true;
+        scene.portal.transform.position = Vector3.down * 100;
         SceneBuilder.Build<MinigamePortalPlacer>(setup: p => { p.minigameLoader = scene.portal; p.gameObject.AddComponent<BoxCollider>(); });
         // The hearts animate.
         var cards = Object.FindObjectOfType<UIWarningCards>(true);
         foreach (var heart in cards.landscapeHeartImages.Concat(cards.heartImages)) heart.gameObject.AddComponent<UIAnimatorEffect>();
+        Hearts(cards);
         scene.idle = SceneBuilder.Build<IdleScreenController>(setup: i => i.Glow = new GameObject("Glow", typeof(SpriteRenderer)));
         return scene;
+    }
+
+    /// <summary>Each set of hearts sits in a row under its container, which the difficulty shows or hides.</summary>
+    static void Hearts(UIWarningCards cards)
+    {
+        foreach (var hearts in new[] { cards.landscapeHeartImages, cards.heartImages })
+        {
+            var row = new GameObject("Row").transform;
+            row.SetParent(new GameObject("Hearts").transform, false);
+            row.parent.SetParent(cards.transform, false);
+            foreach (var heart in hearts) heart.transform.SetParent(row, false);
+        }
+    }
+
+    readonly HashSet<Collider> touched = new HashSet<Collider>(), inside = new HashSet<Collider>();
+
+    /// <summary>Runs frames, raising the events the physics engine would when the player reaches a
+    /// collider (within a meter of it): OnTriggerEnter on both for a trigger (OnTriggerExit once
+    /// the player is a meter past it), else OnCollisionEnter on both.</summary>
+    public void Run(float seconds, System.Action eachHalfSecond = null, System.Func<bool> until = null)
+    {
+        var body = player.GetComponent<Collider>();
+        for (float t = 0; t < seconds && until?.Invoke() != true; t += 0.5f)
+        {
+            eachHalfSecond?.Invoke();
+            for (int i = 0; i < 25; i++)
+            {
+                Engine.Step();
+                foreach (var other in Object.FindObjectsOfType<Collider>().Where(c => c != body && c.enabled))
+                {
+                    bool near = Vector3.Distance(other.transform.position, player.transform.position) < 1f;
+                    if (!near && inside.Remove(other))
+                    {
+                        player.SendMessage("OnTriggerExit", other, SendMessageOptions.DontRequireReceiver);
+                        other.SendMessage("OnTriggerExit", body, SendMessageOptions.DontRequireReceiver);
+                    }
+                    if (!near || !touched.Add(other)) continue;
+                    if (other.isTrigger)
+                    {
+                        inside.Add(other);
+                        player.SendMessage("OnTriggerEnter", other, SendMessageOptions.DontRequireReceiver);
+                        other.SendMessage("OnTriggerEnter", body, SendMessageOptions.DontRequireReceiver);
+                    }
+                    else
+                    {
+                        player.SendMessage("OnCollisionEnter", new Collision(other), SendMessageOptions.DontRequireReceiver);
+                        other.SendMessage("OnCollisionEnter", new Collision(body), SendMessageOptions.DontRequireReceiver);
+                    }
+                }
+            }
+        }
+    }
+
+    /// <summary>Steps left and right, twice a second, until <paramref name="until"/> holds (by
+    /// default: the run is over).</summary>
+    public void Walk(float seconds = 120f, System.Func<bool> until = null)
+    {
+        bool left = false;
+        Run(seconds, () => player.OnGestureCompleted((left = !left) ? (GenericGesture)new StepLeftGesture() : new StepRightGesture()), until ?? (() => player.gameFinished));
+    }
+
+    /// <summary>Walks until the run is over, then lets a few seconds pass.</summary>
+    public void WalkToTheEnd()
+    {
+        Walk();
+        Engine.RunFor(5f);
     }
 
     /// <summary>The player's humanoid avatar: an animator over a skeleton with the bones' names.</summary>
@@ -149,6 +223,35 @@ public class MainScene
         avatar.AddComponent<RunAnimation>();
         avatar.SetActive(true);
         return avatar;
+    }
+
+    /// <summary>The pain scale as its layout holds it, hidden until asked: the landscape row (a
+    /// slider, then the levels 0 to 10, each a button that picks its level by mouse) and the
+    /// portrait columns (even levels left, odd right), each under a heading.</summary>
+    static UIPainScale PainScale(Transform ui)
+    {
+        var scale = SceneBuilder.Build<UIPainScale>("PainScale", ui, s =>
+        {
+            s.layoutLandscape = Layout("Landscape", s.transform, 12);
+            s.layoutPortrait = Layout("Portrait", s.transform, 0);
+            s.layoutPortraitLeft = Layout("PortraitLeft", s.layoutPortrait.transform, 7);
+            s.layoutPortraitRight = Layout("PortraitRight", s.layoutPortrait.transform, 6);
+        });
+        for (int level = 0; level <= 10; level++)
+        {
+            int picked = level;
+            scale.layoutLandscape.transform.GetChild(level + 1).gameObject.AddComponent<UnityEngine.UI.Button>().onClick.AddListener(() => scale.MouseSelectPain(picked));
+        }
+        scale.gameObject.SetActive(false);
+        return scale;
+    }
+
+    static GameObject Layout(string name, Transform parent, int images)
+    {
+        var layout = new GameObject(name);
+        layout.transform.SetParent(parent, false);
+        for (int i = 0; i < images; i++) new GameObject(name + i, typeof(UnityEngine.UI.Image)).transform.SetParent(layout.transform, false);
+        return layout;
     }
 
     /// <summary>Each yes/no button of a question, under the holder the layout moves, with its
