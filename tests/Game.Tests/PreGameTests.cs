@@ -250,6 +250,7 @@ public class PreGameTests : GameTest
                 button.transform.SetParent(selection.categories[page].transform, false);
                 button.GetComponent<Button>().onClick.AddListener(() => selection.SelectProgram((int)program));
             }
+        Engine.Step();
         scene.ui.uiProgramSelection.SetActive(true);
         selection.ScrollIndex(1);
         Assert.True(selection.categories[1].activeSelf);
