@@ -51,6 +51,7 @@ public class PreGameTests : GameTest
         MibevikData.Instance.program = Program.Casual;
         MibevikData.Instance.currentDifficultyLevel = 0;
         MibevikData.Instance.latestUITutorialTime = 0;
+        Screen.SetResolution(1920, 1080, true);
         Environment.SetEnvironmentVariable("GAME_HOSTS", null);
         backend?.Close();
         base.Dispose();
@@ -110,9 +111,28 @@ public class PreGameTests : GameTest
         Come();
         Until(() => PainScale.activeSelf);
         scene.ui.uiPainScale.layoutLandscape.transform.GetChild(1 + 3).GetComponent<Button>().onClick.Invoke();
-        Answer(yes: false);
-        Answer(yes: true);
+        Answer(yes: false); // the first level
+        Answer(yes: true); // sitting
         Until(() => scene.idle.allowOverlays);
+    }
+
+    [Fact]
+    public void OnAPortraitScreenTheLeftHandHeldAtALevelForTwoSecondsRatesThePain()
+    {
+        Screen.SetResolution(1080, 1920, true);
+        MibevikData.Instance.askPainBefore = true;
+        Come();
+        Until(() => PainScale.activeSelf);
+        void Hand(float x, float y) => user.pose.joints[(int)Joints.LeftHand].position = new GenericPoseDataPosition(x, y);
+        // Halfway up near the middle points at the odd column's 5; the hand moves on before two
+        // seconds to the top of the even column on the left, the scale's 10, and stays.
+        Hand(0, 1.5f);
+        Engine.RunFor(1.5f);
+        Hand(-0.5f, 1.9f);
+        Engine.RunFor(1.9f);
+        Assert.Equal(-1, scene.ui.uiPainScale.selectedPainLevel);
+        Engine.RunFor(0.5f);
+        Assert.Equal(10, MibevikData.Instance.painBefore);
     }
 
     [Fact]
