@@ -6,24 +6,13 @@ using Xunit;
 
 public class MinigamesDodgeballToHoleTests : MinigameTest
 {
-    /// <summary>The camera's part: one tracked, calibrated user standing at rest, whose joints the test moves.</summary>
-    class TrackedUser : PoseDecoder
-    {
-        public readonly GenericPoseData pose = new GenericPoseData();
-        public override int GetUserCount() => 1;
-        public override Dictionary<int, GenericPoseData> GetAllGenericPoses() => new Dictionary<int, GenericPoseData> { { 1, pose } };
-        public override GenericPoseData GetGenericPoseData(int userIndex) => pose;
-    }
-
+    /// <summary>A calibrated user standing at rest, hands down at the sides, whose joints the test moves.</summary>
     static GenericPoseData Track()
     {
-        var user = new GameObject("PoseSource").AddComponent<TrackedUser>();
-        user.pose.Finish();
-        Move(user.pose, Joints.LeftHand, -0.3f, 0f);
-        Move(user.pose, Joints.RightHand, 0.3f, 0f);
-        GenericPoseManager.instance.decoder = user;
-        GenericPoseManager.instance.UserCalibrated = true;
-        return user.pose;
+        var pose = UserPose();
+        Move(pose, Joints.LeftHand, -0.3f, 0f);
+        Move(pose, Joints.RightHand, 0.3f, 0f);
+        return pose;
     }
 
     /// <summary>A prefab: out of the scene, copied by Instantiate.</summary>
