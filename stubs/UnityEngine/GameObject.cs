@@ -132,8 +132,8 @@ namespace UnityEngine
                 var parts = name.Trim('/').Split('/');
                 foreach (var root in Engine.LiveObjects().Where(g => g.transform.parent == null && g.name == parts[0] && g.activeInHierarchy))
                 {
-                    var t = root.transform.Find(string.Join("/", parts.Skip(1)));
                     if (parts.Length == 1) return root;
+                    var t = root.transform.Find(string.Join("/", parts.Skip(1)));
                     if (t != null && t.gameObject.activeInHierarchy) return t.gameObject;
                 }
                 return null;

@@ -86,21 +86,14 @@ namespace UnityEngine
         {
             if (!original) throw new ArgumentException("The Object you want to instantiate is null.");
             var map = new Dictionary<Object, Object>();
-            if (original is ScriptableObject so)
-            {
-                var copy = (ScriptableObject)Activator.CreateInstance(so.GetType(), true);
-                map[so] = copy;
-                CopyFields(so, copy, map);
-                copy.name = so.name + "(Clone)";
-                copy.Init();
-                return copy;
-            }
             if (!(original is GameObject) && !(original is Component))
             {
+                // An asset (a ScriptableObject, a material...): its fields copied.
                 var copy = (Object)Activator.CreateInstance(original.GetType(), true);
                 map[original] = copy;
                 CopyFields(original, copy, map);
                 copy.name = original.name + "(Clone)";
+                (copy as ScriptableObject)?.Init();
                 return copy;
             }
             var srcRoot = original as GameObject ?? ((Component)original).gameObject;
