@@ -861,7 +861,7 @@ namespace Mibelia
                 latestThrow.endPoint = disc.transform.position;
                 latestThrow.distance = Vector3.Distance(latestThrow.startPoint, latestThrow.endPoint);
 
-                if (tracks != null)
+                if (tracks != null && tracks.Length > 0)
                 {
                     latestThrow.courseNumber = tracks[currentTrack].courseId;
                     latestThrow.holeNumber = tracks[currentTrack].holeNumber;
@@ -887,7 +887,7 @@ namespace Mibelia
             trackCompleteTime = Time.time - startTime;
 
             // Only track game so session can have more tracks
-            if (DiscGolfData.isCreated && tracks != null)
+            if (DiscGolfData.isCreated && tracks != null && tracks.Length > 0)
             {
                 DiscGolfData.Instance.AddHoleResult(new HoleResult()
                 {
@@ -904,8 +904,15 @@ namespace Mibelia
 
             audiosource.PlayOneShot(goalHitClips[Random.Range(0, goalHitClips.Length)]);
 
-            // Standalone next track
-            StartCoroutine(GameEndingStandalone());
+            // Standalone next track; without courses the session system gets its minigame back
+            if (tracks == null || tracks.Length == 0)
+            {
+                StartCoroutine(GameEnding());
+            }
+            else
+            {
+                StartCoroutine(GameEndingStandalone());
+            }
         }
 
         private IEnumerator GameEnding()

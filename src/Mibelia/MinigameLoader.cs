@@ -416,9 +416,10 @@ namespace Mibelia
             }
 
             AsyncOperation asyncLoad = SceneManager.LoadSceneAsync(filteredMinigames[minigameIndex].sceneName, LoadSceneMode.Additive);
-            // Saved because minigameIndex moves on below, while the rest of this coroutine refers
-            // to the scene just loaded.
+            // Saved because minigameIndex moves on (and a new round reorders the list) below, while
+            // the rest of this coroutine refers to the scene just loaded.
             int currentMinigameIndex = minigameIndex;
+            SelectableMinigameScriptableObject currentMinigame = filteredMinigames[minigameIndex];
 
 			if(minigamePlayCount != null)
 			{
@@ -457,7 +458,7 @@ namespace Mibelia
             }
             else
             {
-                Debug.Log("No AsyncOperation for minigame load. Scene: " + filteredMinigames[currentMinigameIndex].minigameName);
+                Debug.Log("No AsyncOperation for minigame load. Scene: " + currentMinigame.minigameName);
             }
 
             // The manager is looked up only after loading finishes, because its object does not
@@ -465,10 +466,10 @@ namespace Mibelia
             loadedManager = FindObjectOfType<MinigameManager>();
             if(loadedManager == null)
             {
-                Debug.LogError("Failed to load Minigame Manager for " + filteredMinigames[currentMinigameIndex].minigameName);
+                Debug.LogError("Failed to load Minigame Manager for " + currentMinigame.minigameName);
                 // A scene with no manager is unloaded and the player is returned to the track so
                 // the run continues.
-                SceneManager.UnloadSceneAsync(filteredMinigames[currentMinigameIndex].sceneName);
+                SceneManager.UnloadSceneAsync(currentMinigame.sceneName);
                 player.MinigameUnload();
                 player.MinigameEnd();
                 loadingGame = false;
@@ -495,7 +496,7 @@ namespace Mibelia
 
             if(GameEventManager.instance != null)
             {
-                GameEventManager.instance.AddEvent(MibevikEvent.MinigameStart, filteredMinigames[currentMinigameIndex].minigameName);
+                GameEventManager.instance.AddEvent(MibevikEvent.MinigameStart, currentMinigame.minigameName);
             }
 
             if(particleObject)

@@ -72,6 +72,7 @@ namespace Mibelia
                 // The ball is held with its Y position frozen between hits; unfreezing here lets
                 // it fly.
                 baseballminigame.rb.constraints = RigidbodyConstraints.None;
+                baseballminigame.scoretextint += 10;
                 StartCoroutine(HitCoolDown());
             }
         }

@@ -297,8 +297,7 @@ public class KeyboardTests : MinigameTest
         setupView.setupCanvas.enabled = false;
         var fps = new GameObject("FPS").AddComponent<FPSDisplay>();
         var music = SceneBuilder.Build<MusicMoment>();
-        music.musicSource.clip = new AudioClip();
-        music.musicSource.Play();
+        music.StartCoroutine("StartMusic");
         var events = new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
         new GameObject("Navigator").AddComponent<InputNavigator>();
         var name = new GameObject("Name").AddComponent<Button>();

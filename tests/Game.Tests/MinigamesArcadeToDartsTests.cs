@@ -63,13 +63,14 @@ public class MinigamesArcadeToDartsTests : MinigameTest
         float fill = check.fillBar.fillAmount;
         check.SendMessage("OnTriggerEnter", Tagged<BoxCollider>("Bat"));
         Assert.Equal(game.ball.transform.forward * 20 * fill, game.rb.velocity);
+        // The bat still overlapping the ball is one hit: ten points, once.
+        check.SendMessage("OnTriggerEnter", Tagged<BoxCollider>("Bat"));
         check.SendMessage("OnCollisionEnter", new Collision(Tagged<BoxCollider>("Ground")));
         Engine.RunFor(2.1f);
         Assert.Equal(Vector3.zero, game.rb.velocity);
         Assert.True(game.cooldown);
 
-        // Nothing in the game raises its stars, so it reports none.
-        Assert.Equal(0, RunUntilPoints());
+        Assert.Equal(10, RunUntilPoints());
         Assert.True(Time.time >= 21);
     }
 

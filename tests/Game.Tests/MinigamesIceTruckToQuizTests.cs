@@ -216,7 +216,6 @@ public class MinigamesIceTruckToQuizTests : MinigameTest
     [Fact]
     public void MusicMomentWaitsForAUserPlaysUntilF4AndGivesTwentyFive()
     {
-        Resources.Register("Audio/Music/Muistoja_Karpaateilta", new AudioClip());
         var game = SceneBuilder.Build<MusicMoment>();
         Start(SceneBuilder.Build<MusicMomentManager>());
 

@@ -368,4 +368,24 @@ public class MinigamesTableHockeyToDiscGolfTests : MinigameTest
         Assert.True(Engine.RunUntil(() => SceneManager.GetActiveScene().name == "DiscGolfCourse2", 10));
         Assert.Null(points);
     }
+
+    [Fact]
+    public void DiscGolfInASessionWithoutCoursesHandsItsPointsBackAfterTheHole()
+    {
+        var game = SceneBuilder.Build<DiscGolfMinigame>(setup: d =>
+        {
+            var disc = SceneBuilder.Build<DiscGolfDisc>("Disc", setup: x => x.gameObject.AddComponent<Rigidbody>());
+            (d.disc, d.discRB, d.points) = (disc.gameObject, disc.GetComponent<Rigidbody>(), 20);
+        });
+        // A session's scene holds no courses, and its standalone setup screen is closed.
+        (game.tracks, game.standaloneSetup.setupCanvas.enabled) = (new DiscGolfTrack[0], false);
+        Start(Generic(game));
+        Engine.RunFor(3);
+
+        Gesture(game, new RightOutwardSwing());
+        Engine.RunFor(0.3f);
+        game.disc.SendMessage("OnTriggerEnter", Tagged("Goal"));
+        Assert.Equal(1, game.throwsDone);
+        Assert.Equal(20, RunUntilPoints(10));
+    }
 }

@@ -30,20 +30,25 @@ public class PortalAndScoreTests : JobTest
     public void ThePortalPlacedOnTheTrackLoadsTheMinigameSceneOverItAndAddsItsPointsToTheRun()
     {
         // A level with no benches (minigames come through the portal) and a track long enough
-        // for the portal's third segment; the music moment's scene in the build.
+        // for the portal's third segment; two music moment scenes in the build.
         var level = MibevikData.Instance.DifficultyLevels[1];
         (level.enableBenches, level.trackLengthMax) = (false, 4);
-        Resources.Register("Audio/Music/Muistoja_Karpaateilta", new AudioClip());
-        SceneManager.AddToBuild("MusicMoment", _ => { SceneBuilder.Build<MusicMoment>(); SceneBuilder.Build<MusicMomentManager>(); });
-        scene.portal.minigames.Add(Minigame("MusicMoment"));
+        foreach (var name in new[] { "MusicMoment", "Sauna" })
+        {
+            SceneManager.AddToBuild(name, _ => { SceneBuilder.Build<MusicMoment>(); SceneBuilder.Build<MusicMomentManager>(); });
+            scene.portal.minigames.Add(Minigame(name));
+        }
         scene.ComeAndCalibrate();
         Engine.RunFor(15f);
+        // Each load's start event names the scene loaded, also when a new round reorders the list.
+        string Loaded() => Object.FindObjectOfType<MusicMomentManager>().gameObject.scene.name;
+        string Started() => GameEventManager.instance.mibevikEvents.Last(e => e.type == (int)MibevikEvent.MinigameStart).message;
 
         // The portal stands at the start of the third segment (80 m); the player runs into it.
         scene.Walk(() => Object.FindObjectOfType<MusicMomentManager>());
         Assert.InRange(scene.portal.transform.position.x, 80, 82);
         Assert.Equal(2, SceneManager.sceneCount);
-        Assert.Equal("MusicMoment", Object.FindObjectOfType<MusicMomentManager>().gameObject.scene.name);
+        Assert.Equal(Loaded(), Started());
         Assert.False(scene.portal.GetComponent<Collider>().enabled);
         Assert.False(Object.FindObjectOfType<MainTrackLight>(true).gameObject.activeSelf);
         var (points, stars) = (scene.score.points, scene.score.starPoints);
@@ -53,6 +58,13 @@ public class PortalAndScoreTests : JobTest
         Assert.Equal((points + 25, stars + 25), (scene.score.points, scene.score.starPoints));
         Assert.Equal(1, SceneManager.sceneCount);
         Assert.True(Object.FindObjectOfType<MainTrackLight>().gameObject.activeSelf);
+        // The second load ends the round; the list drawn anew swaps its two minigames.
+        Random.InitState(0);
+        scene.portal.LoadMinigame();
+        Engine.RunUntil(() => Object.FindObjectOfType<MusicMomentManager>(), 5);
+        Assert.Equal(Loaded(), scene.portal.filteredMinigames[0].minigameName);
+        Assert.Equal(Loaded(), Started());
+        scene.Walk(() => !Object.FindObjectOfType<MusicMomentManager>());
         // The player walks on to the end of the track (140 m).
         scene.WalkToTheEnd();
         Assert.InRange(scene.score.metersTravelled, 135, 140);
