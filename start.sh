@@ -18,6 +18,6 @@ until address="$(grep -o 'http://127\.0\.0\.1:[0-9]*' "$out")"; do
     if [ $i -gt 100 ] || ! kill -0 $backend 2>/dev/null; then echo "The backend stand-in did not start" >&2; exit 1; fi
     sleep 0.1
 done
-GAME_HOSTS="api.backend.example=$address;app.game-service.example=$address;game-service.example=$address;api.openweathermap.org=$address"
+GAME_HOSTS="api.backend.example=$address;app.game-service.example=$address;game-service.example=$address;api.openweathermap.org=$address;downloads.example=$address"
 export GAME_HOSTS
 dotnet run --project "$root/host" -- "$@"

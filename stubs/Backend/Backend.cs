@@ -9,9 +9,11 @@
 //   tokens); validateLicense always answers an error. A guest score's callbackURL is
 //   GET /claim/{scoreId}?player={identifier} here, which claims it for that player (what the
 //   player's phone does after scanning the score's QR code);
-// - the weather service (Mibelia/WeatherReader.cs): GET /data/2.5/weather?q=town[,country].
-// Players, locations and the weather come from BackendData.json beside the program. What it is
-// sent lives in memory and, given a folder (--data), in backend-state.json there.
+// - the weather service (Mibelia/WeatherReader.cs): GET /data/2.5/weather?q=town[,country];
+// - the download host (UILauncherUpdate): GET /version_win.txt and /version_mac.txt, the latest version.
+// Players, locations, the weather and the version come from BackendData.json beside the program (or
+// in the --data folder, if one is there). What it is sent lives in memory and, given a folder
+// (--data), in backend-state.json there.
 // Usage: Backend.exe [--port N] [--data FOLDER]; port 0 (the default) takes a free one. It writes
 // "Backend stand-in listening on http://127.0.0.1:N/" to standard output, then one line per
 // request it answers to standard error.
@@ -53,7 +55,8 @@ static class Backend
             if (args[i] == "--port") port = int.Parse(args[i + 1]);
             else if (args[i] == "--data") stateFile = Path.Combine(Directory.CreateDirectory(args[i + 1]).FullName, "backend-state.json");
         }
-        data = JObject.Parse(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "BackendData.json")));
+        string own = stateFile == null ? null : Path.Combine(Path.GetDirectoryName(stateFile), "BackendData.json");
+        data = JObject.Parse(File.ReadAllText(File.Exists(own) ? own : Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "BackendData.json")));
         if (stateFile != null && File.Exists(stateFile)) state = JsonConvert.DeserializeObject<State>(File.ReadAllText(stateFile));
         if (port == 0)
         {
@@ -96,6 +99,8 @@ static class Backend
             Claim(context, path[1], request.QueryString["player"]);
         else if (request.Url.AbsolutePath == "/data/2.5/weather")
             Weather(context, request.QueryString["q"] ?? "");
+        else if (route == "GET version_win.txt" || route == "GET version_mac.txt")
+            Answer(context, 200, "text/plain", (string)data["version"], "version " + data["version"]);
         else
             Answer(context, 404, "text/plain", "Not found", "not found");
     }

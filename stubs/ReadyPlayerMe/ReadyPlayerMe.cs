@@ -1,6 +1,8 @@
 // Stand-in for the Ready Player Me SDK (not its code). Plain: nothing is downloaded. A load answers
-// at the start of the next frame, as a finished download would: an avatar is an empty object named
-// "Avatar" carrying the Animator the SDK sets up on it, a render is a blank texture.
+// at the start of the next frame, as a finished download would: an avatar is an object named
+// "Avatar" carrying the Animator the SDK sets up on it over a plain rig (an "Armature" of empty
+// bones named as the engine stand-in's Animator finds them, the lower arms holding "LeftForeArm"
+// and "RightForeArm" as the SDK's rig names the forearms), a render is a blank texture.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -35,6 +37,11 @@ namespace ReadyPlayerMe.AvatarLoader
         {
             var avatar = new GameObject("Avatar");
             avatar.AddComponent<Animator>();
+            var armature = new GameObject("Armature").transform;
+            armature.SetParent(avatar.transform, false);
+            foreach (HumanBodyBones bone in Enum.GetValues(typeof(HumanBodyBones)))
+                if (bone != HumanBodyBones.LastBone) new GameObject(bone.ToString()).transform.SetParent(armature, false);
+            foreach (var side in new[] { "Left", "Right" }) new GameObject(side + "ForeArm").transform.SetParent(armature.Find(side + "LowerArm"), false);
             OnCompleted?.Invoke(this, new CompletionEventArgs { Avatar = avatar, Url = url });
         });
     }

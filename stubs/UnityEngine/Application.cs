@@ -1,9 +1,9 @@
 // Stand-in for the Unity engine (not Unity's code): Application (paths beside the running program,
-// moved by the GAME_DATA_ROOT environment variable; Quit stops the player loop), Debug (to the
-// console and to logMessageReceived), PlayerPrefs (persisted to a file), Resources (text assets
-// read from the game's Resources folder copied to the output, prefabs registered by the start),
-// JsonUtility (through Newtonsoft.Json, fields as Unity serializes them) and Input (keys the start
-// or a test presses).
+// moved by the GAME_DATA_ROOT environment variable; Quit stops the player loop, its frame's end
+// destroying the objects), Debug (to the console and to logMessageReceived), PlayerPrefs (persisted
+// to a file), Resources (text assets read from the game's Resources folder copied to the output,
+// prefabs registered by the start), JsonUtility (through Newtonsoft.Json, fields as Unity
+// serializes them) and Input (keys the start or a test presses).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -157,13 +157,14 @@ namespace UnityEngine
             return file == null ? null : FromFile(file, systemTypeInstance);
         }
 
-        /// <summary>A text file is a TextAsset; a shipped art file is a blank placeholder of the asked type.</summary>
+        /// <summary>A text file is a TextAsset; a shipped art file is a blank placeholder of the asked type
+        /// (a sprite on a blank texture of its name).</summary>
         static Object FromFile(string file, Type type)
         {
             var name = Path.GetFileNameWithoutExtension(file);
             if (!IsArt(file)) return type.IsAssignableFrom(typeof(TextAsset)) ? new TextAsset(File.ReadAllBytes(file)) { name = name } : null;
             if (type.IsAbstract || !art.Any(a => a.IsAssignableFrom(type))) return null;
-            var o = (Object)Activator.CreateInstance(type, true);
+            var o = type == typeof(Sprite) ? Sprite.Create(new Texture2D(1, 1) { name = name }, new Rect(0, 0, 1, 1), Vector2.zero) : (Object)Activator.CreateInstance(type, true);
             o.name = name;
             return o;
         }

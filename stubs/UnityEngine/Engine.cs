@@ -122,6 +122,7 @@ namespace UnityEngine
 
             foreach (var d in pendingDestroy.ToList())
                 if (d.Value <= Time.time) { pendingDestroy.Remove(d); if (d.Key) DestroyNow(d.Key); }
+            if (QuitRequested) foreach (var go in objects.ToList()) if (go) DestroyNow(go);
             Input.EndFrame();
         }
 
@@ -252,7 +253,7 @@ namespace UnityEngine
             awake.Remove(c);
         }
 
-        /// <summary>Application.Quit: OnApplicationQuit to every script, then the loop stops.</summary>
+        /// <summary>Application.Quit: OnApplicationQuit to every script, then the loop stops; the frame's end destroys every object (OnDisable, OnDestroy).</summary>
         internal static void Quit()
         {
             if (QuitRequested) return;

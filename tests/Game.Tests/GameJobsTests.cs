@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net;
 using System.Reflection;
 using System.Threading;
 using Mibelia;
@@ -251,6 +250,64 @@ public class AudioAndDayTests : JobTest
     }
 }
 
+/// <summary>The guest's animal and the player's Ready Player Me character.</summary>
+public class AvatarAndCharacterTests : JobTest
+{
+    public override void Dispose()
+    {
+        (MibevikData.anonymousAvatar, MibevikData.readyPlayerMeUrl) = ("", null);
+        base.Dispose();
+    }
+
+    [Fact]
+    public void AnAnimalPickedInTheStartMenuShowsAsThePlayersIconInTheMainMenu()
+    {
+        Boot();
+        SceneBuilder.Build<SpriteCache>();
+        // The avatar selection sits right under the start menu, hidden until opened.
+        var start = SceneBuilder.Build<UIStartMenu>(setup: m =>
+        {
+            m.avatarSelection = SceneBuilder.Build<UIAvatarSelection>(parent: m.transform).gameObject;
+            m.avatarSelection.SetActive(false);
+        });
+        var pick = start.avatarSelection.GetComponent<UIAvatarSelection>();
+        pick.icons[0].iconName = "Cat";
+        pick.icons[0].IconClicked();
+        pick.SelectAvatar();
+        Engine.Step();
+        Assert.Equal("Cat", start.mainMenu.GetComponent<UIMainMenu>().playerImage.texture.name);
+    }
+
+    [Fact]
+    public void AReadyPlayerMeCharacterIsSpawnedAsThePlayerAndItsAvatarFollowsThePose()
+    {
+        Boot();
+        var scene = MainScene.Build();
+        // The level's player is the one the character spawner spawns, here with a Ready Player Me avatar.
+        UnityEngine.Object.DestroyImmediate(scene.player.gameObject);
+        var prefab = new GameObject("ReadyPlayerMePlayer");
+        prefab.SetActive(false);
+        prefab.AddComponent<PlayerController>();
+        Resources.Register("Tests/ReadyPlayerMePlayer", prefab);
+        MibevikData.readyPlayerMeUrl = "https://models.readyplayer.me/player.glb";
+        SceneBuilder.Build<CharacterSpawner>(setup: s => (s.startSpline, s.readyPlayerMePrefab, s.avatarPrefabs, s.locations) = (scene.track.startSpline, prefab, new List<GameObject> { prefab }, new List<string>()));
+        // Any exception but the one SystemSettings.KeepAlive logs under Mono.
+        var exceptions = new List<string>();
+        Application.LogCallback collect = (message, stack, type) => { if (type == LogType.Exception && !stack.Contains("KeepAlive")) exceptions.Add(message + stack); };
+        Application.logMessageReceived += collect;
+        GenericPoseManager.instance.keyboardEnabled = true;
+        Engine.RunFor(1f);
+        var hips = UnityEngine.Object.FindObjectOfType<PlayerController>().animator.GetBoneTransform(HumanBodyBones.Hips);
+        var before = hips.rotation;
+        // The user's right hip rises: the avatar's hips tilt with it.
+        GenericPoseManager.instance.Pose.joints[(int)Joints.RightHip].position.y += 0.2f;
+        Engine.RunFor(1f);
+        Application.logMessageReceived -= collect;
+        Assert.Empty(exceptions);
+        Assert.NotEqual(before, hips.rotation);
+    }
+}
+
 /// <summary>Logs and game events.</summary>
 public class LogAndEventTests : JobTest
 {
@@ -271,7 +328,8 @@ public class LogAndEventTests : JobTest
         Assert.Equal("Apple", list[1].message);
         Assert.InRange(new DateTime(list[1].time), DateTime.UtcNow.AddMinutes(-1), DateTime.UtcNow);
 
-        Engine.Reset();
+        Application.Quit();
+        Engine.Step();
         var files = Directory.GetFiles("Logs").Select(Path.GetFileName).OrderBy(f => f).ToList();
         Assert.Equal(5, files.Count);
         Assert.All(files, f => Assert.Matches(@"^\d{8}_\d{6}_(Critical|Error|Warning|Info|Pose)\.json$", f));
@@ -332,6 +390,7 @@ public class KeyboardTests : MinigameTest
 public class LauncherMenuBenchmarkTests : JobTest
 {
     readonly List<string> log = new List<string>();
+    System.Diagnostics.Process backend;
 
     public LauncherMenuBenchmarkTests() => Application.logMessageReceived += Collect;
     void Collect(string message, string stack, LogType type) => log.Add(message);
@@ -341,35 +400,20 @@ public class LauncherMenuBenchmarkTests : JobTest
         Application.logMessageReceived -= Collect;
         Environment.SetEnvironmentVariable("GAME_HOSTS", null);
         base.Dispose();
+        backend?.Kill();
     }
 
-    /// <summary>A web server on this machine answering <paramref name="body"/> to every request,
-    /// standing for the download host (GAME_HOSTS sends the game's requests for it here).</summary>
-    static HttpListener Serve(string host, string body)
+    /// <summary>Starts the services' stand-in (stubs/Backend) with its data in <paramref name="data"/>,
+    /// as the download host (GAME_HOSTS sends the game's requests for it there).</summary>
+    void StartBackend(string data)
     {
-        var probe = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
-        probe.Start();
-        string address = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port + "/";
-        probe.Stop();
-        var server = new HttpListener();
-        server.Prefixes.Add(address);
-        server.Start();
-        new Thread(() =>
+        backend?.Kill();
+        backend = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("mono", $"\"{Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Backend.exe")}\" --data \"{data}\"")
         {
-            try
-            {
-                while (true)
-                {
-                    var context = server.GetContext();
-                    var bytes = System.Text.Encoding.UTF8.GetBytes(body);
-                    context.Response.OutputStream.Write(bytes, 0, bytes.Length);
-                    context.Response.Close();
-                }
-            }
-            catch (Exception) { }
-        }) { IsBackground = true }.Start();
-        Environment.SetEnvironmentVariable("GAME_HOSTS", host + "=" + address);
-        return server;
+            UseShellExecute = false, RedirectStandardOutput = true,
+        });
+        string address = backend.StandardOutput.ReadLine().Split(' ').Last();
+        Environment.SetEnvironmentVariable("GAME_HOSTS", "downloads.example=" + address);
     }
 
     /// <summary>Runs frames in real time until a log line starts with <paramref name="start"/>.</summary>
@@ -380,23 +424,23 @@ public class LauncherMenuBenchmarkTests : JobTest
     }, 20);
 
     [Fact]
-    public void TheLauncherPromptsForAnUpdateOnlyWhenTheServersVersionDiffersFromTheBundledOne()
+    public void TheLauncherPromptsForAnUpdateOnlyWhenTheDownloadHostsVersionDiffersFromTheShippedOne()
     {
-        Resources.Register("version", new TextAsset("2.0"));
-        foreach (var latest in new[] { "2.0", "2.1" })
+        // The download host holds the shipped version, then (from its data folder) a newer one.
+        foreach (var newer in new[] { false, true })
         {
             log.Clear();
-            using (Serve("downloads.example", latest))
+            var data = Directory.CreateDirectory(Path.Combine(dataRoot, "backend" + newer)).FullName;
+            if (newer) File.WriteAllText(Path.Combine(data, "BackendData.json"), "{\"version\": \"2020-07-01 CASUAL\"}");
+            StartBackend(data);
+            var update = SceneBuilder.Build<UILauncherUpdate>(setup: u =>
             {
-                var update = SceneBuilder.Build<UILauncherUpdate>(setup: u =>
-                {
-                    var prompt = new GameObject("Prompt");
-                    prompt.SetActive(false);
-                    prompt.transform.SetParent(u.transform);
-                });
-                Assert.True(WaitForLog("Game version"));
-                Assert.Equal(latest != "2.0", update.transform.GetChild(0).gameObject.activeSelf);
-            }
+                var prompt = new GameObject("Prompt");
+                prompt.SetActive(false);
+                prompt.transform.SetParent(u.transform);
+            });
+            Assert.True(WaitForLog("Game version"));
+            Assert.Equal(newer, update.transform.GetChild(0).gameObject.activeSelf);
         }
     }
 

@@ -332,11 +332,12 @@ public class PreGameTests : GameTest
         StartRun();
         scene.Walk(10f, () => false);
         Assert.True(scene.score.metersTravelled > 5);
+        var follower = scene.player.GetComponent<SplineFollower>();
         Input.PressKeys(KeyCode.Escape);
         Engine.Step();
         Assert.Equal(0, scene.score.metersTravelled);
         Assert.Equal(scene.track.startSpline, scene.player.GetSplineComputer());
-        Assert.Equal(0, scene.player.GetComponent<SplineFollower>().clampedPercent);
+        Assert.Equal(0, follower.clampedPercent);
         Assert.True(scene.ui.uiIdleScreen.activeSelf);
         Assert.False(GenericPoseManager.instance.UserCalibrated);
         // The same key quits the game (SceneController), as the start shows.
