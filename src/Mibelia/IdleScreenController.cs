@@ -785,6 +785,7 @@ namespace Mibelia
             track?.ResetTrack(playerController.program);
 
             StartCoroutine(RestNetwork.instance.StartSession());
+            if (Network.instance != null && Network.IsConnected) Network.instance.StartNewGame();
 
             // The short tutorial is shown on the first session or if more than 600 seconds have
             // passed since it was last shown.

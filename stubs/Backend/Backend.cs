@@ -240,6 +240,12 @@ static class Backend
         ["user"] = User(Player((string)score["playerId"])) ?? new JObject { ["displayName"] = "Guest" },
     };
 
+    /// <summary>A prize win as the game reads it (PriteFen.RandomWin): its location is kept under a name of its own.</summary>
+    static JObject WinOut(JObject win) => new JObject
+    {
+        ["competitionName"] = (string)win["competitionName"], ["prize"] = (string)win["prize"], ["createdOn"] = win["createdOn"],
+    };
+
     static JToken Resolve(string field, Dictionary<string, JToken> args, string token, string host)
     {
         int location = (int?)Arg(args, "location") ?? 0;
@@ -288,11 +294,11 @@ static class Backend
             case "player":
                 return User(Player((string)Arg(args, "playerId")));
             case "newRandomWinChance":
-                var win = new JObject { ["competitionName"] = Arg(args, "competitionName"), ["prize"] = Arg(args, "prize"), ["location"] = location, ["createdOn"] = Now() };
+                var win = new JObject { ["competitionName"] = Arg(args, "competitionName"), ["prize"] = Arg(args, "prize"), ["locationId"] = location, ["createdOn"] = Now() };
                 state.wins.Add(win);
-                return new JObject { ["randomWinChance"] = win };
+                return new JObject { ["randomWinChance"] = WinOut(win) };
             case "randomWinChances":
-                return new JArray(state.wins.Where(w => (int)w["location"] == location));
+                return new JArray(state.wins.Where(w => (int?)w["locationId"] == location).Select(WinOut));
             case "location":
                 return data["locations"].FirstOrDefault(l => (int)l["id"] == ((int?)Arg(args, "locationId") ?? 0))?.DeepClone();
             default:

@@ -182,17 +182,24 @@ public class CompetitionTests : JobTest
     {
         File.WriteAllText("Competition.json", "{\"competitionType\": \"RandomLimit\", \"startDate\": \"2000-01-01\", \"endDate\": \"2001-01-01\", "
             + "\"prizeListStrings\": [\"Cap#1\", \"Mug#2\", \"Pen#3\"]}");
+        using var services = new Services(dataRoot);
+        services.Start();
         Boot();
+        Services.LoadMainMenu();
         var competition = CompetitionManager.instance;
         Assert.Equal("Competition", competition.competitionName);
         Assert.False(competition.GenericPrizes());
         Assert.False(competition.DidScoreWin(1000, 1000, 100));
 
-        // Prizes won elsewhere (as the server tells) leave the pool; the rest come out shuffled, once each.
-        competition.UpdatePrizePoolWithQuery(new PriteFen.QueryResponse
-        {
-            data = new PriteFen.QueryData { randomWinChances = new[] { new PriteFen.RandomWin { prize = "Mug#2", createdOn = DateTime.UtcNow } } },
-        });
+        // A prize won once is sent to the service; the wins it answers for the location leave
+        // the pool, the rest come out shuffled, once each.
+        bool answered = false;
+        var win = new PrizeData { competitionName = competition.competitionName, location = MibevikData.locationId, prize = "Mug#2" };
+        Network.instance.SendNewPrizeWin(win, _ => answered = true);
+        Services.Await(() => answered);
+        answered = false;
+        Network.instance.GetWinsForLocation(MibevikData.locationId, r => { competition.UpdatePrizePoolWithQuery(r); answered = true; });
+        Services.Await(() => answered);
         Assert.Equal(new[] { "Cap#1", "Pen#3" }, new[] { competition.GetPrize(), competition.GetPrize() }.OrderBy(p => p));
         Assert.Equal("", competition.GetPrize());
     }

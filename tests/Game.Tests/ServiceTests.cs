@@ -18,68 +18,46 @@ using Xunit;
 public class ServiceTests : GameTest
 {
     const string PlayerId = "a1b2c3d4e5f6";
-    Process backend;
-    readonly int port;
+    readonly Services services;
 
-    public ServiceTests()
-    {
-        var probe = new TcpListener(IPAddress.Loopback, 0);
-        probe.Start();
-        port = ((IPEndPoint)probe.LocalEndpoint).Port;
-        probe.Stop();
-        string address = "http://127.0.0.1:" + port;
-        Environment.SetEnvironmentVariable("GAME_HOSTS", string.Join(";",
-            new[] { "api.backend.example", "app.game-service.example", "game-service.example", "api.openweathermap.org" }.Select(h => h + "=" + address)));
-    }
+    public ServiceTests() => services = new Services(dataRoot);
 
     public override void Dispose()
     {
-        Environment.SetEnvironmentVariable("GAME_HOSTS", null);
-        // Other tests load the first scene empty; the player and session statics start blank.
-        SceneManager.AddToBuild("MainMenu", _ => { });
+        // The player and session statics start blank, and the level picked before a run is the first.
         MibevikData.playerId = MibevikData.playerName = MibevikData.authToken = "";
         MibevikData.Instance.latestPlayerName = "";
+        (MibevikData.Instance.currentDifficultyLevel, MibevikData.Instance.latestUITutorialTime) = (0, 0);
         Network.currentGameSessionId = null;
         base.Dispose();
-        if (backend != null && !backend.HasExited) { backend.Kill(); backend.WaitForExit(); }
+        services.Dispose();
     }
 
-    /// <summary>Starts the services' stand-in on the port GAME_HOSTS names.</summary>
-    void StartBackend()
-    {
-        var start = new ProcessStartInfo("mono", $"\"{Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Backend.exe")}\" --port {port} --data \"{Path.Combine(dataRoot, "backend")}\"")
-        {
-            UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true,
-        };
-        backend = Process.Start(start);
-        backend.ErrorDataReceived += (_, e) => Console.WriteLine(e.Data);
-        backend.BeginErrorReadLine();
-        Assert.StartsWith("Backend stand-in listening", backend.StandardOutput.ReadLine());
-    }
+    void StartBackend() => services.Start();
 
     /// <summary>The game as the start program starts it, the first scene (MainMenu) loaded with its objects.</summary>
     void StartGame(bool withBackend = true)
     {
         if (withBackend) StartBackend();
         Boot();
-        SceneManager.AddToBuild("MainMenu", Host.MainMenu);
-        SceneManager.LoadScene(0);
-        Engine.Step();
+        Services.LoadMainMenu();
     }
 
-    /// <summary>Runs the loop in real time, as the answers come in real time, until the condition holds.</summary>
-    static void Await(Func<bool> condition, float seconds = 15)
-    {
-        var clock = Stopwatch.StartNew();
-        while (!condition())
-        {
-            if (clock.Elapsed.TotalSeconds > seconds) throw new TimeoutException("No answer in " + seconds + " s.");
-            Engine.Step();
-            System.Threading.Thread.Sleep(20);
-        }
-    }
+    static void Await(Func<bool> condition, float seconds = 15) => Services.Await(condition, seconds);
 
     static T Find<T>() where T : UnityEngine.Object => UnityEngine.Object.FindObjectOfType<T>();
+
+    /// <summary>The level scene beside the start's objects, its pose manager the start's own: once
+    /// the service is reached, a guest comes, calibrates and picks a level, and the pre-game steps
+    /// start a game at the service.</summary>
+    static void StartRun()
+    {
+        var scene = MainScene.Build();
+        GenericPoseManager.instance.decoder = Find<DebugPoseDecoder>();
+        Await(() => Network.IsConnected);
+        scene.ComeAndCalibrate();
+        Await(() => !string.IsNullOrEmpty(Network.currentGameSessionId));
+    }
 
     [Fact]
     public void TheLicenceIsRefusedAndTheStartMenuStaysBehindTheGate()
@@ -187,9 +165,7 @@ public class ServiceTests : GameTest
     {
         StartGame();
         var network = Network.instance;
-        Await(() => Network.IsConnected);
-        network.StartNewGame();
-        Await(() => !string.IsNullOrEmpty(Network.currentGameSessionId));
+        StartRun();
         network.FinishSession(250, 40, 12, 1.5f, "", "events", "meta");
         Await(() => network.latestCallbackUrl != "");
 
@@ -294,14 +270,24 @@ public class ServiceTests : GameTest
     }
 
     [Fact]
+    public void ARunGivenUpOnTheTrackIsSentAsLeftEarly()
+    {
+        StartGame();
+        StartRun();
+        // On the track for a while, then given up.
+        Engine.RunFor(20f);
+        Input.PressKeys(KeyCode.Escape);
+        Await(() => services.Answered("leaveGameEarly"));
+    }
+
+    [Fact]
     public void ErrorAnswersLeaveNothingStaleOnScreen()
     {
         StartGame();
         // A finish the service refuses (this game is already finished) clears the last guest
         // score, so the sign-in panel shows no earlier QR code and closes.
         var network = Network.instance;
-        network.StartNewGame();
-        Await(() => !string.IsNullOrEmpty(Network.currentGameSessionId));
+        StartRun();
         network.FinishSession(250, 40, 12, 1.5f, "", "events", "meta");
         Await(() => network.latestCallbackUrl != "");
         network.FinishSession(250, 40, 12, 1.5f, "", "events", "meta");
@@ -323,5 +309,74 @@ public class ServiceTests : GameTest
         Application.logMessageReceived -= onLog;
         Assert.Contains("HTTP Error", error);
         Assert.Null(WeatherReader.instance.GetCurrentWeatherOws());
+    }
+}
+
+/// <summary>The outside services' stand-in (stubs/Backend) as a program on this machine: GAME_HOSTS
+/// points every host the game names for them at its port.</summary>
+public sealed class Services : IDisposable
+{
+    readonly int port;
+    readonly string data;
+    readonly System.Collections.Generic.List<string> answers = new System.Collections.Generic.List<string>();
+    Process backend;
+
+    public Services(string dataRoot)
+    {
+        var probe = new TcpListener(IPAddress.Loopback, 0);
+        probe.Start();
+        port = ((IPEndPoint)probe.LocalEndpoint).Port;
+        probe.Stop();
+        data = Path.Combine(dataRoot, "backend");
+        string address = "http://127.0.0.1:" + port;
+        Environment.SetEnvironmentVariable("GAME_HOSTS", string.Join(";",
+            new[] { "api.backend.example", "app.game-service.example", "game-service.example", "api.openweathermap.org" }.Select(h => h + "=" + address)));
+    }
+
+    public void Dispose()
+    {
+        Environment.SetEnvironmentVariable("GAME_HOSTS", null);
+        // Other tests load the first scene empty.
+        SceneManager.AddToBuild("MainMenu", _ => { });
+        if (backend != null && !backend.HasExited) { backend.Kill(); backend.WaitForExit(); }
+    }
+
+    /// <summary>Starts the stand-in on the port GAME_HOSTS names.</summary>
+    public void Start()
+    {
+        var start = new ProcessStartInfo("mono", $"\"{Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Backend.exe")}\" --port {port} --data \"{data}\"")
+        {
+            UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true,
+        };
+        backend = Process.Start(start);
+        backend.ErrorDataReceived += (_, e) => { Console.WriteLine(e.Data); lock (answers) answers.Add(e.Data); };
+        backend.BeginErrorReadLine();
+        Assert.StartsWith("Backend stand-in listening", backend.StandardOutput.ReadLine());
+    }
+
+    /// <summary>Whether the stand-in has answered a GraphQL request for the field.</summary>
+    public bool Answered(string field)
+    {
+        lock (answers) return answers.Any(a => a != null && a.EndsWith(" " + field + " answered"));
+    }
+
+    /// <summary>Loads the first scene (MainMenu) with its objects, the service clients among them, after the start.</summary>
+    public static void LoadMainMenu()
+    {
+        SceneManager.AddToBuild("MainMenu", Host.MainMenu);
+        SceneManager.LoadScene(0);
+        Engine.Step();
+    }
+
+    /// <summary>Runs the loop in real time, as the answers come in real time, until the condition holds.</summary>
+    public static void Await(Func<bool> condition, float seconds = 15)
+    {
+        var clock = Stopwatch.StartNew();
+        while (!condition())
+        {
+            if (clock.Elapsed.TotalSeconds > seconds) throw new TimeoutException("No answer in " + seconds + " s.");
+            Engine.Step();
+            System.Threading.Thread.Sleep(20);
+        }
     }
 }
