@@ -389,7 +389,6 @@ public class KeyboardTests : MinigameTest
 public class LauncherMenuBenchmarkTests : JobTest
 {
     readonly List<string> log = new List<string>();
-    System.Diagnostics.Process backend;
 
     public LauncherMenuBenchmarkTests() => Application.logMessageReceived += Collect;
     void Collect(string message, string stack, LogType type) => log.Add(message);
@@ -397,22 +396,7 @@ public class LauncherMenuBenchmarkTests : JobTest
     public override void Dispose()
     {
         Application.logMessageReceived -= Collect;
-        Environment.SetEnvironmentVariable("GAME_HOSTS", null);
         base.Dispose();
-        backend?.Kill();
-    }
-
-    /// <summary>Starts the services' stand-in (stubs/Backend) with its data in <paramref name="data"/>,
-    /// as the download host (GAME_HOSTS sends the game's requests for it there).</summary>
-    void StartBackend(string data)
-    {
-        backend?.Kill();
-        backend = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("mono", $"\"{Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Backend.exe")}\" --data \"{data}\"")
-        {
-            UseShellExecute = false, RedirectStandardOutput = true,
-        });
-        string address = backend.StandardOutput.ReadLine().Split(' ').Last();
-        Environment.SetEnvironmentVariable("GAME_HOSTS", "downloads.example=" + address);
     }
 
     /// <summary>Runs frames in real time until a log line starts with <paramref name="start"/>.</summary>
@@ -429,9 +413,10 @@ public class LauncherMenuBenchmarkTests : JobTest
         foreach (var newer in new[] { false, true })
         {
             log.Clear();
-            var data = Directory.CreateDirectory(Path.Combine(dataRoot, "backend" + newer)).FullName;
-            if (newer) File.WriteAllText(Path.Combine(data, "BackendData.json"), "{\"version\": \"2020-07-01 CASUAL\"}");
-            StartBackend(data);
+            string root = Path.Combine(dataRoot, "run" + newer);
+            if (newer) File.WriteAllText(Path.Combine(Directory.CreateDirectory(Path.Combine(root, "backend")).FullName, "BackendData.json"), "{\"version\": \"2020-07-01 CASUAL\"}");
+            using var services = new Services(root);
+            services.Start();
             var update = SceneBuilder.Build<UILauncherUpdate>(setup: u =>
             {
                 var prompt = new GameObject("Prompt");

@@ -330,7 +330,7 @@ public sealed class Services : IDisposable
         data = Path.Combine(dataRoot, "backend");
         string address = "http://127.0.0.1:" + port;
         Environment.SetEnvironmentVariable("GAME_HOSTS", string.Join(";",
-            new[] { "api.backend.example", "app.game-service.example", "game-service.example", "api.openweathermap.org" }.Select(h => h + "=" + address)));
+            new[] { "api.backend.example", "app.game-service.example", "game-service.example", "api.openweathermap.org", "downloads.example" }.Select(h => h + "=" + address)));
     }
 
     public void Dispose()
