@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Threading;
 using Mibelia;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -399,13 +398,6 @@ public class LauncherMenuBenchmarkTests : JobTest
         base.Dispose();
     }
 
-    /// <summary>Runs frames in real time until a log line starts with <paramref name="start"/>.</summary>
-    bool WaitForLog(string start) => Engine.RunUntil(() =>
-    {
-        Thread.Sleep(5);
-        return log.Any(l => l.StartsWith(start));
-    }, 20);
-
     [Fact]
     public void TheLauncherPromptsForAnUpdateOnlyWhenTheDownloadHostsVersionDiffersFromTheShippedOne()
     {
@@ -423,7 +415,7 @@ public class LauncherMenuBenchmarkTests : JobTest
                 prompt.SetActive(false);
                 prompt.transform.SetParent(u.transform);
             });
-            Assert.True(WaitForLog("Game version"));
+            Services.Await(() => log.Any(l => l.StartsWith("Game version")), 20);
             Assert.Equal(newer, update.transform.GetChild(0).gameObject.activeSelf);
         }
     }

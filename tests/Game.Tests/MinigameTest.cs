@@ -55,6 +55,16 @@ public abstract class MinigameTest : GameTest
     }
     protected static Collider Tagged(string tag) => Tagged<BoxCollider>(tag);
 
+    /// <summary>A prefab as a scene field holds it: an asset, copied live by Instantiate.</summary>
+    protected static T Prefab<T>(string name, Action<T> setup = null) where T : Component
+    {
+        var holder = new GameObject("Prefabs");
+        holder.SetActive(false);
+        var prefab = SceneBuilder.Build(name, holder.transform, setup);
+        Resources.Register("Tests/" + name, prefab.gameObject);
+        return prefab;
+    }
+
     /// <summary>A calibrated user in view whose pose the test moves: the pose manager in its
     /// keyboard mode, fed by the debug decoder, keeps its pose the one object the test changes.</summary>
     protected static GenericPoseData UserPose()

@@ -1,21 +1,9 @@
-using System;
 using Mibelia;
 using UnityEngine;
 using Xunit;
 
 public class MinigamesArcadeToDartsTests : MinigameTest
 {
-    /// <summary>A prefab as the scene's fields hold it: an asset with <typeparamref name="T"/>, copied live by Instantiate.</summary>
-    static GameObject Prefab<T>(string name, Action<T> setup = null) where T : Component
-    {
-        var go = new GameObject(name);
-        go.SetActive(false);
-        var component = go.AddComponent<T>();
-        setup?.Invoke(component);
-        Resources.Register("Tests/" + name, go);
-        return go;
-    }
-
     /// <summary>A new object with <typeparamref name="T"/>, under <paramref name="parent"/> when one is given.</summary>
     static T Child<T>(Component parent, string name = null) where T : Component
     {
@@ -27,7 +15,7 @@ public class MinigamesArcadeToDartsTests : MinigameTest
     [Fact]
     public void ArcadeScoresSevenPerObstacleClearedAndEndsOnTheThirdHit()
     {
-        var game = SceneBuilder.Build<ArcadeMinigame>(setup: g => { g.obstacle = Prefab<MoveLeft>("Obstacle"); g.gameTime = 60; });
+        var game = SceneBuilder.Build<ArcadeMinigame>(setup: g => { g.obstacle = Prefab<MoveLeft>("Obstacle").gameObject; g.gameTime = 60; });
         Start(SceneBuilder.Build<ArcadeManager>());
 
         // The first obstacle comes after the 1 s lead-in and passes the line 3 s later.
@@ -115,7 +103,7 @@ public class MinigamesArcadeToDartsTests : MinigameTest
     {
         var game = SceneBuilder.Build<BeerPongMinigame>(setup: g =>
         {
-            g.ballPrefab = Prefab<BeerPongThrowObject>("Ball", b => b.gameObject.AddComponent<Rigidbody>());
+            g.ballPrefab = Prefab<BeerPongThrowObject>("Ball", b => b.gameObject.AddComponent<Rigidbody>()).gameObject;
             // The robot's face is its renderer's second material.
             g.robot = SceneBuilder.Build<RobotController>("Robot", g.transform, r =>
                 (r.faceRenderer = Child<MeshRenderer>(r)).materials = new[] { new Material((Shader)null), new Material((Shader)null) });
@@ -232,13 +220,13 @@ public class MinigamesArcadeToDartsTests : MinigameTest
             for (int i = 0; i < 3; i++) b.frames[i].scores = Texts(b);
             b.totalScores = Texts(b);
         });
-        var pins = SceneBuilder.Build<BowlingPinManager>(setup: m => m.pinPrefab = Prefab<BowlingPin>("Pin", p => SceneBuilder.Set(p, "rb", p.gameObject.AddComponent<Rigidbody>())));
+        var pins = SceneBuilder.Build<BowlingPinManager>(setup: m => m.pinPrefab = Prefab<BowlingPin>("Pin", p => SceneBuilder.Set(p, "rb", p.gameObject.AddComponent<Rigidbody>())).gameObject);
         SceneBuilder.Build<BowlingHit>();
         SceneBuilder.Build<PointManager>(setup: m => m.pointNotificationPrefab = Prefab<PointNotification>("Points", n =>
         {
             SceneBuilder.Set(n, "notification", Child<TMPro.TextMeshProUGUI>(n));
             SceneBuilder.Set(n, "star", Child<UnityEngine.UI.Image>(n));
-        }));
+        }).gameObject);
         var game = SceneBuilder.Build<BowlingGame>(setup: g => g.throwForce = 10);
         game.minigameCanvas = null; // In the main scene, out of the minigame scene's reach.
         Start(SceneBuilder.Build<BowlingManager>());
@@ -291,7 +279,7 @@ public class MinigamesArcadeToDartsTests : MinigameTest
     [Fact]
     public void CatchingScoresTenPerFruitThePlayerCatchesUntilTimeRunsOut()
     {
-        var fruit = Prefab<MoveFruit>("Fruit", f => { f.RB = f.gameObject.AddComponent<Rigidbody>(); f.AudioSource = f.gameObject.AddComponent<AudioSource>(); });
+        var fruit = Prefab<MoveFruit>("Fruit", f => { f.RB = f.gameObject.AddComponent<Rigidbody>(); f.AudioSource = f.gameObject.AddComponent<AudioSource>(); }).gameObject;
         var game = SceneBuilder.Build<CatchingGame>(setup: g => g.fruits = new[] { fruit, fruit, fruit });
         var player = game.player.gameObject.AddComponent<BoxCollider>();
         player.tag = "Player";
@@ -318,7 +306,7 @@ public class MinigamesArcadeToDartsTests : MinigameTest
                 d.gameObject.AddComponent<Rigidbody>();
                 d.tipCollider = Child<CapsuleCollider>(d, "Tip");
                 d.bounceCollider = Child<CapsuleCollider>(d, "Body");
-            });
+            }).gameObject;
             g.dartIconsLayout = new GameObject("DartIcons");
             for (int i = 0; i < 5; i++) Child<UnityEngine.UI.Image>(Child<Transform>(g.dartIconsLayout.transform));
         });

@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.Linq;
 using Mibelia;
@@ -9,16 +8,6 @@ using Xunit;
 public class MinigamesTableHockeyToDiscGolfTests : MinigameTest
 {
     static void Hit(Component target, string tag) => target.SendMessage("OnCollisionEnter", new Collision(Tagged(tag)));
-
-    /// <summary>A prefab as a scene field holds it: an asset, copied live by Instantiate.</summary>
-    static T Prefab<T>(string name, Action<T> setup = null) where T : Component
-    {
-        var holder = new GameObject("Prefabs");
-        holder.SetActive(false);
-        var prefab = SceneBuilder.Build(name, holder.transform, setup);
-        Resources.Register("Tests/" + name, prefab.gameObject);
-        return prefab;
-    }
 
     /// <summary>A minigame run by GenericMinigameManager, which sits on the minigame's own object.</summary>
     static MinigameManager Generic(Component minigame) => minigame.gameObject.AddComponent<GenericMinigameManager>();
