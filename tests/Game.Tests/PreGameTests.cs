@@ -192,7 +192,7 @@ public class PreGameTests : GameTest
         Assert.Equal(2, Segments.Length);
         Assert.Equal(scene.track.startSpline.EvaluatePosition(1), Segments[0].GetComponentInChildren<SplineComputer>().EvaluatePosition(0));
         Assert.True(scene.ui.transform.Find("Countdown").gameObject.activeSelf);
-        Await(() => RestNetwork.instance.sessionId == "session-1");
+        Services.Await(() => RestNetwork.instance.sessionId == "session-1");
     }
 
     [Fact]
@@ -243,18 +243,6 @@ public class PreGameTests : GameTest
             }
             catch (Exception) { /* closed */ }
         }) { IsBackground = true }.Start();
-    }
-
-    /// <summary>Runs the loop in real time, as the answer comes in real time, until the condition holds.</summary>
-    static void Await(Func<bool> condition)
-    {
-        var clock = System.Diagnostics.Stopwatch.StartNew();
-        while (!condition())
-        {
-            Assert.True(clock.Elapsed.TotalSeconds < 15, "No answer in 15 s.");
-            Engine.Step();
-            Thread.Sleep(10);
-        }
     }
 
     [Fact]
