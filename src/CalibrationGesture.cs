@@ -101,9 +101,9 @@ public class CalibrationGesture : GenericGesture
 
         if (progress > 0f)
         {
-            // Adding the stored progress makes wave mode reach 2 on the second frame; hold mode
-            // can exceed 1 as well.
-            progress += d.progress;
+            // Keeps the stored progress from dropping while the pose is held; neither mode
+            // exceeds 1.
+            progress = Mathf.Max(progress, d.progress);
         }
 
         // Any frame without the pose restarts the timer and discards the samples.

@@ -136,4 +136,19 @@ public class GestureTests : GameTest
         Assert.True(Passes(new TPoseGesture().GetProgress(Pose((J.LeftElbow, -0.6f, 1), (J.LeftHand, -1, 1), (J.RightElbow, 0.6f, 1), (J.RightHand, 1, 1)))));
         Assert.False(Passes(new TPoseGesture().GetProgress(Pose((J.LeftElbow, -0.6f, 1), (J.LeftHand, -1, 1)))));
     }
+
+    [Fact]
+    public void CalibrationByHoldingTheArmsOutLowTakesTheConfiguredTime()
+    {
+        Boot();
+        var settings = Mibelia.JSONHandler.instance.currentConfig.AdditionalSettings;
+        (settings.waveToCalibrate, settings.calibrationDuration) = (false, 2);
+        SceneBuilder.Build<GenericPoseManager>(depth: 0);
+        var held = Pose((J.LeftElbow, -0.5f, 0.5f), (J.LeftHand, -0.9f, 0.4f), (J.RightElbow, 0.5f, 0.5f), (J.RightHand, 0.9f, 0.4f));
+        var calibration = new CalibrationGesture();
+        Progress(calibration, Held(held, 1.5f));
+        Assert.False(GenericPoseManager.instance.UserCalibrated);
+        Progress(calibration, Held(held, 0.6f));
+        Assert.True(GenericPoseManager.instance.UserCalibrated);
+    }
 }
