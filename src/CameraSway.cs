@@ -41,6 +41,7 @@ public class CameraSway : MonoBehaviour
         originalPosition = transform.localPosition;
         originalRotation = transform.localRotation;
         originalPivotRotation = transform.parent.localRotation;
+        previousYRot = transform.parent.parent.rotation.eulerAngles.y;
 
         playerHead = GameObject.FindGameObjectWithTag("PlayerHead");
 
@@ -161,7 +162,7 @@ public class CameraSway : MonoBehaviour
             rotCounter = 0;
             yRotChange = 0;
         }
-        yRotChange += transform.parent.parent.rotation.eulerAngles.y - previousYRot;
+        yRotChange += Mathf.DeltaAngle(previousYRot, transform.parent.parent.rotation.eulerAngles.y);
         previousYRot = transform.parent.parent.rotation.eulerAngles.y;
 
         if (Time.time > sideChangeTime + sideChangeCooldown)
