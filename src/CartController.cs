@@ -114,7 +114,9 @@ public class CartController : MonoBehaviour {
 
 	public void UpdateSoundFX() {
 		audioSource.volume = splineFollower.followSpeed / 10;
-		audioSource.clip = gravelSFX;
-		audioSource.Play();
+		if(audioSource.clip != gravelSFX || !audioSource.isPlaying) {
+			audioSource.clip = gravelSFX;
+			audioSource.Play();
+		}
 	}
 }
