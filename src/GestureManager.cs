@@ -165,11 +165,15 @@ public class GestureManager : MonoBehaviour{
                 if (completedGestures.Contains(currentGesture.Name)) {
                     completedGestures.Remove(currentGesture.Name);
 
-                    // Unlike completion, this loop does not skip null listeners, and calibration
+                    // Like completion, this loop skips null listeners, but calibration
                     // is not required.
                     if (poseManager.UserDetected) {
                         foreach (GestureListener listener in listeners) {
-                            listener.OnGestureEnded(currentGesture);
+                            if (listener != null) {
+                                listener.OnGestureEnded(currentGesture);
+                            } else {
+                                shouldCleanListeners = true;
+                            }
                         }
                     }
                 }
