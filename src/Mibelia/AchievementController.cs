@@ -384,9 +384,8 @@ public class AchievementController : MonoBehaviour
 
     void DisplayAchievementStart(Achievement achievement) {
         // Achievements give way to a visible quest pop-up, quest reward or rounds display and are
-        // dropped, not queued. This checks the portrait popup object, which Start deactivates in
-        // landscape.
-        if (uiQuestPopup.activeSelf || uiQuestReward.activeSelf) {
+        // dropped, not queued. This checks the popup object of the layout chosen in Start.
+        if (currentQuestPopup.activeSelf || uiQuestReward.activeSelf) {
             return;
         }
 
