@@ -178,6 +178,7 @@ namespace Mibelia
             particlesystem.Stop(true, ParticleSystemStopBehavior.StopEmittingAndClear);
             
             targetpos = apple.transform.position;
+            startpos = box.transform.position;
             // Drops the apple 30 units below where it was caught.
             targetpos.y = targetpos.y - 30;
             smoothtime = 0f;
@@ -186,12 +187,11 @@ namespace Mibelia
 
             while (smoothtime < 0.8)
             {
-                // The lerp starts from this component's position, not the apple's, and the factor
-                // reaches only about 0.08 in 0.8 s, so the apple sits close to that start point.
-                box.transform.position = Vector3.Lerp(this.transform.position, targetpos, velocity);
+                // The lerp starts from where the apple was caught and the factor reaches 1 in 0.8 s.
+                box.transform.position = Vector3.Lerp(startpos, targetpos, velocity);
 
                 smoothtime = smoothtime + Time.deltaTime;
-                velocity = velocity + Time.deltaTime * 0.1f;
+                velocity = velocity + Time.deltaTime / 0.8f;
 
                 yield return null;
             }
@@ -209,6 +209,10 @@ namespace Mibelia
 
         public void OnGestureCompleted(GenericGesture gesture)
         {
+            if (!gamestarted)
+            {
+                return;
+            }
             if (gesture.Name == "raiseLeftHand")
             {
                 // A catch counts only when the apple is on the side of the raised hand; each catch
