@@ -231,6 +231,8 @@ namespace Mibelia
             this.hockeygame.disc.transform.position = new Vector3(509.286f, 12689.1f, 123.571f);
             this.hockeygame.disc.transform.rotation = Quaternion.Euler(0f, 0f, 0f);
             yield return new WaitForSeconds(2.4f);
+            this.hockeygame.disc.transform.position = new Vector3(191.759f, 3.6501f, 77.522f);
+            this.hockeygame.disc.GetComponent<Rigidbody>().velocity = Vector3.zero;
             this.hockeygame.disc.transform.LookAt(this.hockeygame.stick.transform);
             this.hockeygame.disc.GetComponent<Rigidbody>().AddForce(transform.forward * 0.12f, ForceMode.Impulse);
             this.gamehasstarted = true;
