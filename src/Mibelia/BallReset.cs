@@ -24,7 +24,7 @@ namespace Mibelia
                 // reset charging a second throw.
                 HandBallMinigame.points += 10; 
                 HandBallMinigame.throws--;
-                boolean = true;
+                boolean = hasBallTouchedWall;
             }
 
             // Only the first wall hit schedules a reset, so bouncing between walls charges one
@@ -35,8 +35,9 @@ namespace Mibelia
                 StartCoroutine(BallResetDelay());
             }
 
-            if (collision.gameObject.CompareTag("Goal"))
+            if (collision.gameObject.CompareTag("Goal") && !hasBallTouchedWall)
             {
+                hasBallTouchedWall = true;
                 StartCoroutine(BallResetDelay());
             }
         }
