@@ -214,10 +214,10 @@ namespace Mibelia
             }
             yield return new WaitForSeconds(3);
 
-            // A ball still present at timeout goes through DestroyBall, which also adds a point.
-            if (!isBalldestroyed)
+            // A ball still present at timeout is removed without adding a point.
+            if (!isBalldestroyed && Ball != null)
             {
-                DestroyBall();
+                Destroy(Ball);
             }
 
             // The next cycle starts, and places its ball, before the destroyed flag is reset.
