@@ -468,10 +468,10 @@ namespace Mibelia
                     ThrowBall();
                     break;
                 case "basketballRightHook":
-                    ThrowBall();
+                    HookThrowBall("right");
                     break;
                 case "basketballLeftHook":
-                    ThrowBall();
+                    HookThrowBall("left");
                     break;
                 default:
                     break;
