@@ -540,6 +540,7 @@ namespace Mibelia
 
             // update ui elements
             currentGesture = "";
+            timerRunning = false;
             minigameCanvas.OpenEndScreen("");
             minigameCanvas.SetEndStars(points);
 

@@ -272,6 +272,9 @@ public class MinigamesArcadeToDartsTests : MinigameTest
             int prompt = game.boxerAnimator.GetInteger("Index");
             Gesture(game, prompt == 0 ? new RightHookGesture() : prompt == 1 ? new LeftHookGesture() : (GenericGesture)new SquatGesture());
         }
+        // A punch after the last heart is lost, while the end screen shows, scores nothing.
+        Assert.True(Engine.RunUntil(() => game.hearts.TrueForAll(h => !h.enabled)));
+        Gesture(game, new RightHookGesture());
         Assert.Equal(8, RunUntilPoints());
         Assert.All(game.hearts, h => Assert.False(h.enabled));
     }
