@@ -88,18 +88,34 @@ namespace Mibelia
                     freeCursor = oldC.AdditionalSettings.freeCursor,
                     showAd = oldC.AdditionalSettings.showAd,
                     notificationDuration = oldC.AdditionalSettings.notificationDuration,
+                    showNameDays = oldC.AdditionalSettings.showNameDays,
+                    showQrReader = oldC.AdditionalSettings.showQrReader,
+                    readQrAfterGame = oldC.AdditionalSettings.readQrAfterGame,
+                    showDateAndTime = oldC.AdditionalSettings.showDateAndTime,
+                    showRobotSpeech = oldC.AdditionalSettings.showRobotSpeech,
+                    showScores = oldC.AdditionalSettings.showScores,
+                    showAnonymousAvatars = oldC.AdditionalSettings.showAnonymousAvatars,
+                    dynamicDifficulty = oldC.AdditionalSettings.dynamicDifficulty,
+                    closeGameWhenIdle = oldC.AdditionalSettings.closeGameWhenIdle,
+                    closeGameWhenIdleAfter = oldC.AdditionalSettings.closeGameWhenIdleAfter,
+                    showWeather = oldC.AdditionalSettings.showWeather,
+                    weatherTown = oldC.AdditionalSettings.weatherTown,
+                    weatherCountry = oldC.AdditionalSettings.weatherCountry,
+                    weatherLanguage = oldC.AdditionalSettings.weatherLanguage,
                 },
                 NetworkSettings =
                 {
                     scoreLocation = oldC.NetworkSettings.scoreLocation,
                     scoreLocationId = oldC.NetworkSettings.scoreLocationId,
                     totemId = oldC.NetworkSettings.totemId,
+                    showQrCode = oldC.NetworkSettings.showQrCode,
                 },
                 ProSettings =
                 {
                     loadProgramAtStartup = oldC.ProSettings.loadProgramAtStartup,
                     askPainBefore = oldC.ProSettings.askPainBefore,
                     askPainAfter = oldC.ProSettings.askPainAfter,
+                    loseHearts = oldC.ProSettings.loseHearts,
                 }
             };
 
