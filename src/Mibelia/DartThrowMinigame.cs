@@ -265,6 +265,11 @@ namespace Mibelia
             points = 0;
             pointsText.text = "0";
 
+            if (lineAim)
+            {
+                aimLine.gameObject.SetActive(true);
+            }
+
             gameStartTime = Time.time;
         }
 
