@@ -525,9 +525,9 @@ public class DifficultyData
             && !useHearts 
             && speed == 1f 
             && trackLengthMin == 1 
-            && trackLengthMax == 1
+            && trackLengthMax == 2
             )
-            return false;
+            return true;
         else
             return false;
     }
