@@ -413,6 +413,7 @@ namespace Mibelia
 
         public void OnGameEnd()
         {
+            callgameend = false;
             // Stops any running notification, so points still waiting in PrintNotification are not
             // added.
             StopAllCoroutines();

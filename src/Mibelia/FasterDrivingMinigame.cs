@@ -287,8 +287,8 @@ namespace Mibelia
         private void OnCollisionEnter(Collision collision)
         {
 
-            // Both tags end the game the same way, and Timer can end it again on timeout because
-            // callgameend is not cleared here.
+            // Both tags end the game the same way, and OnGameEnd clears callgameend so Timer does
+            // not end it again on timeout.
             if (collision.gameObject.tag == "GameEndCollision")
             {
                 gameended = true;
@@ -444,6 +444,7 @@ namespace Mibelia
         // Automatically called from game if needed
         public void OnGameEnd()
         {
+            callgameend = false;
             // Drops any pending checkpoint notice, so its 10 points are not counted.
             StopAllCoroutines();
             StartCoroutine(GameEnding());

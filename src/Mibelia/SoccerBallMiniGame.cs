@@ -267,6 +267,7 @@ public class SoccerBallMinigame : MonoBehaviour, GestureListener
 
     public void OnGameEnd()
     {
+        callgameend = false;
         StopAllCoroutines();
         StartCoroutine(GameEnding());
     }

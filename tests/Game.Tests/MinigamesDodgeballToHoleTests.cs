@@ -88,6 +88,10 @@ public class MinigamesDodgeballToHoleTests : MinigameTest
         Assert.Equal(100, game.rightBackWheel.motorTorque);
         game.SendMessage("OnCollisionEnter", new Collision(Tagged<BoxCollider>("GameEndCollision")));
         Assert.Equal(10, RunUntilPoints(5));
+        // The round's time running out later doesn't end the game a second time.
+        points = null;
+        Engine.RunFor(60);
+        Assert.Null(points);
     }
 
     [Fact]
