@@ -435,6 +435,7 @@ namespace Mibelia
         #region Gesture methods
         public void OnGestureCompleted(GenericGesture gesture)
         {
+            if (!callgameendonce) return;
             string gestureName = gesture.Name;
 
             // User raising hand moves the right wrench
@@ -472,6 +473,7 @@ namespace Mibelia
 
         public void OnGestureEnded(GenericGesture gesture)
         {
+            if (!callgameendonce) return;
             string gestureName = gesture.Name;
 
             if (gestureName == "raiseRightHand")
@@ -543,6 +545,7 @@ namespace Mibelia
         {
 
             StopAllCoroutines();
+            iswaterdown = false;
             // Restarted because StopAllCoroutines above also stops the check started in Start.
             StartCoroutine(CameraSwitchCheck());
             StartCoroutine(StartGameDelayed());

@@ -181,7 +181,8 @@ public class MinigamesDodgeballToHoleTests : MinigameTest
         Assert.True(game.leftwrench.activeSelf && !game.rightwrench.activeSelf);
         Stage(new RaiseLeftHandGesture());
 
-        Assert.Equal(24, RunUntilPoints(5));
+        // The last lowering comes after the drained stage ended the game and is not counted.
+        Assert.Equal(23, RunUntilPoints(5));
     }
 
     [Fact]
