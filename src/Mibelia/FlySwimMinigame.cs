@@ -133,22 +133,22 @@ namespace Mibelia
         {
             float angle = 0f;
             // An arm lift counts once both arms pass the target; the side not being trained only
-            // needs 75% of it, so 0.6 progress suffices when the target is 0.45 and the trained
+            // needs 75% of it, so about 0.34 progress suffices when the target is 0.45 and the trained
             // arm reaches it. The flag stays set until the arms-down gesture clears it, and the
             // highest trained-side progress seen before then is kept for the next repetition
             // result.
-            if (!flapArmsUp && exercise != null && exercise.name.Equals("Abduction")) {
+            if (exercise != null && exercise.name.Equals("Abduction")) {
                 float left = GestureManager.instance.GetGestureProgress("armraiseleft");
                 float right = GestureManager.instance.GetGestureProgress("armraiseright");
                 if (MibevikData.Instance.trainLeftSide) {
-                    if (left > armRaiseTargetHeight && right * 0.75f > armRaiseTargetHeight) {
+                    if (left > armRaiseTargetHeight && right > armRaiseTargetHeight * 0.75f) {
                         flapArmsUp = true;
                         if (left > lastFlapHeight) {
                             lastFlapHeight = left;
                         }
                     }
                 } else {
-                    if (left * 0.75f > armRaiseTargetHeight && right > armRaiseTargetHeight) {
+                    if (left > armRaiseTargetHeight * 0.75f && right > armRaiseTargetHeight) {
                         flapArmsUp = true;
                         if (right > lastFlapHeight) {
                             lastFlapHeight = right;
@@ -545,9 +545,9 @@ namespace Mibelia
 
             if (MibevikData.Instance.exercises != null && exercise != null) {
                 // This turns peak progress back into degrees. Progress at or below 0.2 gives 45
-                // degrees, and 1.0 gives 145. It is then rounded to the nearest 10, so 0.6 gives
-                // 95, which is stored as 100.
-                float num = 45f + Mathf.Clamp01(lastFlapHeight - 0.2f) * 125f;
+                // degrees, and 1.0 gives 135. It is then rounded to the nearest 10, so 0.6 gives
+                // 90, which is stored as 90.
+                float num = 45f + Mathf.Clamp01(lastFlapHeight - 0.2f) * 112.5f;
                 num = num * 0.1f;
                 num = (float)System.Math.Round(num) * 10;
 
