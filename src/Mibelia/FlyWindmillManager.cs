@@ -30,6 +30,7 @@ namespace Mibelia
             }
             else
             {
+                FindObjectOfType<FlySwimMinigame>().SetExercise(exercise);
                 FindObjectOfType<FlySwimMinigame>().StartGame();
             }
         }
