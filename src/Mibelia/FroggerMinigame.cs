@@ -105,7 +105,7 @@ namespace Mibelia
                 return;
             }
 
-            if (moveCooldown)
+            if (moveCooldown || tutorialShowing)
             {
                 return;
             }
