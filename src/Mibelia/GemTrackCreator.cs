@@ -77,13 +77,14 @@ namespace Mibelia{
             }
             gemsCreated = true;
             int attempts = 0;
-            // Trigger cleanup is capped at 11 passes so the loop always ends, even if the destroys
-            // do not remove the objects.
+            int childLimit = transform.childCount;
+            // Trigger cleanup is capped at the starting child count so the loop always ends, even
+            // if the destroys do not remove the objects.
             while (transform.Find("StarNotificationTrigger")!=null)
             {
                 DestroyImmediate(transform.Find("StarNotificationTrigger").gameObject);
                 attempts++;
-                if (attempts>10)
+                if (attempts>=childLimit)
                 {
                     break;
                 }
@@ -93,7 +94,7 @@ namespace Mibelia{
             {
                 DestroyImmediate(transform.Find("StarNotificationEndTrigger").gameObject);
                 attempts++;
-                if (attempts > 10)
+                if (attempts >= childLimit)
                 {
                     break;
                 }
@@ -340,6 +341,7 @@ namespace Mibelia{
             }
             gemsCreated = true;
             int attempts = 0;
+            int childLimit = transform.childCount;
             //Find trigger gameobject and remove it too
             while (transform.Find("StarNotificationTrigger")!=null)
             {
@@ -348,7 +350,7 @@ namespace Mibelia{
                 // Yields between destroys so the work is spread out across frames.
                 yield return new WaitForSeconds(0.005f);
                 attempts++;
-                if (attempts > 10)
+                if (attempts >= childLimit)
                 {
                     break;
                 }
@@ -361,7 +363,7 @@ namespace Mibelia{
                 DestroyImmediate(transform.Find("StarNotificationEndTrigger").gameObject);
                 yield return new WaitForSeconds(0.005f);
                 attempts++;
-                if (attempts > 10)
+                if (attempts >= childLimit)
                 {
                     break;
                 }
@@ -646,8 +648,15 @@ namespace Mibelia{
                 if (gems[i] != null)
                 {
                     gems[i].SetActive(false);
-                    // Needs gemController. If Start has not run yet, this is null here.
-                    gemController.AddStarToStack(gems[i]);
+                    // Stars made from prefabs without a controller are destroyed instead.
+                    if (gemController)
+                    {
+                        gemController.AddStarToStack(gems[i]);
+                    }
+                    else
+                    {
+                        Destroy(gems[i]);
+                    }
                 }
             }
             for (int i = 0; i < harms.Count; i++)
@@ -682,7 +691,14 @@ namespace Mibelia{
                 if (gems[i] != null)
                 {
                     gems[i].SetActive(false);
-                    gemController.AddStarToStack(gems[i]);
+                    if (gemController)
+                    {
+                        gemController.AddStarToStack(gems[i]);
+                    }
+                    else
+                    {
+                        Destroy(gems[i]);
+                    }
                 }
                 // Returns one star per frame.
                 yield return new WaitForEndOfFrame();
