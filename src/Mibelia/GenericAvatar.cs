@@ -605,10 +605,10 @@ namespace Mibelia
             rFootIKLoc.z = -rFootIKLoc.z;
 
             // IK positions in world space
-            leftWristIKPos = Quaternion.Inverse(transform.rotation) * (Vector3.Lerp(animator.GetBoneTransform(HumanBodyBones.LeftIndexProximal).position, animator.GetBoneTransform(HumanBodyBones.LeftUpperArm).position, 1) - transform.position) + lElbowIKLoc + lHandIKLoc;
-            leftElbowIKPos = Quaternion.Inverse(transform.rotation) * (Vector3.Lerp(animator.GetBoneTransform(HumanBodyBones.LeftIndexProximal).position, animator.GetBoneTransform(HumanBodyBones.LeftUpperArm).position, 1) - transform.position) + lElbowIKLoc;
-            rightWristIKPos = Quaternion.Inverse(transform.rotation) * (Vector3.Lerp(animator.GetBoneTransform(HumanBodyBones.RightIndexProximal).position, animator.GetBoneTransform(HumanBodyBones.RightUpperArm).position, 1) - transform.position) + rElbowIKLoc + rHandIKLoc;
-            rightElbowIKPos = Quaternion.Inverse(transform.rotation) * (Vector3.Lerp(animator.GetBoneTransform(HumanBodyBones.RightIndexProximal).position, animator.GetBoneTransform(HumanBodyBones.RightUpperArm).position, 1) - transform.position) + rElbowIKLoc;
+            leftWristIKPos = Quaternion.Inverse(transform.rotation) * (Vector3.Lerp(animator.GetBoneTransform(HumanBodyBones.LeftHand).position, animator.GetBoneTransform(HumanBodyBones.LeftUpperArm).position, 1) - transform.position) + lElbowIKLoc + lHandIKLoc;
+            leftElbowIKPos = Quaternion.Inverse(transform.rotation) * (Vector3.Lerp(animator.GetBoneTransform(HumanBodyBones.LeftHand).position, animator.GetBoneTransform(HumanBodyBones.LeftUpperArm).position, 1) - transform.position) + lElbowIKLoc;
+            rightWristIKPos = Quaternion.Inverse(transform.rotation) * (Vector3.Lerp(animator.GetBoneTransform(HumanBodyBones.RightHand).position, animator.GetBoneTransform(HumanBodyBones.RightUpperArm).position, 1) - transform.position) + rElbowIKLoc + rHandIKLoc;
+            rightElbowIKPos = Quaternion.Inverse(transform.rotation) * (Vector3.Lerp(animator.GetBoneTransform(HumanBodyBones.RightHand).position, animator.GetBoneTransform(HumanBodyBones.RightUpperArm).position, 1) - transform.position) + rElbowIKLoc;
             leftFootIKPos = Quaternion.Inverse(transform.rotation) * (animator.GetBoneTransform(HumanBodyBones.LeftUpperLeg).position - transform.position) + lKneeIKLoc + lFootIKLoc;
             leftKneeIKPos = Quaternion.Inverse(transform.rotation) * (animator.GetBoneTransform(HumanBodyBones.LeftUpperLeg).position - transform.position) + lKneeIKLoc;
             rightFootIKPos = Quaternion.Inverse(transform.rotation) * (animator.GetBoneTransform(HumanBodyBones.RightUpperLeg).position - transform.position) + rKneeIKLoc + rFootIKLoc;
