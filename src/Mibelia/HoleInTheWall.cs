@@ -78,7 +78,10 @@ namespace Mibelia
 
         private void Update()
         {
-
+            if (gamestarted && !tutorialshowing)
+            {
+                Timer();
+            }
         }
 
 
