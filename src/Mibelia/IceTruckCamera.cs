@@ -17,7 +17,7 @@ namespace Mibelia
         {
             if (cameraTarget)
             {
-                targetDistance = transform.position - cameraTarget.position;
+                targetDistance = Quaternion.Inverse(cameraTarget.rotation) * (transform.position - cameraTarget.position);
             }
         }
 
