@@ -49,19 +49,19 @@ namespace Mibelia
 
             if (!videoClip)
             {
-                // On a wider-than-tall screen the vertical clip field is used. The Resources
-                // fallback in both branches loads verticalVideoFile.
+                // On a wider-than-tall screen the horizontal clip field is used. Each branch
+                // falls back to its matching Resources file.
                 if ((float)Screen.width / (float)Screen.height > 1f) // if window is wider than it is high
-                {
-                    if (verticalVideoClip)
-                        videoClip = verticalVideoClip;
-                    else
-                        videoClip = Resources.Load(verticalVideoFile) as VideoClip;
-                }
-                else
                 {
                     if (horizontalVideoClip)
                         videoClip = horizontalVideoClip;
+                    else
+                        videoClip = Resources.Load(horizontalVideoFile) as VideoClip;
+                }
+                else
+                {
+                    if (verticalVideoClip)
+                        videoClip = verticalVideoClip;
                     else
                         videoClip = Resources.Load(verticalVideoFile) as VideoClip;
                 }
@@ -84,15 +84,15 @@ namespace Mibelia
             {
                 if ((float)Screen.width / (float)Screen.height > 1f) // if window is wider than it is high
                 {
-                    if (verticalVideoClip)
-                        videoClip = verticalVideoClip;
+                    if (horizontalVideoClip)
+                        videoClip = horizontalVideoClip;
                     else
-                        videoClip = Resources.Load(verticalVideoFile) as VideoClip;
+                        videoClip = Resources.Load(horizontalVideoFile) as VideoClip;
                 }
                 else
                 {
-                    if (horizontalVideoClip)
-                        videoClip = horizontalVideoClip;
+                    if (verticalVideoClip)
+                        videoClip = verticalVideoClip;
                     else
                         videoClip = Resources.Load(verticalVideoFile) as VideoClip;
                 }
