@@ -48,7 +48,7 @@ namespace Mibelia {
         public GameObject leverView;
 
         public bool gameStarting = true;
-        public bool gameRunning = true;
+        public bool gameRunning = false;
         public bool tutorialShowing = false;
 
         public bool arcadeMode = false;
