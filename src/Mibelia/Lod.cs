@@ -124,6 +124,8 @@ namespace Mibelia
             Debug.Log(lod);
             Debug.Log(lodObjects.Count);
             }
+            if (isCulled)
+                return;
             // Truncation picks the band; the result is clamped to the available children, so
             // depths past the last band reuse the coarsest child.
             lod = (int)(distance / distanceThreshold);
