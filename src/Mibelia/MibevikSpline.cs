@@ -244,7 +244,7 @@ namespace Mibelia
             if (triple == 0)
             {
                 transform.Find("Shared/Contents_Landscape/Triple").gameObject.SetActive(false);
-                transform.Find("Shared/Contents_Landscape/Rocks_Cap_TrippleExit").gameObject.SetActive(false);
+                transform.Find("Shared/Contents_Landscape/Rocks_Cap_TrippleExit").gameObject.SetActive(true);
             }
             else
             {
@@ -305,51 +305,59 @@ namespace Mibelia
                 if (obj != null)
                 {
                     int i = 0;
+                    bool[] right = new bool[obj.childCount];
                     spline.rocksFinetuneRight = new bool[obj.childCount];
                     foreach (Transform item in obj)
                     {
-                        spline.rocksFinetuneRight[i] = EditorGUILayout.Toggle(item.name, item.gameObject.activeSelf);
+                        spline.rocksFinetuneRight[i] = item.gameObject.activeSelf;
+                        right[i] = EditorGUILayout.Toggle(item.name, item.gameObject.activeSelf);
                         i++;
                     }
-                    spline.RockFinetuneCheck(spline.rocksFinetuneRight, spline.rocksFinetuneLeft);
+                    spline.RockFinetuneCheck(right, spline.rocksFinetuneLeft);
                 }
                 obj = spline.transform.Find("River/Contents_River/Rocks/Left");
 
                 if (obj != null)
                 {
                     int i = 0;
+                    bool[] left = new bool[obj.childCount];
                     spline.rocksFinetuneLeft = new bool[obj.childCount];
                     foreach (Transform item in obj)
                     {
-                        spline.rocksFinetuneLeft[i] = EditorGUILayout.Toggle(item.name, item.gameObject.activeSelf);
+                        spline.rocksFinetuneLeft[i] = item.gameObject.activeSelf;
+                        left[i] = EditorGUILayout.Toggle(item.name, item.gameObject.activeSelf);
                         i++;
                     }
-                    spline.RockFinetuneCheck(spline.rocksFinetuneRight, spline.rocksFinetuneLeft);
+                    spline.RockFinetuneCheck(spline.rocksFinetuneRight, left);
                 }
                 obj = spline.transform.Find("River/Contents_River/Signs_direction/Right");
                 if (obj != null)
                 {
                     int i = 0;
+                    bool[] right = new bool[obj.childCount];
                     spline.signsFinetuneRight = new bool[obj.childCount];
                     foreach (Transform item in obj)
                     {
-                        spline.signsFinetuneRight[i] = EditorGUILayout.Toggle(item.name, item.gameObject.activeSelf);
+                        spline.signsFinetuneRight[i] = item.gameObject.activeSelf;
+                        right[i] = EditorGUILayout.Toggle(item.name, item.gameObject.activeSelf);
                         i++;
                     }
-                    spline.SignFinetuneCheck(spline.signsFinetuneRight, spline.signsFinetuneLeft);
+                    spline.SignFinetuneCheck(right, spline.signsFinetuneLeft);
                 }
                 obj = spline.transform.Find("River/Contents_River/Signs_direction/Left");
 
                 if (obj != null)
                 {
                     int i = 0;
+                    bool[] left = new bool[obj.childCount];
                     spline.signsFinetuneLeft = new bool[obj.childCount];
                     foreach (Transform item in obj)
                     {
-                        spline.signsFinetuneLeft[i] = EditorGUILayout.Toggle(item.name, item.gameObject.activeSelf);
+                        spline.signsFinetuneLeft[i] = item.gameObject.activeSelf;
+                        left[i] = EditorGUILayout.Toggle(item.name, item.gameObject.activeSelf);
                         i++;
                     }
-                    spline.SignFinetuneCheck(spline.signsFinetuneRight, spline.signsFinetuneLeft);
+                    spline.SignFinetuneCheck(spline.signsFinetuneRight, left);
                 }
             }
 
