@@ -466,9 +466,9 @@ namespace Mibelia
             points = 0;
             foreach (Transform icon in throwIcons)
             {
-                // Icons were hidden by disabling their parent in ThrowIconAnimation, so the parent
-                // is what gets re-enabled.
-                icon.parent.gameObject.SetActive(true);
+                // Icons were hidden by ThrowIconAnimation disabling the image's parent, which is the
+                // icon itself, so the icon is what gets re-enabled.
+                icon.gameObject.SetActive(true);
             }
             foreach (MolkkyTarget target in targets)
             {
