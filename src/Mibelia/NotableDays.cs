@@ -39,7 +39,7 @@ namespace Mibelia
             foreach (Rss.items singleItem in fetchedRss.rowNews.item)
             {
                 string dayName = singleItem.title;
-                DateTime pubDate = DateTime.ParseExact(singleItem.pubDate, format, System.Globalization.DateTimeFormatInfo.InvariantInfo, System.Globalization.DateTimeStyles.None);
+                DateTime pubDate = DateTimeOffset.ParseExact(singleItem.pubDate, format, System.Globalization.DateTimeFormatInfo.InvariantInfo, System.Globalization.DateTimeStyles.None).DateTime;
 
                 // Keys use the invariant short date, for example "01/01/2024". The add is
                 // cumulative, so several events on one date join into one comma-separated value.
@@ -54,7 +54,7 @@ namespace Mibelia
             foreach (Rss.items singleItem in fetchedRss.rowNews.item)
             {
                 string dayName = singleItem.title;
-                DateTime pubDate = DateTime.ParseExact(singleItem.pubDate, format, System.Globalization.DateTimeFormatInfo.InvariantInfo, System.Globalization.DateTimeStyles.None);
+                DateTime pubDate = DateTimeOffset.ParseExact(singleItem.pubDate, format, System.Globalization.DateTimeFormatInfo.InvariantInfo, System.Globalization.DateTimeStyles.None).DateTime;
 
                 notableDays.Add(pubDate.ToString("d", System.Globalization.DateTimeFormatInfo.InvariantInfo), RemoveEmoji(dayName));
             }

@@ -209,8 +209,8 @@ public class ServiceTests : GameTest
         LocalizationManager.instance.ChangeLang("FINNISH");
         var notable = SceneBuilder.Build<NotableDays>();
         Engine.Step();
-        // Feed dates are Finnish midnights, kept under the day they fall on here; both feeds fill one table.
-        DateTime Day(int month, int day) => new DateTimeOffset(2026, month, day, 0, 0, 0, TimeSpan.FromHours(2)).LocalDateTime;
+        // Feed dates are Finnish midnights, kept under the day they name in any time zone; both feeds fill one table.
+        DateTime Day(int month, int day) => new DateTime(2026, month, day);
         Assert.Equal(("Lucia Day", "Christmas Eve", ""), (notable.GetNotableForDay(Day(12, 13)), notable.GetNotableForDay(Day(12, 24)), notable.GetNotableForDay(Day(12, 1))));
 
         var ticker = SceneBuilder.Build<UINameDays>();
