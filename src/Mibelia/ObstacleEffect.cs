@@ -79,7 +79,12 @@ namespace Mibelia
                 List<Outline> foundObstacleOutlines = new List<Outline>();
                 foreach (MeshRenderer renderer in renderers)
                 {
-                    // A renderer nulled above makes this GetComponent call throw.
+                    // Renderers nulled above are skipped.
+                    if (renderer == null)
+                    {
+                        continue;
+                    }
+
                     Outline o = renderer.GetComponent<Outline>();
                     if (o == null)
                     {
