@@ -1077,6 +1077,8 @@ namespace Mibelia
                 gameOver = false;
                 deltaTime = 0;
                 lastDistance = 0;
+                highestDifficultyReached = 0;
+                round = 1;
 
                 UIController.instance.GetComponent<Canvas>().enabled = true;
                 UIController.instance.achievementController.SetGameRunning(false);
