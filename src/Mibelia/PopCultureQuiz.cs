@@ -200,11 +200,11 @@ namespace Mibelia
                 currentImage.fillAmount = normalizedTime;
                 yield return null;
             }
-            // A correct answer scores 10 per completed hold, and the same held gesture can score
-            // again each time it completes.
+            // A correct answer scores 10 per completed hold and moves on to a new random question.
             if (playerAnswer == correctAnswer)
             {
                 points = points + 10;
+                NewRandomNumber();
             }
         }
 
