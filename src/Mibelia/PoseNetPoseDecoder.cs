@@ -141,11 +141,11 @@ namespace Mibelia
         }
 
         /// <summary>
-        /// Teardown is skipped while FindObjectsOfType still reports any decoder in the scene.
+        /// Teardown is skipped while FindObjectsOfType still reports any other decoder in the scene.
         /// </summary>
         private void OnDestroy()
         {
-            if (FindObjectsOfType<PoseNetPoseDecoder>().Length > 0)
+            if (FindObjectsOfType<PoseNetPoseDecoder>().Any(d => d != this))
                 return;
             ClosePoseNet();
             if (webSocket != null)
@@ -165,7 +165,8 @@ namespace Mibelia
             if (client != null && !client.HasExited)
             {
                 Debug.Log("Closing PoseNet client");
-                client.CloseMainWindow();
+                if (!client.CloseMainWindow())
+                    client.Kill();
                 client.Close();
             }
 
@@ -895,7 +896,7 @@ namespace Mibelia
                 return Vector2.zero;
 
             int closestUser = -1;
-            Vector2 pos = Vector2.positiveInfinity;
+            Vector3 pos = Vector3.positiveInfinity;
 
             foreach (KeyValuePair<int, PoseNetUser> user in users)
             {
