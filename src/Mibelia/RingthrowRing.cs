@@ -19,7 +19,11 @@ namespace Mibelia
         }
         void Update()
         {
-
+            // Back at rest between throws, the ring can score again on its next throw.
+            if (RingThrowMinigame.ringRB.isKinematic)
+            {
+                cylinderHit = false;
+            }
         }
 
         void OnCollisionEnter(Collision collision)
@@ -33,7 +37,7 @@ namespace Mibelia
         //When hit the cylinder, it adds points
         void OnTriggerEnter(Collider other)
         {
-            if (other.CompareTag("Score"))
+            if (other.CompareTag("Score") && !cylinderHit)
             {
                 cylinderHit = true;
                 this.RingThrowMinigame.points += 10;

@@ -22,7 +22,8 @@ public class MinigamesRingThrowToStayStillTests : MinigameTest
         {
             Gesture(game, new LowThrowRightGesture());
             Assert.False(game.ringRB.isKinematic);
-            if (i % 2 == 0) ring.SendMessage("OnTriggerEnter", peg);
+            // A ring that bounces on the peg enters it twice and counts once.
+            if (i % 2 == 0) { ring.SendMessage("OnTriggerEnter", peg); ring.SendMessage("OnTriggerEnter", peg); }
             // A second throw while the ring flies is ignored.
             Gesture(game, new LowThrowLeftGesture());
             Engine.RunFor(3);
