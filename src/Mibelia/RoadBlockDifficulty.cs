@@ -71,6 +71,7 @@ namespace Mibelia
 		{
 			// Sets y = 0.1 - 0.04 = 0.06 at once, above level 0, without animating.
 			Vector3 target = new Vector3(transform.localPosition.x, difficultyStep * -2 + adjustment, transform.localPosition.z);
+			adjusting = false;
 			transform.localPosition = target;
 		}
 	}
