@@ -118,6 +118,9 @@ namespace Mibelia
 
         private void FixedUpdate()
         {
+            if (tutorialShowing || gameEnding)
+                return;
+
             // Without a detected user the rope stops, and no heights or angles are recorded.
             if (GenericPoseManager.instance == null || !GenericPoseManager.instance.UserDetected)
             {
@@ -232,15 +235,15 @@ namespace Mibelia
 
         /// <summary>
         /// Sums the last five height differences, which telescopes to the height change over five
-        /// samples ending at the oldest buffer slot. Example: heights 0.5 then 0.4 five samples
+        /// samples ending at the newest sample. Example: heights 0.5 then 0.4 five samples
         /// later give 0.1.
         /// </summary>
         void CalculateRightHandMove()
         {
-            float latest = rightHeights[rightHeightIndex];
+            int index = (rightHeightIndex + rightHeights.Length - 1) % rightHeights.Length;
+            float latest = rightHeights[index];
             float moveSum = 0;
 
-            int index = rightHeightIndex;
             for (int i = 0; i < 5; i++)
             {
                 if (index == 0)
@@ -248,7 +251,7 @@ namespace Mibelia
                 else
                     index--;
 
-                moveSum += latest - rightHeights[index];
+                moveSum += rightHeights[index] - latest;
                 latest = rightHeights[index];
             }
 
@@ -257,10 +260,10 @@ namespace Mibelia
 
         void CalculateLeftHandMove()
         {
-            float latest = leftHeights[leftHeightIndex];
+            int index = (leftHeightIndex + leftHeights.Length - 1) % leftHeights.Length;
+            float latest = leftHeights[index];
             float moveSum = 0;
 
-            int index = leftHeightIndex;
             for (int i = 0; i < 5; i++)
             {
                 if (index == 0)
@@ -268,7 +271,7 @@ namespace Mibelia
                 else
                     index--;
 
-                moveSum += latest - leftHeights[index];
+                moveSum += leftHeights[index] - latest;
                 latest = leftHeights[index];
             }
 
