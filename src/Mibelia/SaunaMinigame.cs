@@ -51,6 +51,7 @@ namespace Mibelia
         bool lowThrowRight;
 
         private UIMinigameCanvas minigameCanvas;
+        private Coroutine tutorialCoroutine;
 
         private void Awake()
         {
@@ -248,7 +249,7 @@ namespace Mibelia
                 minigameCanvas = UIController.instance.GetMinigameCanvas();
 
             minigameCanvas.EnableCanvas();
-            StartCoroutine(Tutorial());
+            tutorialCoroutine = StartCoroutine(Tutorial());
             StartCoroutine(TutorialCloseChecker());
         }
 
@@ -261,6 +262,8 @@ namespace Mibelia
                 if (minigameCanvas.PlayerClosedTutorial())
                 {
                     minigameCanvas.CloseTutorial();
+                    if (tutorialCoroutine != null)
+                        StopCoroutine(tutorialCoroutine);
                     StartGame();
                     yield break;
                 }
