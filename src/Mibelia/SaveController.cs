@@ -125,11 +125,14 @@ namespace Mibelia
                 }
             }
 
-            // At 64 entries the last slot, the lowest after the previous sort, is replaced rather
-            // than growing the list.
+            // At 64 entries the last slot, the lowest after the previous sort, is replaced by a
+            // better result rather than growing the list.
             if (dailyResults.Count == resultMaxSize)
             {
-                dailyResults[resultMaxSize - 1] = gamePlayData;
+                if (comparer.Compare(gamePlayData, dailyResults[resultMaxSize - 1]) < 0)
+                {
+                    dailyResults[resultMaxSize - 1] = gamePlayData;
+                }
             }
             else
             {
