@@ -283,9 +283,14 @@ namespace Mibelia
 
         public void MenuToLevel(int targetScene, float delay)
         {
-            // The second load is dropped because loadingScene is already set by the first, unless
-            // that first coroutine has already finished.
+            // The second load waits until the first has finished, since only one load can run at a time.
             LoadScene(Scenes.MainMenu, 0);
+            StartCoroutine(LoadAfterCurrentLoad(targetScene, delay));
+        }
+
+        private IEnumerator LoadAfterCurrentLoad(int targetScene, float delay)
+        {
+            yield return new WaitWhile(() => loadingScene);
             LoadScene(GetSceneByID(targetScene), delay);
         }
 
