@@ -232,6 +232,7 @@ namespace Mibelia
             dodgesWithoutFailure = 0;
             squatDodgesWithoutFailure = 0;
             surfDodgesWithoutFailure = 0;
+            walkDodgesWithoutFailure = 0;
             squats = 0;
             stepCount = 0;
             paddleCount = 0;
@@ -242,6 +243,7 @@ namespace Mibelia
             obstaclesPassed = 0;
             obstaclesPassedSquat = 0;
             obstaclesPassedSurf = 0;
+            obstaclesPassedWalk = 0;
             perfectSquat = true;
             qualityOfSquats = new List<float>();
             campaignDone = false;
