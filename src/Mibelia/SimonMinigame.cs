@@ -33,6 +33,7 @@ namespace Mibelia
         List<int> sequence;
         int currentIndex = 0;
         int points = 0;
+        bool gameOver = false;
 
         // Start is called before the first frame update
         void Start()
@@ -111,6 +112,8 @@ namespace Mibelia
         /// </summary>
         IEnumerator PressButton(int i)
         {
+            if (gameOver)
+                yield break;
             if (i == sequence[currentIndex])
             {
                 currentIndex++;
@@ -134,6 +137,7 @@ namespace Mibelia
             {
                 // Resets the pitch that the button presses changed, so the fail sound plays at its
                 // normal tone.
+                gameOver = true;
                 audioSource.pitch = 1;
                 audioSource.PlayOneShot(failSound);
                 StartCoroutine(EndGameDelayed());
