@@ -97,9 +97,10 @@ namespace Mibelia
                 if (rend)
                 {
                     rend.sharedMaterial = colorMaterials[colorIndex];
-                    // startColor is not refreshed here, so the glow keeps the emission captured by
-                    // the last RandomColor.
+                    // startColor is refreshed here, so the glow uses the emission of the new
+                    // material.
                     currentMaterial = rend.material; //we need a ref to the current material instance for modifying color emission
+                    startColor = currentMaterial.GetColor("_EmissionColor");
                 }
             }
         }
