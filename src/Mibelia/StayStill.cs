@@ -222,7 +222,7 @@ namespace Mibelia
 
                     soundSource.PlayOneShot(endSound);
 
-                    var ps = scannerObject.transform.GetComponentsInChildren<ParticleSystem>();
+                    var ps = scannerObject ? scannerObject.transform.GetComponentsInChildren<ParticleSystem>() : null;
                     if (ps != null)
                     {
                         foreach (var particleSystem in ps)
@@ -275,7 +275,11 @@ namespace Mibelia
             overallTimer = 0;
             stillTime = 0;
 
-            scannerObject.transform.position = Vector3.zero;
+            calbirationPoses.Clear();
+            info.transform.parent.gameObject.SetActive(true);
+
+            if (scannerObject)
+                scannerObject.transform.position = Vector3.zero;
         }
 
         public void OnGameEnd()
