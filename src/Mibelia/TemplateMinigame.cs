@@ -106,6 +106,8 @@ namespace Mibelia
             // inside itself.
             StopAllCoroutines();
             tutorialShowing = false;
+            if (minigameCanvas == null && UIController.instance != null)
+                minigameCanvas = UIController.instance.GetMinigameCanvas();
             minigameCanvas.OpenGameScreen();
             minigameCanvas.HideHearts();
             minigameCanvas.HideTimer();
