@@ -356,6 +356,8 @@ namespace Mibelia
                 minigameCanvas = UIController.instance.GetMinigameCanvas();
 
             StopAllCoroutines();
+            rightSwing = false;
+            leftSwing = false;
             // Reuses the tutorial flag to pause Update until StartDelay finishes.
             tutorialShowing = true;
             StartCoroutine(StartDelay());
