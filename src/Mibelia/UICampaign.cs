@@ -62,6 +62,8 @@ namespace Mibelia
             // before SetQuestInfo.
             if (enableParts == null || enableParts.Length != 3)
                 enableParts = new bool[] { true, true, true };
+            else
+                enableParts[0] = enableParts[1] = enableParts[2] = true;
 
             if (campaignText)
                 campaignText.text = LocalizationManager.instance.GetText("UI_CAMPAIGN");
