@@ -125,8 +125,8 @@ namespace Mibelia
         {
             Destroy(selected.gameObject);
             // Clears the three ReadyPlayerMe_ slots and rewrites the remaining URLs from 0 in grid
-            // order. IDs are renumbered to sibling indices, and Destroy is deferred, so the
-            // deleted icon still counts.
+            // order. IDs are renumbered to sibling indices; Destroy is deferred, so icons after the
+            // deleted one are shifted down by one.
             for (int i = 0; i < 3; i++)
             {
                 PlayerPrefs.DeleteKey("ReadyPlayerMe_" + i);
@@ -137,10 +137,15 @@ namespace Mibelia
                 UICharacterIcon characterIcon = child.GetComponent<UICharacterIcon>();
                 if (characterIcon != null && characterIcon != selected && characterIcon.characterUrl.Length > 0)
                 {
-                    characterIcon.characterId = child.GetSiblingIndex();
+                    characterIcon.characterId = child.GetSiblingIndex() > selected.transform.GetSiblingIndex() ? child.GetSiblingIndex() - 1 : child.GetSiblingIndex();
                     PlayerPrefs.SetString("ReadyPlayerMe_" + index, characterIcon.characterUrl);
                     index++;
                 }
+            }
+            int savedCharacterId = PlayerPrefs.GetInt("RehabooCharacterId", 0);
+            if (savedCharacterId >= selected.characterId)
+            {
+                PlayerPrefs.SetInt("RehabooCharacterId", savedCharacterId - 1);
             }
             PlayerPrefs.Save();
             addButton.SetActive(true);
