@@ -56,9 +56,8 @@ namespace Mibelia
 
         void Start()
         {
-            // One flag per game mode, indexed by the Game enum value, so any mode whose value is 4
-            // or more will throw in ShowExerciseForMode.
-            exerciseShown = new bool[4];
+            // One flag per game mode, indexed by the Game enum value.
+            exerciseShown = new bool[System.Enum.GetValues(typeof(Game)).Length];
             ResetExercisesShown();
             GetRobotController();
             // Start runs after the first OnEnable, so the coach begins hidden even though OnEnable
@@ -447,8 +446,8 @@ namespace Mibelia
 			yield return new WaitForSecondsRealtime(uiGlowFlash.glowAppearTime);
 
             exerciseObject.SetActive(true);
-			// Always drives the portrait animator, whichever layout is active.
-			exerciseAnimator.SetTrigger(trigger);
+			// Drives the animator of the layout chosen by OnEnable.
+			currentExerciseAnimator.SetTrigger(trigger);
 		}
 
 		private IEnumerator OpenExerciseForStars()
@@ -459,7 +458,7 @@ namespace Mibelia
 
 			yield return new WaitForSecondsRealtime(uiGlowFlash.glowAppearTime);
 			exerciseObject.SetActive(true);
-            exerciseAnimator.SetTrigger("HandRaise");
+            currentExerciseAnimator.SetTrigger("HandRaise");
 		}
 
         private IEnumerator CloseExerciseFlash()
