@@ -489,7 +489,8 @@ namespace Mibelia {
         public void StopNotifications() {
             // Both the queued notification system and the older bubble are stopped, so nothing
             // from either path stays visible.
-            uiNotifications.StopNotifications();
+            if (uiNotifications)
+                uiNotifications.StopNotifications();
 
             var notification = GetCurrentNotificationBubble();
 
