@@ -99,6 +99,10 @@ namespace Mibelia {
             {
                 rightButtonHover = rightButton.gameObject.GetComponent<UIButtonHover>();
             }
+            if (!audioSource)
+            {
+                audioSource = GetComponent<AudioSource>();
+            }
         }
 
         /// <summary>
