@@ -218,6 +218,7 @@ namespace Mibelia
             // visible mid-cycle.
             StopAllCoroutines();
             adScreen.SetActive(false);
+            specialPromotion?.SetActive(false);
             videoPlayer.SetActive(false);
             nameDays.SetActive(false);
             weatherObject.SetActive(false);
@@ -280,6 +281,7 @@ namespace Mibelia
             nameDays.GetComponent<UINameDays>().StopAllCoroutines();
 
             adScreen.SetActive(false);
+            specialPromotion?.SetActive(false);
             videoPlayer.SetActive(false);
             fullScreenImageObject.SetActive(false);
             nameDays.SetActive(false);
