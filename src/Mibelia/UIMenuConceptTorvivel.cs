@@ -21,6 +21,9 @@ namespace Mibelia {
         private void OnEnable(){
             // Cleared on every enable so the menu starts unselected each time it is shown.
             UIProgramSelection.selected = false;
+            closing = false;
+            animProgress = 0f;
+            transform.localPosition = new Vector2(0, 0);
         }
 
         private void Update(){
