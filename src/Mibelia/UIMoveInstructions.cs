@@ -198,8 +198,9 @@ namespace Mibelia
         {
             if (gesture.Name == exercise)
             {
-                if (exerciseDone)
+                if (exerciseDone && isActiveAndEnabled)
                 {
+                    exerciseDone = false;
                     StartCoroutine(CloseMoveInstruction());
                 }
             }
