@@ -8,7 +8,7 @@ namespace Mibelia {
 			if(optionsPanel == null) {
 				// With nothing assigned, the button finds a UIOptionsPanel among its siblings.
 				// Awake throws if there is none.
-				optionsPanel = transform.parent.GetComponentInChildren<UIOptionsPanel>().gameObject;
+				optionsPanel = transform.parent.GetComponentInChildren<UIOptionsPanel>(true).gameObject;
 			}
 		}
 
