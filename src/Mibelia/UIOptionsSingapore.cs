@@ -490,9 +490,11 @@ namespace Mibelia
                     exerciseElements[i].SetExercise(currentUnselected[addExerDropdown.value].name,
                         currentUnselected[addExerDropdown.value].lowLimit, currentUnselected[addExerDropdown.value].highLimit, int.Parse(minAdd.text),
                         int.Parse(maxAdd.text), int.Parse(repsAdd.text));
-                    // The object itself moves from the unselected list into the current list, so
-                    // its fields are overwritten in place.
-                    currentExercises.Add(currentUnselected[addExerDropdown.value]);
+                    // A copy of the chosen object goes into the current list, so the catalogue
+                    // entry keeps its own values.
+                    var picked = currentUnselected[addExerDropdown.value];
+                    currentExercises.Add(new ExerciseCustom(picked.name, picked.localizationKey, picked.lowLimit, picked.highLimit,
+                        picked.levelLow, picked.levelHigh, picked.repetitions));
                     currentExercises[currentExercises.Count - 1].levelLow = int.Parse(minAdd.text);
                     currentExercises[currentExercises.Count - 1].levelHigh = int.Parse(maxAdd.text);
                     currentExercises[currentExercises.Count - 1].repetitions = int.Parse(repsAdd.text);
