@@ -126,6 +126,11 @@ namespace Mibelia
             idleScreenController = FindObjectOfType<IdleScreenController>();
             audioSource = GetComponent<AudioSource>();
 
+            if (!uiCountdown)
+            {
+                uiCountdown = UIController.instance.GetComponentInChildren<UICountdown>(true);
+            }
+
             // Only allow Countdown UI Display to show at least once per run.
             if (scoreController == null)
             {
@@ -244,9 +249,9 @@ namespace Mibelia
                     {
                         EnableDetectionImage(false);
                         EnableOverlayShodow(false);
-                        if (!uiCountdown.countdownDone && playerController.readyForCountdown)
+                        if (!uiCountdown.countdownDone && (!playerController || playerController.readyForCountdown))
                         {
-                            if (playerController.doCountdown)
+                            if (!playerController || playerController.doCountdown)
                             {
                                 countdown.SetActive(true);
                             }
