@@ -95,6 +95,14 @@ namespace Mibelia
                 handText.text = "USE MOUSE TO SELECT";
                 Cursor.visible = true;
             }
+            else
+            {
+                ringSelectImage.gameObject.SetActive(true);
+                if (MibevikData.Instance.trainLeftSide)
+                    handText.text = "USE RIGHT HAND TO SELECT";
+                else
+                    handText.text = "USE LEFT HAND TO SELECT";
+            }
         }
 
         private void OnEnable()
@@ -283,6 +291,7 @@ namespace Mibelia
                 // layout.
                 painImagesLandscape[currentPainLevel].color = new Color(0.9f, 0.9f, 0.9f);
                 currentPainLevel = level;
+                painSelectedTime = 0.0f;
                 ringSelectImage.fillAmount = 0.0f;
                 ringSelectImage.enabled = false;
                 return;
