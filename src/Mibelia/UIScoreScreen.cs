@@ -220,12 +220,12 @@ namespace Mibelia
 					icon.SetActive(true);
 				}
 
-				float otherInfoStartTime = Time.time;
+				float otherInfoStartTime = Time.unscaledTime;
 				otherInformationMeters.SetActive(true);
 				informationScoreCounter.SetActive(true);
 
 				// Ends after 5.5 seconds, or sooner once the meters panel is closed.
-				while (Time.time < otherInfoStartTime + otherInfoWaitTime && otherInformationMeters.activeSelf)
+				while (Time.unscaledTime < otherInfoStartTime + otherInfoWaitTime && otherInformationMeters.activeSelf)
 				{
 					yield return wait;
 				}
@@ -376,9 +376,9 @@ namespace Mibelia
 
 					LogToFile(proResultText.text);
 
-					resultStartTime = Time.time;
+					resultStartTime = Time.unscaledTime;
 					// Program results stay up for at most 30 seconds before leaving the scene.
-					while (Time.time < resultStartTime + 30.0f && proResult.activeSelf)
+					while (Time.unscaledTime < resultStartTime + 30.0f && proResult.activeSelf)
 					{
 						yield return null;
 					}
@@ -409,12 +409,12 @@ namespace Mibelia
 				// stages.
 				if (MibevikData.playerId != null && MibevikData.playerId.Length > 0)
 				{
-					resultStartTime = Time.time;
+					resultStartTime = Time.unscaledTime;
 					scoreGeneric.EnableCanvas();
 					scoreGeneric.AlignScoreListToCenter();
 					scoreGeneric.ShowAnimatedBackground();
 					scoreGeneric.ShowCloseButton();
-					while (Time.time < resultStartTime + 10.0f && scoreGeneric.scoreCanvas.enabled)
+					while (Time.unscaledTime < resultStartTime + 10.0f && scoreGeneric.scoreCanvas.enabled)
 					{
 						yield return wait;
 					}
@@ -479,14 +479,14 @@ namespace Mibelia
 
 				latestScoreClaimed = false;
 
-				float scoreListStartTime = Time.time;
+				float scoreListStartTime = Time.unscaledTime;
 				if (MibevikData.Instance.showScores)
 				{
 					scoreGeneric.EnableCanvas();
 					scoreGeneric.AlignScoreListToCenter();
 					scoreGeneric.ShowAnimatedBackground();
 					scoreGeneric.ShowCloseButton();
-					while (Time.time < scoreListStartTime + 6.0f && scoreGeneric.scoreCanvas.enabled)
+					while (Time.unscaledTime < scoreListStartTime + 6.0f && scoreGeneric.scoreCanvas.enabled)
 					{
 						yield return wait;
 					}
@@ -496,7 +496,7 @@ namespace Mibelia
 				if (!MibevikData.Instance.showQrCode) {
 					GC.Collect();
 					otherInfoCoroutineRunning = false;
-					Network.instance.ClearLatestGuestScoreId();
+					Network.instance?.ClearLatestGuestScoreId();
 					if (playerController) {
 						UIController.instance.FadeToGameScreen(true);
 					} else {
@@ -569,7 +569,8 @@ namespace Mibelia
 				}
 				else
 				{
-					Network.instance.ClearLatestGuestScoreId();
+					otherInfoCoroutineRunning = false;
+					Network.instance?.ClearLatestGuestScoreId();
 					if (playerController) {
 						UIController.instance.FadeToGameScreen(true);
 					} else {
@@ -580,7 +581,7 @@ namespace Mibelia
 
 				if (MibevikData.Instance.showScores)
 				{
-					scoreListStartTime = Time.time;
+					scoreListStartTime = Time.unscaledTime;
 					scoreGeneric.EnableCanvas();
 					scoreGeneric.AlignScoreListToCenter();
 					scoreGeneric.ShowAnimatedBackground();
@@ -588,7 +589,7 @@ namespace Mibelia
 					if (ProgramMethods.GetCategory(MibevikData.Instance.program) == 3 && gestureAction) {
 						gestureAction.enabled = true;
 					}
-					while (Time.time < scoreListStartTime + 4.0f && scoreGeneric.scoreCanvas.enabled)
+					while (Time.unscaledTime < scoreListStartTime + 4.0f && scoreGeneric.scoreCanvas.enabled)
 					{
 						yield return wait;
 					}
@@ -605,7 +606,7 @@ namespace Mibelia
 			}
 			GC.Collect();
 			otherInfoCoroutineRunning = false;
-			Network.instance.ClearLatestGuestScoreId();
+			Network.instance?.ClearLatestGuestScoreId();
 			if (playerController) {
 				UIController.instance.FadeToGameScreen(true);
 			} else {
@@ -620,13 +621,13 @@ namespace Mibelia
 		private IEnumerator CheckForUserIdentification(float duration) {
 			Debug.Log("Starting user ID check loop");
 			WaitForSecondsRealtime wait = new(2f);
-			float startTime = Time.time;
+			float startTime = Time.unscaledTime;
 			string latestScoreId = Network.instance.GetLatestGuestScoreId();
 			if (latestScoreId == null || latestScoreId.Length == 0) {
 				Debug.LogError("No scoreId for latest score");
 				yield break;
 			}
-			while (startTime + duration > Time.time) {
+			while (startTime + duration > Time.unscaledTime) {
 				if (latestScoreClaimed) {
 					yield break;
 				}
