@@ -21,6 +21,7 @@ namespace Mibelia
             if (!scoreController)
             {
                 scoreController = FindObjectOfType<ScoreController>();
+                if (!scoreController) return;
             }
 
             int squats = scoreController.squats;
