@@ -214,6 +214,7 @@ namespace Mibelia {
 
             lastMoveTime = Time.unscaledTime;
 
+            int oldSelection = currentSelection;
             int newSelection = currentSelection + direction;
             // Outside the slot range nothing happens, which also caps the non-looping ends.
             if (newSelection < 0 || newSelection >= slots.Count) return;
@@ -234,7 +235,7 @@ namespace Mibelia {
             }
 
             // Hands focus to a nested swipe view, so only the selected one reacts to input.
-            UISwipeView oldSwipview = slots[currentSelection].GetComponentInChildren<UISwipeView>();
+            UISwipeView oldSwipview = slots[oldSelection].GetComponentInChildren<UISwipeView>();
             if (oldSwipview)
             {
                 oldSwipview.focused = false;
@@ -374,6 +375,7 @@ namespace Mibelia {
             // never both move one view.
             if (swipe) return;
             if (vertical) return;
+            if (!focused) return;
 
             switch (gesture.Name)
             {
