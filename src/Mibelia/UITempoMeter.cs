@@ -122,7 +122,7 @@ namespace Mibelia
 
         /// <summary>
         /// Unless force is set, the call does nothing when the mode is unchanged. The Paddle branch
-        /// hides all four images, as does the fallback for any other mode.
+        /// shows only the left and right images; the fallback for any other mode hides all four.
         /// </summary>
         public void SetGamemode(Game gamemode, bool force = false)
         {
@@ -137,8 +137,8 @@ namespace Mibelia
             {
                 fillBase.enabled = false;
                 fillImageSingle.enabled = false;
-                fillImageRight.enabled = false;
-                fillImageLeft.enabled = false;
+                fillImageRight.enabled = true;
+                fillImageLeft.enabled = true;
             }
             else if (gamemode == Game.Squat)
             {
