@@ -2,6 +2,7 @@ using Newtonsoft.Json;
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Xml;
 using UnityEngine;
 using UnityEngine.Networking;
@@ -201,6 +202,10 @@ namespace Mibelia
       {
         // This runs synchronously: XmlTextReader downloads the document on the calling frame.
         ReadFmiUrlDataMultiPoint(fetchUrl);
+        if (weatherTimePoints == null || weatherTimePoints.Count == 0)
+        {
+          return null;
+        }
         return weatherTimePoints[0];
       }
       else
@@ -433,14 +438,14 @@ namespace Mibelia
             // The label comes from whichever Fetch*UrlForPlace ran last, not from the url parsed
             // here.
             newTimePoint.locationName = latestFetchPlace;
-            newTimePoint.gpsLatitude = float.Parse(rowPositionsList[i][0]);
-            newTimePoint.gpsLongitude = float.Parse(rowPositionsList[i][1]);
+            newTimePoint.gpsLatitude = float.Parse(rowPositionsList[i][0], CultureInfo.InvariantCulture);
+            newTimePoint.gpsLongitude = float.Parse(rowPositionsList[i][1], CultureInfo.InvariantCulture);
             newTimePoint.unixTime = long.Parse(rowPositionsList[i][2]); // epoch seconds
             newTimePoint.dateTime = UnixTimeStampToDateTime(newTimePoint.unixTime);
             // ToString uses the current culture's date format.
             newTimePoint.time = newTimePoint.dateTime.ToString();
-            newTimePoint.temperature = float.Parse(rowValuesList[i][0]);
-            newTimePoint.windSpeed = float.Parse(rowValuesList[i][1]);
+            newTimePoint.temperature = float.Parse(rowValuesList[i][0], CultureInfo.InvariantCulture);
+            newTimePoint.windSpeed = float.Parse(rowValuesList[i][1], CultureInfo.InvariantCulture);
             weatherTimePoints.Add(newTimePoint);
           }
         }
@@ -547,7 +552,7 @@ namespace Mibelia
             // time keeps the raw text and dateTime stays default. GetCurrentWeather therefore
             // treats every point from this method as passed.
             weatherEvent.time = node["wml2:time"].InnerText;
-            weatherEvent.temperature = float.Parse(node["wml2:value"].InnerText);
+            weatherEvent.temperature = float.Parse(node["wml2:value"].InnerText, CultureInfo.InvariantCulture);
 
             weatherTimePoints.Add(weatherEvent);
           }
