@@ -10,7 +10,7 @@ namespace ProGrids
 		Y = 2,
 		Z = 4,
 		NegX = 8,
-		NegY = 22,
-		NegZ = 50
+		NegY = 16,
+		NegZ = 32
 	}
 }
