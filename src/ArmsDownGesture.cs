@@ -23,10 +23,10 @@ public class ArmsDownGesture : GenericGesture
         // Rotate based on tilt
         Quaternion rotate = Quaternion.AngleAxis(-Vector2.SignedAngle(Vector2.up, spine - spineBase), Vector3.forward);
 
-        upperLeft = rotate * upperLeft;
-        upperRight = rotate * upperRight;
-        lowerLeft = rotate * lowerLeft;
-        lowerRight = rotate * lowerRight;
+        upperLeft = (Vector2)(rotate * (upperLeft - spineBase)) + spineBase;
+        upperRight = (Vector2)(rotate * (upperRight - spineBase)) + spineBase;
+        lowerLeft = (Vector2)(rotate * (lowerLeft - spineBase)) + spineBase;
+        lowerRight = (Vector2)(rotate * (lowerRight - spineBase)) + spineBase;
 
         // All four conditions must hold; there is no partial progress.
         if (upperLeft.y > lowerLeft.y

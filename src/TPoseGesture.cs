@@ -16,12 +16,12 @@ public class TPoseGesture : GenericGesture
         // Rotates the points so that the spine points straight up.
         Quaternion spineUpRotation = Quaternion.AngleAxis(-Vector2.SignedAngle(Vector2.up, (spineTop - baseSpine)), Vector3.forward);
 
-        // Rotation is about the origin, not the spine base. baseSpine is left unrotated when
+        // Rotation is about the spine base, so baseSpine stays in place when
         // compared below.
-        leftHand = spineUpRotation * leftHand;
-        rightHand = spineUpRotation * rightHand;
-        leftElbow = spineUpRotation * leftElbow;
-        rightElbow = spineUpRotation * rightElbow;
+        leftHand = (Vector2)(spineUpRotation * (leftHand - baseSpine)) + baseSpine;
+        rightHand = (Vector2)(spineUpRotation * (rightHand - baseSpine)) + baseSpine;
+        leftElbow = (Vector2)(spineUpRotation * (leftElbow - baseSpine)) + baseSpine;
+        rightElbow = (Vector2)(spineUpRotation * (rightElbow - baseSpine)) + baseSpine;
 
         // All four joints must be more than 0.4 above the spine base.
         float elbowMax = baseSpine.y + 0.4f;
