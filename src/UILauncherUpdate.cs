@@ -20,9 +20,10 @@ public class UILauncherUpdate : MonoBehaviour
     // Start is called before the first frame update
     void Start()
     {
-        // Always uses the Windows URLs; the Mac ones are never selected.
-        url = urlWin;
-        versionUrl = versionUrlWin;
+        // Uses the Mac URLs on macOS and the Windows URLs otherwise.
+        bool isMac = Application.platform == RuntimePlatform.OSXPlayer || Application.platform == RuntimePlatform.OSXEditor;
+        url = isMac ? urlMac : urlWin;
+        versionUrl = isMac ? versionUrlMac : versionUrlWin;
         StartCoroutine(CheckVersion());
     }
 
