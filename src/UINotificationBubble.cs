@@ -26,8 +26,11 @@ public class UINotificationBubble : MonoBehaviour
     void Start()
     {
         getImageAndText();
-        notificationText.enabled = false;
-        bubbleImage.enabled = false;
+        if (!appearing)
+        {
+            notificationText.enabled = false;
+            bubbleImage.enabled = false;
+        }
         
         // The configured notification duration replaces the inspector value only when a config has
         // been loaded.
