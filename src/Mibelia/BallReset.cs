@@ -13,7 +13,7 @@ namespace Mibelia
     {
         public HandBallMinigame HandBallMinigame;
         private bool hasBallTouchedWall = false;
-        private bool boolean;
+        private bool throwCounted;
 
         private void OnCollisionEnter(Collision collision)
         {
@@ -24,7 +24,7 @@ namespace Mibelia
                 // reset charging a second throw.
                 HandBallMinigame.points += 10; 
                 HandBallMinigame.throws--;
-                boolean = hasBallTouchedWall;
+                throwCounted = hasBallTouchedWall;
             }
 
             // Only the first wall hit schedules a reset, so bouncing between walls charges one
@@ -46,14 +46,14 @@ namespace Mibelia
         {
             yield return new WaitForSecondsRealtime(1f);
             // If the ball scored within the 1 s delay, the throw was already counted.
-            if (!boolean)
+            if (!throwCounted)
             {
                 HandBallMinigame.ResetBall();
                 HandBallMinigame.throws--;
             }
 
             hasBallTouchedWall = false;
-            boolean = false;
+            throwCounted = false;
         }
     }
 }

@@ -37,7 +37,7 @@ namespace Mibelia
 
         bool gameEnding;
         bool playerWin;
-        bool boolean = true;
+        bool canEndGame = true;
         public bool playerMoving = true;
 
         public AudioSource audioSource;
@@ -89,7 +89,7 @@ namespace Mibelia
             {
                 playerCurrentPosition = 13;
                 playerWin = true;
-                if (boolean)
+                if (canEndGame)
                 {
                     StartCoroutine(GameEndDelay());
                 }
@@ -99,7 +99,7 @@ namespace Mibelia
             {
                 rehabotCurrentPosition = 13;
                 playerWin = false;
-                if (boolean)
+                if (canEndGame)
                 {
                     StartCoroutine(GameEndDelay());
                 }
@@ -270,7 +270,7 @@ namespace Mibelia
 
         IEnumerator GameEndDelay()
         {
-            boolean = false;
+            canEndGame = false;
             yield return new WaitForSecondsRealtime(2.0f);
 
             if (playerWin)

@@ -22,7 +22,7 @@ namespace Mibelia
         public GameObject dustEffect;
         public SpriteRenderer dust;
 
-        private bool boolean;
+        private bool gameEnded;
 
         public GameObject cam1;
         public GameObject cam2;
@@ -66,9 +66,9 @@ namespace Mibelia
         {
             // Exact equality: the ending fires only if points lands on 50, which holds while every
             // increment is 5 from 0. The flag makes it fire once.
-            if (points == 50 && !boolean)
+            if (points == 50 && !gameEnded)
             {
-                boolean = true;
+                gameEnded = true;
                 OnGameEnd();
             }
         }

@@ -117,13 +117,11 @@ namespace Mibelia
         // Picks one of the first four spawn points; the array must hold at least four.
         int randomorigin = UnityEngine.Random.Range(0, 4);
 
-        GameObject test = cube1;
-        
         GameObject s = spawnpoints[randomorigin];
         
-        Instantiate(test, s.transform.position, Quaternion.identity);
+        Instantiate(cube1, s.transform.position, Quaternion.identity);
 
-        test.transform.position = s.transform.position;
+        cube1.transform.position = s.transform.position;
 
         cubespawned = true;
         yield return new WaitForSeconds(4f);
