@@ -8,8 +8,8 @@ public class ExtendLeftArmGesture : GenericGesture {
     /// progress.
     /// </summary>
     public float GetProgress(GenericPoseData pose) {
-        Vector3 handPos  = pose.joints[9].position.ToVector3();
-        Vector3 shoulder = pose.joints[3].position.ToVector3() - new Vector3(0.8f, 0.0f, 0.0f);
+        Vector3 handPos  = pose.joints[(int)Joints.LeftHand].position.ToVector3();
+        Vector3 shoulder = pose.joints[(int)Joints.LeftShoulder].position.ToVector3() - new Vector3(0.8f, 0.0f, 0.0f);
 
         if (handPos.x < shoulder.x) {
             return 1.0f;

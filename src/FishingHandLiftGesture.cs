@@ -16,8 +16,8 @@ public class FishingHandLiftGesture : GenericGesture {
     /// Both hands must be scoring; the larger score is returned.
     /// </summary>
     public float GetProgress(GenericPoseData pose) {
-        Vector2 leftHandPos = pose.joints[9].position.ToVector2();
-        Vector2 rightHandPos = pose.joints[10].position.ToVector2();
+        Vector2 leftHandPos = pose.joints[(int)Joints.LeftHand].position.ToVector2();
+        Vector2 rightHandPos = pose.joints[(int)Joints.RightHand].position.ToVector2();
 
         // Decay first and clamp at zero, so the score never goes negative before new movement is
         // added.

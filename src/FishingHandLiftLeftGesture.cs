@@ -14,8 +14,8 @@ public class FishingHandLiftLeftGesture : GenericGesture {
     /// score to 0.
     /// </summary>
     public float GetProgress(GenericPoseData pose) {
-        Vector2 leftHandPos = pose.joints[9].position.ToVector2();
-        Vector2 head = pose.joints[0].position.ToVector2();
+        Vector2 leftHandPos = pose.joints[(int)Joints.LeftHand].position.ToVector2();
+        Vector2 head = pose.joints[(int)Joints.SpineBase].position.ToVector2();
 
         // if your left hand is below your head, reset fishing
         if (leftHandPos.y < head.y + 0.2f) {

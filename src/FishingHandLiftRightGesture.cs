@@ -14,8 +14,8 @@ public class FishingHandLiftRightGesture : GenericGesture {
     /// joint 0 or below it.
     /// </summary>
     public float GetProgress(GenericPoseData pose) {
-        Vector2 rightHandPos = pose.joints[10].position.ToVector2();
-        Vector2 head = pose.joints[0].position.ToVector2();
+        Vector2 rightHandPos = pose.joints[(int)Joints.RightHand].position.ToVector2();
+        Vector2 head = pose.joints[(int)Joints.SpineBase].position.ToVector2();
 
         // if your fishingRod hand is below your head, reset fishing
         if (rightHandPos.y < head.y + 0.2f) {

@@ -14,10 +14,10 @@ public class FlapGesture : GenericGesture {
     /// by 1 per second otherwise, and stays within 0 to 1.
     /// </summary>
     public float GetProgress(GenericPoseData pose) {
-        Vector2 leftHand = pose.joints[9].position.ToVector2();
-        Vector2 rightHand = pose.joints[10].position.ToVector2();
-        Vector2 leftShoulder = pose.joints[3].position.ToVector2();
-        Vector2 rightShoulder = pose.joints[4].position.ToVector2();
+        Vector2 leftHand = pose.joints[(int)Joints.LeftHand].position.ToVector2();
+        Vector2 rightHand = pose.joints[(int)Joints.RightHand].position.ToVector2();
+        Vector2 leftShoulder = pose.joints[(int)Joints.LeftShoulder].position.ToVector2();
+        Vector2 rightShoulder = pose.joints[(int)Joints.RightShoulder].position.ToVector2();
 
         Vector2 leftArm = leftHand - leftShoulder;
         Vector2 rightArm = rightHand - rightShoulder;

@@ -148,7 +148,7 @@ public class GenericCursor : MonoBehaviour
         float aspectRatio = (float)Screen.width / (float)Screen.height;
         if (this.rightHand)
         {
-            handScreenPos = GenericPoseManager.instance.Pose.joints[10].position.ToVector(); // Right hand
+            handScreenPos = GenericPoseManager.instance.Pose.joints[(int)Joints.RightHand].position.ToVector(); // Right hand
 
             // Locked mode fixes x per hand and side of the aspect ratio, so only vertical movement
             // matters.
@@ -181,7 +181,7 @@ public class GenericCursor : MonoBehaviour
         }
         else
         {
-            handScreenPos = GenericPoseManager.instance.Pose.joints[9].position.ToVector(); // Left hand
+            handScreenPos = GenericPoseManager.instance.Pose.joints[(int)Joints.LeftHand].position.ToVector(); // Left hand
             
             if (lockHorizontal)
             {

@@ -219,8 +219,8 @@ public class GestureManager : MonoBehaviour{
             return;
         }
 
-        Vector2 curLeftHandWorldPos = poseManager.Pose.joints[9].position.ToVector();
-        Vector2 curRightHandWorldPos = poseManager.Pose.joints[10].position.ToVector();
+        Vector2 curLeftHandWorldPos = poseManager.Pose.joints[(int)Joints.LeftHand].position.ToVector();
+        Vector2 curRightHandWorldPos = poseManager.Pose.joints[(int)Joints.RightHand].position.ToVector();
 
         // for debugging
         if (debugSwipeWithMouse) {

@@ -10,8 +10,8 @@ public class HandPedalGesture : GenericGesture {
     /// gap gives 2.5.
     /// </summary>
     public float GetProgress(GenericPoseData pose) {
-        float leftY = pose.joints[9].position.y;
-        float rightY = pose.joints[10].position.y;
+        float leftY = pose.joints[(int)Joints.LeftHand].position.y;
+        float rightY = pose.joints[(int)Joints.RightHand].position.y;
 
         if(leftY > 0.6f && rightY > 0.6f) {
             float y = Mathf.Abs(leftY - rightY);

@@ -14,8 +14,8 @@ public class HandWalkGesture : GenericGesture {
     /// hand's stored height is updated then, and the left hand is checked first.
     /// </summary>
     public float GetProgress(GenericPoseData pose) {
-        float leftY = pose.joints[9].position.y;
-        float rightY = pose.joints[10].position.y;
+        float leftY = pose.joints[(int)Joints.LeftHand].position.y;
+        float rightY = pose.joints[(int)Joints.RightHand].position.y;
 
         if(leftY < lastLeftY - stepHeight) {
             lastLeftY = leftY;

@@ -14,7 +14,7 @@ public class HighThrowLeftGesture : GenericGesture {
     /// can reach a 1.0 threshold. It reads 0 while the hand is more than 0.5 below joint 2.
     /// </summary>
     public float GetProgress(GenericPoseData pose) {
-        Vector2 handPos = pose.joints[9].position.ToVector2();
+        Vector2 handPos = pose.joints[(int)Joints.LeftHand].position.ToVector2();
 
         movement = Mathf.Max(movement - movementReduction * Time.deltaTime, 0);
         movement += Mathf.Max(previousHandPos.y - handPos.y, 0) * movementMultiplier;
@@ -22,7 +22,7 @@ public class HighThrowLeftGesture : GenericGesture {
         // The history updates before the height check, so frames below the cutoff still track the
         // hand.
         previousHandPos = handPos;
-        Vector2 head = pose.joints[2].position.ToVector2();
+        Vector2 head = pose.joints[(int)Joints.SpineShoulder].position.ToVector2();
         if (handPos.y < head.y - 0.5f) {
             return 0;
         }

@@ -14,13 +14,13 @@ public class HighThrowRightGesture : GenericGesture {
     /// below joint 2.
     /// </summary>
     public float GetProgress(GenericPoseData pose) {
-        Vector2 handPos = pose.joints[10].position.ToVector2();
+        Vector2 handPos = pose.joints[(int)Joints.RightHand].position.ToVector2();
 
         movement = Mathf.Max(movement - movementReduction * Time.deltaTime, 0);
         movement += Mathf.Max(previousHandPos.y - handPos.y, 0) * movementMultiplier;
         movement = Mathf.Min(movement, 1.01f); // Between 0f and 1.01f
         previousHandPos = handPos;
-        Vector2 head = pose.joints[2].position.ToVector2();
+        Vector2 head = pose.joints[(int)Joints.SpineShoulder].position.ToVector2();
         if (handPos.y < head.y - 0.5f) {
             return 0;
         }

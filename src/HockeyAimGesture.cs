@@ -10,7 +10,7 @@ public class HockeyAimGesture : GenericGesture {
     float direction;
 
     public float GetProgress(GenericPoseData pose) {
-        Vector2 handPos = pose.joints[9].position.ToVector2();
+        Vector2 handPos = pose.joints[(int)Joints.LeftHand].position.ToVector2();
 
         // Leftward hand motion gives a positive value, scaled by 1000 and smoothed at 20 times
         // deltaTime. It is unbounded and signed.

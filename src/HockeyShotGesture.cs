@@ -18,12 +18,12 @@ public class HockeyShotGesture : GenericGesture {
     /// Uses unscaled time, so the decay still runs while the game's time scale is 0 or slowed.
     /// </summary>
     public float GetProgress(GenericPoseData pose) {
-        Vector2 leftHandPos = pose.joints[9].position.ToVector2();
+        Vector2 leftHandPos = pose.joints[(int)Joints.LeftHand].position.ToVector2();
         leftHandMovement = Mathf.Max(leftHandMovement - movementReduction * Time.unscaledDeltaTime, 0);
         leftHandMovement += Mathf.Max(leftHandPos.y - leftHandPreviousPos.y, 0) * movementMultiplier;
         leftHandPreviousPos = leftHandPos;
 
-        Vector2 rightHandPos = pose.joints[10].position.ToVector2();
+        Vector2 rightHandPos = pose.joints[(int)Joints.RightHand].position.ToVector2();
         rightHandMovement = Mathf.Max(rightHandMovement - movementReduction * Time.unscaledDeltaTime, 0);
         rightHandMovement += Mathf.Max(rightHandPos.y - rightHandPreviousPos.y, 0) * movementMultiplier;
         rightHandPreviousPos = rightHandPos;

@@ -8,11 +8,11 @@ public class HugGesture : GenericGesture {
     /// 8.
     /// </summary>
     public float GetProgress(GenericPoseData pose) {
-        Vector2 shoulder1 = pose.joints[7].position.ToVector2();
-        Vector2 shoulder2 = pose.joints[8].position.ToVector2();
-        Vector2 hand1     = pose.joints[9].position.ToVector2();
-        Vector2 hand2     = pose.joints[10].position.ToVector2();
-        float headY       = pose.joints[0].position.y;
+        Vector2 shoulder1 = pose.joints[(int)Joints.LeftElbow].position.ToVector2();
+        Vector2 shoulder2 = pose.joints[(int)Joints.RightElbow].position.ToVector2();
+        Vector2 hand1     = pose.joints[(int)Joints.LeftHand].position.ToVector2();
+        Vector2 hand2     = pose.joints[(int)Joints.RightHand].position.ToVector2();
+        float headY       = pose.joints[(int)Joints.SpineBase].position.y;
 
         bool condition1 = shoulder1.y > headY;
         bool condition2 = shoulder1.x < hand1.x;

@@ -8,7 +8,7 @@ public class LeanRightGesture : GenericGesture {
     public string Name { get { return "leanright"; } }
 
     public float GetProgress(GenericPoseData pose) {
-        float x = pose.joints[0].position.x;
+        float x = pose.joints[(int)Joints.SpineBase].position.x;
         float shoulderX = pose.GetShoulderAveragePosition().x;
         // Offset of joint 0 from the shoulder midpoint, in units of 0.3. It is signed, so leaning
         // the other way gives a negative value.

@@ -17,7 +17,7 @@ public class LeftHookGesture : GenericGesture {
     /// fast swing can exceed 1.
     /// </summary>
     public float GetProgress(GenericPoseData pose) {
-        Vector2 handPos = pose.joints[9].position.ToVector2();
+        Vector2 handPos = pose.joints[(int)Joints.LeftHand].position.ToVector2();
 
         movement = Mathf.Max(movement - movementReduction * Time.deltaTime, 0);
         movement += Mathf.Max(handPos.x - previousHandPos.x, 0) * movementMultiplier;

@@ -20,8 +20,8 @@ public class LeftJabGesture : GenericGesture {
     /// register as a jab.
     /// </summary>
     public float GetProgress(GenericPoseData pose) {
-        Vector2 handPos = pose.joints[9].position.ToVector2();
-        Vector2 shoulderPos = pose.joints[2].position.ToVector2();
+        Vector2 handPos = pose.joints[(int)Joints.LeftHand].position.ToVector2();
+        Vector2 shoulderPos = pose.joints[(int)Joints.SpineShoulder].position.ToVector2();
 
         movement = Mathf.Max(movement - movementReduction * Time.deltaTime, 0);
         movement += Mathf.Max(handPos.y - previousHandPos.y, 0) * movementMultiplier;

@@ -16,7 +16,7 @@ public class LeftOutwardSwing : GenericGesture {
     /// Scores leftward hand travel on x, the opposite direction to the hook.
     /// </summary>
     public float GetProgress(GenericPoseData pose) {
-        Vector2 handPos = pose.joints[9].position.ToVector2();
+        Vector2 handPos = pose.joints[(int)Joints.LeftHand].position.ToVector2();
 
         movement = Mathf.Max(movement - movementReduction * Time.deltaTime, 0);
         movement += Mathf.Max(previousHandPos.x - handPos.x, 0) * movementMultiplier;

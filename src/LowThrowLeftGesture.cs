@@ -14,8 +14,8 @@ public class LowThrowLeftGesture : GenericGesture {
     /// below measures from the last low position.
     /// </summary>
     public float GetProgress(GenericPoseData pose) {
-        Vector2 handPos = pose.joints[9].position.ToVector2();
-        if (handPos.y > pose.joints[3].position.ToVector2().y) {
+        Vector2 handPos = pose.joints[(int)Joints.LeftHand].position.ToVector2();
+        if (handPos.y > pose.joints[(int)Joints.LeftShoulder].position.ToVector2().y) {
             return 0;
         }
 

@@ -14,8 +14,8 @@ public class LowThrowRightGesture : GenericGesture {
     /// history update.
     /// </summary>
     public float GetProgress(GenericPoseData pose) {
-        Vector2 handPos = pose.joints[10].position.ToVector2();
-        if (handPos.y > pose.joints[4].position.ToVector2().y) {
+        Vector2 handPos = pose.joints[(int)Joints.RightHand].position.ToVector2();
+        if (handPos.y > pose.joints[(int)Joints.RightShoulder].position.ToVector2().y) {
             return 0;
         }
 

@@ -10,8 +10,8 @@ public class PaddleGesture : GenericGesture {
     /// level pair gives 0.
     /// </summary>
     public float GetProgress(GenericPoseData pose) {
-        Vector2 leftHand     = pose.joints[9].position.ToVector();
-        Vector2 rightHand    = pose.joints[10].position.ToVector();
+        Vector2 leftHand     = pose.joints[(int)Joints.LeftHand].position.ToVector();
+        Vector2 rightHand    = pose.joints[(int)Joints.RightHand].position.ToVector();
         float   distanceUpto = (rightHand - leftHand).normalized.y;
 
         return Mathf.Abs(distanceUpto) / range;

@@ -37,8 +37,8 @@ namespace Mibelia {
 			// shoulder-to-wrist vector. Joints 4 and 6 are used for the right side and 3 and 5 for
 			// the left.
 			Vector3 rightWrist = GestureManager.instance.poseManager.Pose.joints[(int)Joints.RightHand].position.ToVector3();
-			Vector3 rightShoulder = (GestureManager.instance.poseManager.Pose.joints[4].position.ToVector3() +
-				GestureManager.instance.poseManager.Pose.joints[6].position.ToVector3()) * 0.5f;
+			Vector3 rightShoulder = (GestureManager.instance.poseManager.Pose.joints[(int)Joints.RightShoulder].position.ToVector3() +
+				GestureManager.instance.poseManager.Pose.joints[(int)Joints.RightHip].position.ToVector3()) * 0.5f;
 			Vector3 rightDirVector = rightWrist - rightShoulder;
 			// The vector is written as a local position, so the look-at target sits relative to
 			// the pivot's parent rather than in world space.
@@ -46,8 +46,8 @@ namespace Mibelia {
 			rightPivot.LookAt(rightLookAt);
 
 			Vector3 leftWrist = GestureManager.instance.poseManager.Pose.joints[(int)Joints.LeftHand].position.ToVector3();
-			Vector3 leftShoulder = (GestureManager.instance.poseManager.Pose.joints[3].position.ToVector3() +
-				GestureManager.instance.poseManager.Pose.joints[5].position.ToVector3()) * 0.5f;
+			Vector3 leftShoulder = (GestureManager.instance.poseManager.Pose.joints[(int)Joints.LeftShoulder].position.ToVector3() +
+				GestureManager.instance.poseManager.Pose.joints[(int)Joints.LeftHip].position.ToVector3()) * 0.5f;
 			Vector3 leftDirVector = leftWrist - leftShoulder;
 			leftLookAt.localPosition = leftDirVector;
 			leftPivot.LookAt(leftLookAt);

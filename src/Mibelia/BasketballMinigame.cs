@@ -170,8 +170,8 @@ namespace Mibelia
             {
                 // Hand-to-joint horizontal distances; the right distance minus the left one gives
                 // the sideways aim.
-                var x_left_hand_distance = Mathf.Abs(GestureManager.instance.poseManager.Pose.joints[9].position.x - GestureManager.instance.poseManager.Pose.joints[2].position.x);
-                var x_right_hand_distance = Mathf.Abs(GestureManager.instance.poseManager.Pose.joints[10].position.x - GestureManager.instance.poseManager.Pose.joints[2].position.x) - x_left_hand_distance;
+                var x_left_hand_distance = Mathf.Abs(GestureManager.instance.poseManager.Pose.joints[(int)Joints.LeftHand].position.x - GestureManager.instance.poseManager.Pose.joints[(int)Joints.SpineShoulder].position.x);
+                var x_right_hand_distance = Mathf.Abs(GestureManager.instance.poseManager.Pose.joints[(int)Joints.RightHand].position.x - GestureManager.instance.poseManager.Pose.joints[(int)Joints.SpineShoulder].position.x) - x_left_hand_distance;
 
                 // Gesture progress adds to throw power: progress 10 gives 9 + 0.85 = 9.85.
                 var x_max = GestureManager.instance.GetGestureProgress("basketballthrow");
@@ -210,11 +210,11 @@ namespace Mibelia
                 switch (side)
                 {
                     case "left":
-                        x_distance = GestureManager.instance.poseManager.Pose.joints[3].position.x - GestureManager.instance.poseManager.Pose.joints[9].position.x;
+                        x_distance = GestureManager.instance.poseManager.Pose.joints[(int)Joints.LeftShoulder].position.x - GestureManager.instance.poseManager.Pose.joints[(int)Joints.LeftHand].position.x;
                         x_max = GestureManager.instance.GetGestureProgress("basketballLeftHook");
                         break;
                     case "right":
-                        x_distance = GestureManager.instance.poseManager.Pose.joints[10].position.x - GestureManager.instance.poseManager.Pose.joints[4].position.x;
+                        x_distance = GestureManager.instance.poseManager.Pose.joints[(int)Joints.RightHand].position.x - GestureManager.instance.poseManager.Pose.joints[(int)Joints.RightShoulder].position.x;
                         x_max = GestureManager.instance.GetGestureProgress("basketballRightHook");
                         break;
                     default:

@@ -191,8 +191,8 @@ namespace Mibelia
                 leftHandMovement.Dequeue();
             }
 
-            rightHandMovement.Enqueue(GestureManager.instance.poseManager.Pose.joints[10].position.ToVector3());
-            leftHandMovement.Enqueue(GestureManager.instance.poseManager.Pose.joints[9].position.ToVector3());
+            rightHandMovement.Enqueue(GestureManager.instance.poseManager.Pose.joints[(int)Joints.RightHand].position.ToVector3());
+            leftHandMovement.Enqueue(GestureManager.instance.poseManager.Pose.joints[(int)Joints.LeftHand].position.ToVector3());
         }
 
         //collect hand movement before throw

@@ -123,8 +123,8 @@ namespace Mibelia
                     carstarted = true;
                     // Joint 10 is read as the right hand and joint 9 as the left, matching the
                     // indices used in Update and in FixingMinigame.
-                    Vector3 righthandpos = GestureManager.instance.poseManager.Pose.joints[10].position.ToVector3();
-                    Vector3 lefthandpos = GestureManager.instance.poseManager.Pose.joints[9].position.ToVector3();
+                    Vector3 righthandpos = GestureManager.instance.poseManager.Pose.joints[(int)Joints.RightHand].position.ToVector3();
+                    Vector3 lefthandpos = GestureManager.instance.poseManager.Pose.joints[(int)Joints.LeftHand].position.ToVector3();
 
                     oldrotation = rotation;
                     float dist = (righthandpos - lefthandpos).magnitude;
@@ -184,8 +184,8 @@ namespace Mibelia
                 {
                     return;
                 }
-                Vector3 righthandpos = GestureManager.instance.poseManager.Pose.joints[10].position.ToVector3();
-                Vector3 lefthandpos = GestureManager.instance.poseManager.Pose.joints[9].position.ToVector3();
+                Vector3 righthandpos = GestureManager.instance.poseManager.Pose.joints[(int)Joints.RightHand].position.ToVector3();
+                Vector3 lefthandpos = GestureManager.instance.poseManager.Pose.joints[(int)Joints.LeftHand].position.ToVector3();
 
 
                 float xlimit = 320;

@@ -160,9 +160,9 @@ namespace Mibelia
             if (GestureManager.instance && GestureManager.instance.poseManager.Pose != null)
             {
                 //Get hand and pelvis positions
-                Vector3 rHand = GestureManager.instance.poseManager.Pose.joints[10].position.ToVector3();
-                Vector3 lHand = GestureManager.instance.poseManager.Pose.joints[9].position.ToVector3();
-                Vector3 pelvis = GestureManager.instance.poseManager.Pose.joints[2].position.ToVector3();
+                Vector3 rHand = GestureManager.instance.poseManager.Pose.joints[(int)Joints.RightHand].position.ToVector3();
+                Vector3 lHand = GestureManager.instance.poseManager.Pose.joints[(int)Joints.LeftHand].position.ToVector3();
+                Vector3 pelvis = GestureManager.instance.poseManager.Pose.joints[(int)Joints.SpineShoulder].position.ToVector3();
                 bool rHandMain = false;
                 Vector3 dominantHand;
                 // Without a lock, the higher hand is picked again every frame, so control can swap
@@ -313,8 +313,8 @@ namespace Mibelia
                 if (!mainHandLocked && lockToHigherHand)
                 {
                     //Check higher hand
-                    Vector3 rHand = GestureManager.instance.poseManager.Pose.joints[10].position.ToVector3();
-                    Vector3 lHand = GestureManager.instance.poseManager.Pose.joints[9].position.ToVector3();
+                    Vector3 rHand = GestureManager.instance.poseManager.Pose.joints[(int)Joints.RightHand].position.ToVector3();
+                    Vector3 lHand = GestureManager.instance.poseManager.Pose.joints[(int)Joints.LeftHand].position.ToVector3();
 
                     // Switching which hand is higher resets the timer to 0 before counting, so a
                     // lock needs 5 s of the same hand being higher without a break.

@@ -178,8 +178,8 @@ namespace Mibelia
 
             // Reads the pose every frame, even before the game starts or while the tutorial is
             // showing.
-            Vector3 righthandpos = GestureManager.instance.poseManager.Pose.joints[10].position.ToVector3();
-            Vector3 lefthandpos = GestureManager.instance.poseManager.Pose.joints[9].position.ToVector3();
+            Vector3 righthandpos = GestureManager.instance.poseManager.Pose.joints[(int)Joints.RightHand].position.ToVector3();
+            Vector3 lefthandpos = GestureManager.instance.poseManager.Pose.joints[(int)Joints.LeftHand].position.ToVector3();
 
             float dist = (righthandpos - lefthandpos).magnitude;
 

@@ -75,10 +75,10 @@ namespace Mibelia
             if (player.InDangerArea())
             {
                 //adjust downwards to add force (i.e. flap property)
-                diff = (GenericPoseManager.instance.poses[GenericPoseManager.instance.primaryUser].joints[9].position.y + (adj * 1.2f)) - prevLeft;
+                diff = (GenericPoseManager.instance.poses[GenericPoseManager.instance.primaryUser].joints[(int)Joints.LeftHand].position.y + (adj * 1.2f)) - prevLeft;
                 // The previous value is stored with the same offset, so an offset change gives one
                 // frame with a jump in diff.
-                prevLeft = GenericPoseManager.instance.poses[GenericPoseManager.instance.primaryUser].joints[9].position.y + (adj * 1.2f);
+                prevLeft = GenericPoseManager.instance.poses[GenericPoseManager.instance.primaryUser].joints[(int)Joints.LeftHand].position.y + (adj * 1.2f);
                 leftHandRigidbody.AddForce(Vector3.up * Time.fixedDeltaTime * diff * moveForce);
                 leftHandRigidbody.AddRelativeForce(Vector3.forward * Time.fixedDeltaTime * diff * moveForce);
 
@@ -91,8 +91,8 @@ namespace Mibelia
                     leftRigidbodies[i].AddRelativeForce(Vector3.forward * Time.fixedDeltaTime * diff * moveForce * amt);
                 }
 
-                diff = (GenericPoseManager.instance.poses[GenericPoseManager.instance.primaryUser].joints[10].position.y + (adj * 1.2f)) - prevRight;
-                prevRight = GenericPoseManager.instance.poses[GenericPoseManager.instance.primaryUser].joints[10].position.y + (adj * 1.2f);
+                diff = (GenericPoseManager.instance.poses[GenericPoseManager.instance.primaryUser].joints[(int)Joints.RightHand].position.y + (adj * 1.2f)) - prevRight;
+                prevRight = GenericPoseManager.instance.poses[GenericPoseManager.instance.primaryUser].joints[(int)Joints.RightHand].position.y + (adj * 1.2f);
                 rightHandRigidbody.AddForce(Vector3.up * Time.fixedDeltaTime * diff * moveForce);
                 rightHandRigidbody.AddRelativeForce(Vector3.forward * Time.fixedDeltaTime * diff * moveForce);
 
@@ -106,8 +106,8 @@ namespace Mibelia
             else
             {
                 //keep them in the middle - adjust downwards
-                diff = (GenericPoseManager.instance.poses[GenericPoseManager.instance.primaryUser].joints[9].position.y + (adj)) - prevLeft;
-                prevLeft = GenericPoseManager.instance.poses[GenericPoseManager.instance.primaryUser].joints[9].position.y + (adj);
+                diff = (GenericPoseManager.instance.poses[GenericPoseManager.instance.primaryUser].joints[(int)Joints.LeftHand].position.y + (adj)) - prevLeft;
+                prevLeft = GenericPoseManager.instance.poses[GenericPoseManager.instance.primaryUser].joints[(int)Joints.LeftHand].position.y + (adj);
                 // Outside danger areas the hand gets no upward force, only forward. The parents
                 // still get both.
                 leftHandRigidbody.AddRelativeForce(Vector3.forward * Time.fixedDeltaTime * diff * moveForce);
@@ -119,8 +119,8 @@ namespace Mibelia
                     leftRigidbodies[i].AddRelativeForce(Vector3.forward * Time.fixedDeltaTime * diff * moveForce * amt);
                 }
 
-                diff = (GenericPoseManager.instance.poses[GenericPoseManager.instance.primaryUser].joints[10].position.y + (adj)) - prevRight;
-                prevRight = GenericPoseManager.instance.poses[GenericPoseManager.instance.primaryUser].joints[10].position.y + (adj);
+                diff = (GenericPoseManager.instance.poses[GenericPoseManager.instance.primaryUser].joints[(int)Joints.RightHand].position.y + (adj)) - prevRight;
+                prevRight = GenericPoseManager.instance.poses[GenericPoseManager.instance.primaryUser].joints[(int)Joints.RightHand].position.y + (adj);
                 rightHandRigidbody.AddRelativeForce(Vector3.forward * Time.fixedDeltaTime * diff * moveForce);
                 for (int i = 0; i < depthAdjust; i++)
                 {

@@ -163,13 +163,13 @@ namespace Mibelia
                     // Joints 7 and 3 are used for the left side and 8 and 4 for the right, in the
                     // pose manager's own index order. The angle is taken against straight down, so
                     // a hanging arm reads near 0 and a horizontal arm near 90.
-                    Vector3 shoulder = GestureManager.instance.poseManager.Pose.joints[7].position.ToVector2();
-                    Vector3 elbow = GestureManager.instance.poseManager.Pose.joints[3].position.ToVector2();
+                    Vector3 shoulder = GestureManager.instance.poseManager.Pose.joints[(int)Joints.LeftElbow].position.ToVector2();
+                    Vector3 elbow = GestureManager.instance.poseManager.Pose.joints[(int)Joints.LeftShoulder].position.ToVector2();
 
                     angle = Vector2.Angle(shoulder - elbow, Vector2.down);
                 } else {
-                    Vector3 shoulder = GestureManager.instance.poseManager.Pose.joints[8].position.ToVector2();
-                    Vector3 elbow = GestureManager.instance.poseManager.Pose.joints[4].position.ToVector2();
+                    Vector3 shoulder = GestureManager.instance.poseManager.Pose.joints[(int)Joints.RightElbow].position.ToVector2();
+                    Vector3 elbow = GestureManager.instance.poseManager.Pose.joints[(int)Joints.RightShoulder].position.ToVector2();
 
                     angle = Vector2.Angle(shoulder - elbow, Vector2.down);
                 }

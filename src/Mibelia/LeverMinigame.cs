@@ -153,11 +153,11 @@ namespace Mibelia {
                     if (rightArm) {
                         // Joints 8 and 10 drive the right arm, 7 and 9 the left; the same pairs
                         // are used in the running phase.
-                        shoulderPos = GestureManager.instance.poseManager.Pose.joints[8].position.ToVector3();
-                        wristPos = GestureManager.instance.poseManager.Pose.joints[10].position.ToVector3();
+                        shoulderPos = GestureManager.instance.poseManager.Pose.joints[(int)Joints.RightElbow].position.ToVector3();
+                        wristPos = GestureManager.instance.poseManager.Pose.joints[(int)Joints.RightHand].position.ToVector3();
                     } else {
-                        shoulderPos = GestureManager.instance.poseManager.Pose.joints[7].position.ToVector3();
-                        wristPos = GestureManager.instance.poseManager.Pose.joints[9].position.ToVector3();
+                        shoulderPos = GestureManager.instance.poseManager.Pose.joints[(int)Joints.LeftElbow].position.ToVector3();
+                        wristPos = GestureManager.instance.poseManager.Pose.joints[(int)Joints.LeftHand].position.ToVector3();
                     }
 
                     // The arm counts as centred when wrist and shoulder are within 0.025 on x. The
@@ -230,18 +230,18 @@ namespace Mibelia {
                     float pointAngle, sinValue;
 
                     // search shoulder distance
-                    shoulderDistanceVector = GestureManager.instance.poseManager.Pose.joints[4].position.ToVector3() - GestureManager.instance.poseManager.Pose.joints[3].position.ToVector3();
+                    shoulderDistanceVector = GestureManager.instance.poseManager.Pose.joints[(int)Joints.RightShoulder].position.ToVector3() - GestureManager.instance.poseManager.Pose.joints[(int)Joints.LeftShoulder].position.ToVector3();
                     shoulderDistance = shoulderDistanceVector.magnitude;
 
                     wristPos = Vector3.zero;
                     if (rightArm) {
-                        GestureManager.instance.poseManager.Pose.joints[4].position.ToVector3();
-                        shoulderPos = GestureManager.instance.poseManager.Pose.joints[8].position.ToVector3();
-                        wristPos = GestureManager.instance.poseManager.Pose.joints[10].position.ToVector3();
+                        GestureManager.instance.poseManager.Pose.joints[(int)Joints.RightShoulder].position.ToVector3();
+                        shoulderPos = GestureManager.instance.poseManager.Pose.joints[(int)Joints.RightElbow].position.ToVector3();
+                        wristPos = GestureManager.instance.poseManager.Pose.joints[(int)Joints.RightHand].position.ToVector3();
                     } else {
-                        GestureManager.instance.poseManager.Pose.joints[3].position.ToVector3();
-                        shoulderPos = GestureManager.instance.poseManager.Pose.joints[7].position.ToVector3();
-                        wristPos = GestureManager.instance.poseManager.Pose.joints[9].position.ToVector3();
+                        GestureManager.instance.poseManager.Pose.joints[(int)Joints.LeftShoulder].position.ToVector3();
+                        shoulderPos = GestureManager.instance.poseManager.Pose.joints[(int)Joints.LeftElbow].position.ToVector3();
+                        wristPos = GestureManager.instance.poseManager.Pose.joints[(int)Joints.LeftHand].position.ToVector3();
                     }
 
                     // A time limit of zero or less means "none", so 100 s is used only to scale

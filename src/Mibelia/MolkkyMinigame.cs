@@ -153,8 +153,8 @@ namespace Mibelia
             }
 
             // Joint 10 feeds the right-hand queue and joint 9 the left.
-            rightHandMovement.Enqueue(GestureManager.instance.poseManager.Pose.joints[10].position.ToVector3());
-            leftHandMovement.Enqueue(GestureManager.instance.poseManager.Pose.joints[9].position.ToVector3());
+            rightHandMovement.Enqueue(GestureManager.instance.poseManager.Pose.joints[(int)Joints.RightHand].position.ToVector3());
+            leftHandMovement.Enqueue(GestureManager.instance.poseManager.Pose.joints[(int)Joints.LeftHand].position.ToVector3());
         }
 
         public void RaiseFallenTargets()

@@ -113,9 +113,9 @@ namespace Mibelia
 			if (GenericPoseManager.instance == null || !GenericPoseManager.instance.UserDetected)
 				return;
 
-			Vector3 leftWrist = GestureManager.instance.poseManager.Pose.joints[10].position.ToVector3();
-			Vector3 rightWrist = GestureManager.instance.poseManager.Pose.joints[9].position.ToVector3();
-			Vector3 body = GestureManager.instance.poseManager.Pose.joints[2].position.ToVector3();
+			Vector3 leftWrist = GestureManager.instance.poseManager.Pose.joints[(int)Joints.RightHand].position.ToVector3();
+			Vector3 rightWrist = GestureManager.instance.poseManager.Pose.joints[(int)Joints.LeftHand].position.ToVector3();
+			Vector3 body = GestureManager.instance.poseManager.Pose.joints[(int)Joints.SpineShoulder].position.ToVector3();
 
 			// The rightWrist joint reaching more than 0.8 left of joint 2 picks the left slot, and
 			// the mirror case picks the right. Both can fire in the same frame.

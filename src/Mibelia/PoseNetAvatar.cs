@@ -463,10 +463,10 @@ namespace Mibelia
             float hipsY = genericPose.GetHipAveragePosition().y;
             // Joints 11–14 of the generic pose are the joints read here for hip height; the ratio
             // compares vertical drop with the calibrated upper-leg length.
-            float lUpperLegJointsY = genericPose.joints[11].position.y;
-            float rUpperLegJointsY = genericPose.joints[12].position.y;
-            float glutesL = genericPose.joints[13].position.y;
-            float glutesR = genericPose.joints[14].position.y;
+            float lUpperLegJointsY = genericPose.joints[(int)Joints.LeftKnee].position.y;
+            float rUpperLegJointsY = genericPose.joints[(int)Joints.RightKnee].position.y;
+            float glutesL = genericPose.joints[(int)Joints.LeftFoot].position.y;
+            float glutesR = genericPose.joints[(int)Joints.RightFoot].position.y;
             var dstHipThigh_L = (hipsY - lUpperLegJointsY) / GenericPoseManager.instance.upperLegLength;
             var dstHipThigh_R = (hipsY - rUpperLegJointsY) / GenericPoseManager.instance.upperLegLength;
             float dstHipThigh = Mathf.Max(dstHipThigh_L, dstHipThigh_R);
@@ -497,8 +497,8 @@ namespace Mibelia
 
             GenericPoseData genericPose = GenericPoseManager.instance.Pose;
             float hipsY = genericPose.GetHipAveragePosition().y;
-            float lUpperLegJointsY = genericPose.joints[11].position.y;
-            float lLowerLegJointsY = genericPose.joints[13].position.y;
+            float lUpperLegJointsY = genericPose.joints[(int)Joints.LeftKnee].position.y;
+            float lLowerLegJointsY = genericPose.joints[(int)Joints.LeftFoot].position.y;
 
             var dstHipThigh = (hipsY - lUpperLegJointsY) / GenericPoseManager.instance.upperLegLength;
             float legAngle = Mathf.Rad2Deg * (Mathf.Acos(Mathf.Clamp01(dstHipThigh)));
@@ -547,8 +547,8 @@ namespace Mibelia
 
             GenericPoseData genericPose = GenericPoseManager.instance.Pose;
             float hipsY = genericPose.GetHipAveragePosition().y;
-            float rUpperLegJointsY = genericPose.joints[12].position.y;
-            float rLowerLegJointsY = genericPose.joints[14].position.y;
+            float rUpperLegJointsY = genericPose.joints[(int)Joints.RightKnee].position.y;
+            float rLowerLegJointsY = genericPose.joints[(int)Joints.RightFoot].position.y;
 
             var dstHipThigh = (hipsY - rUpperLegJointsY) / GenericPoseManager.instance.upperLegLength;
             float legAngle = Mathf.Rad2Deg * (Mathf.Acos(Mathf.Clamp01(dstHipThigh)));

@@ -1330,16 +1330,16 @@ namespace Mibelia
 
                 // Mathf.Lerp clamps squat to [0,1]. At 0, knees sit 0.5 below the hip centre; at 1
                 // they rise to 0.1 below, with a fixed ±0.3 sideways offset.
-                poseData.joints[11].position = new GenericPoseDataPosition(Vector2.Lerp(poseData.joints[11].position.ToVector(), hipPos + new Vector2(-0.3f, Mathf.Lerp(-0.5f, -0.1f, squat)), delta));
-                poseData.joints[12].position = new GenericPoseDataPosition(Vector2.Lerp(poseData.joints[12].position.ToVector(), hipPos + new Vector2(0.3f, Mathf.Lerp(-0.5f, -0.1f, squat)), delta));
+                poseData.joints[(int)Joints.LeftKnee].position = new GenericPoseDataPosition(Vector2.Lerp(poseData.joints[(int)Joints.LeftKnee].position.ToVector(), hipPos + new Vector2(-0.3f, Mathf.Lerp(-0.5f, -0.1f, squat)), delta));
+                poseData.joints[(int)Joints.RightKnee].position = new GenericPoseDataPosition(Vector2.Lerp(poseData.joints[(int)Joints.RightKnee].position.ToVector(), hipPos + new Vector2(0.3f, Mathf.Lerp(-0.5f, -0.1f, squat)), delta));
 
                 // Ankles, and feet and toes below, move from 1.0 to 0.45 below the hip centre as
                 // squat goes from 0 to 1.
-                poseData.joints[13].position = new GenericPoseDataPosition(Vector2.Lerp(poseData.joints[13].position.ToVector(), hipPos + new Vector2(-0.3f, Mathf.Lerp(-1f, -0.45f, squat)), delta));
-                poseData.joints[14].position = new GenericPoseDataPosition(Vector2.Lerp(poseData.joints[14].position.ToVector(), hipPos + new Vector2(0.3f, Mathf.Lerp(-1f, -0.45f, squat)), delta));
+                poseData.joints[(int)Joints.LeftFoot].position = new GenericPoseDataPosition(Vector2.Lerp(poseData.joints[(int)Joints.LeftFoot].position.ToVector(), hipPos + new Vector2(-0.3f, Mathf.Lerp(-1f, -0.45f, squat)), delta));
+                poseData.joints[(int)Joints.RightFoot].position = new GenericPoseDataPosition(Vector2.Lerp(poseData.joints[(int)Joints.RightFoot].position.ToVector(), hipPos + new Vector2(0.3f, Mathf.Lerp(-1f, -0.45f, squat)), delta));
 
-                poseData.joints[15].position = new GenericPoseDataPosition(Vector2.Lerp(poseData.joints[15].position.ToVector(), hipPos + new Vector2(-0.3f, Mathf.Lerp(-1f, -0.45f, squat)), delta));
-                poseData.joints[16].position = new GenericPoseDataPosition(Vector2.Lerp(poseData.joints[16].position.ToVector(), hipPos + new Vector2(0.3f, Mathf.Lerp(-1f, -0.45f, squat)), delta));
+                poseData.joints[(int)Joints.LeftToe].position = new GenericPoseDataPosition(Vector2.Lerp(poseData.joints[(int)Joints.LeftToe].position.ToVector(), hipPos + new Vector2(-0.3f, Mathf.Lerp(-1f, -0.45f, squat)), delta));
+                poseData.joints[(int)Joints.RightToe].position = new GenericPoseDataPosition(Vector2.Lerp(poseData.joints[(int)Joints.RightToe].position.ToVector(), hipPos + new Vector2(0.3f, Mathf.Lerp(-1f, -0.45f, squat)), delta));
             }
             else
             {

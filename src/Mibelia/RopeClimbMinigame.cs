@@ -128,9 +128,9 @@ namespace Mibelia
                 return;
             }
 
-            UnityEngine.Vector3 leftWrist = GestureManager.instance.poseManager.Pose.joints[10].position.ToVector3();
-            UnityEngine.Vector3 leftShoulder = GestureManager.instance.poseManager.Pose.joints[4].position.ToVector3();
-            UnityEngine.Vector3 leftHip = GestureManager.instance.poseManager.Pose.joints[8].position.ToVector3();
+            UnityEngine.Vector3 leftWrist = GestureManager.instance.poseManager.Pose.joints[(int)Joints.RightHand].position.ToVector3();
+            UnityEngine.Vector3 leftShoulder = GestureManager.instance.poseManager.Pose.joints[(int)Joints.RightShoulder].position.ToVector3();
+            UnityEngine.Vector3 leftHip = GestureManager.instance.poseManager.Pose.joints[(int)Joints.RightElbow].position.ToVector3();
 
             // Joint 10 feeds rightHeights and joint 9 feeds leftHeights; sides are swapped
             // relative to the variable names, so keep the pairing consistent when editing.
@@ -138,9 +138,9 @@ namespace Mibelia
             rightHeightIndex = (rightHeightIndex + 1) % rightHeights.Length;
 
 
-            UnityEngine.Vector3 rightWrist = GestureManager.instance.poseManager.Pose.joints[9].position.ToVector3();
-            UnityEngine.Vector3 rightShoulder2 = GestureManager.instance.poseManager.Pose.joints[3].position.ToVector3();
-            UnityEngine.Vector3 rightHip = GestureManager.instance.poseManager.Pose.joints[7].position.ToVector3();
+            UnityEngine.Vector3 rightWrist = GestureManager.instance.poseManager.Pose.joints[(int)Joints.LeftHand].position.ToVector3();
+            UnityEngine.Vector3 rightShoulder2 = GestureManager.instance.poseManager.Pose.joints[(int)Joints.LeftShoulder].position.ToVector3();
+            UnityEngine.Vector3 rightHip = GestureManager.instance.poseManager.Pose.joints[(int)Joints.LeftElbow].position.ToVector3();
 
             leftHeights[leftHeightIndex] = rightWrist.y;
             leftHeightIndex = (leftHeightIndex + 1) % leftHeights.Length;

@@ -139,11 +139,11 @@ namespace Mibelia
                     if (MibevikData.Instance.trainLeftSide)
                     {
                         // Joint 10 is the right wrist and joint 9 is the left wrist.
-                        wristJoint = GestureManager.instance.poseManager.Pose.joints[10].position.ToVector3(); // Right hand
+                        wristJoint = GestureManager.instance.poseManager.Pose.joints[(int)Joints.RightHand].position.ToVector3(); // Right hand
                     }
                     else
                     {
-                        wristJoint = GestureManager.instance.poseManager.Pose.joints[9].position.ToVector3(); // Left hand
+                        wristJoint = GestureManager.instance.poseManager.Pose.joints[(int)Joints.LeftHand].position.ToVector3(); // Left hand
                     }
 
                     int selectedLevel = -1;
