@@ -1280,9 +1280,9 @@ namespace Mibelia
                 {
                     if (playerController)
                     {
-                        if ((int)playerController.game == 0)
+                        if (playerController.game == Game.Squat)
                         {
-                            // In game 0 the floor follows upward movement twice as fast as
+                            // In the squat game the floor follows upward movement twice as fast as
                             // downward (0.2 vs 0.1), so a squat dip is absorbed only slowly.
                             if (users[userIndex].feetHeight > users[userIndex].floorHeight)
                             {
