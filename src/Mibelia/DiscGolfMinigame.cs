@@ -854,6 +854,7 @@ namespace Mibelia
             // Falls back to the track index when there is no latestThrow; otherwise the hole
             // number of the track is used.
             int trackHole = currentTrack;
+            bool hasCourses = tracks != null && tracks.Length > 0;
 
             // Finish last throw
             if (latestThrow != null)
@@ -861,7 +862,7 @@ namespace Mibelia
                 latestThrow.endPoint = disc.transform.position;
                 latestThrow.distance = Vector3.Distance(latestThrow.startPoint, latestThrow.endPoint);
 
-                if (tracks != null && tracks.Length > 0)
+                if (hasCourses)
                 {
                     latestThrow.courseNumber = tracks[currentTrack].courseId;
                     latestThrow.holeNumber = tracks[currentTrack].holeNumber;
@@ -887,7 +888,7 @@ namespace Mibelia
             trackCompleteTime = Time.time - startTime;
 
             // Only track game so session can have more tracks
-            if (DiscGolfData.isCreated && tracks != null && tracks.Length > 0)
+            if (DiscGolfData.isCreated && hasCourses)
             {
                 DiscGolfData.Instance.AddHoleResult(new HoleResult()
                 {
@@ -905,7 +906,7 @@ namespace Mibelia
             audiosource.PlayOneShot(goalHitClips[Random.Range(0, goalHitClips.Length)]);
 
             // Standalone next track; without courses the session system gets its minigame back
-            if (tracks == null || tracks.Length == 0)
+            if (!hasCourses)
             {
                 StartCoroutine(GameEnding());
             }
