@@ -249,17 +249,9 @@ namespace Mibelia
                     {
                         EnableDetectionImage(false);
                         EnableOverlayShodow(false);
-                        if (!uiCountdown.countdownDone && (!playerController || playerController.readyForCountdown))
+                        if (!uiCountdown.countdownDone)
                         {
-                            if (!playerController || playerController.doCountdown)
-                            {
-                                countdown.SetActive(true);
-                            }
-                            else
-                            {
-                                uiCountdown.countdownLeft = 0.0f;
-                                uiCountdown.countdownDone = true;
-                            }
+                            countdown.SetActive(true);
                         }
                     }
                 }
