@@ -371,10 +371,12 @@ namespace Mibelia
             timerRunning = false;
 
             boxerAnimator.SetInteger("Index", -1);
-            // Once the round time has passed, the next prompt is replaced by the knockout.
+            // Once the round time has passed, the next prompt is replaced by the knockout wait:
+            // a hook then knocks the boxer out.
             if (started && Time.time > startTime + gameDuration)
             {
-                StartCoroutine(Knockout());
+                waitingForKnockout = true;
+                knockoutInstructions.gameObject.SetActive(true);
             }
             else if (started)
             {

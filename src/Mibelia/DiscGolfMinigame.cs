@@ -880,8 +880,10 @@ namespace Mibelia
             }
 
             // Stops pending reset and rotation coroutines so they don't move the disc during the
-            // hole-end sequence.
+            // hole-end sequence; a hand fade stopped midway leaves its side force off.
             StopAllCoroutines();
+            rightHandFade = false;
+            leftHandFade = false;
 
             // Record hole results
 

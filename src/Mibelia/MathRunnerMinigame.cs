@@ -81,6 +81,7 @@ namespace Mibelia
             FindObjectOfType<PoseNetPoseDecoder>().LaunchPoseNet(-1);
 
             // Outside hard mode only the first five operations are allowed and gates move slower.
+            maxOperationIndex = 0;
             if (MibevikData.Instance.elderHardMode == false)
             {
                 maxOperationIndex = 5;
@@ -250,6 +251,8 @@ namespace Mibelia
             StopAllCoroutines();
 
             tutorialShowing = false;
+            // The game time counts from here, after any tutorial.
+            gameStartTime = Time.time;
             minigameCanvas.OpenGameScreen();
             minigameCanvas.HideHearts();
             minigameCanvas.HideTimer();

@@ -60,17 +60,20 @@ namespace Mibelia
         void Start()
         {
             // With prescribed exercises, only exercises that have a scene in the map are kept, and
-            // minigameScenes and minigameExercises stay index-aligned one entry per kept exercise.
+            // minigameScenes, minigameExercises and the minigames loaded (the inspector's entry for
+            // each scene) stay index-aligned one entry per kept exercise.
             if(MibevikData.Instance.exercises != null && MibevikData.Instance.exercises.Length > 0)
             {
                 minigameScenes = new List<string>();
                 minigameExercises = new List<ExerciseCustom>();
+                filteredMinigames = new List<SelectableMinigameScriptableObject>();
                 for(int i = 0; i < MibevikData.Instance.exercises.Length; i++)
                 {
                     if(exerciseMinigameScenes.ContainsKey(MibevikData.Instance.exercises[i].name))
                     {
                         minigameScenes.Add(exerciseMinigameScenes[MibevikData.Instance.exercises[i].name]);
                         minigameExercises.Add(MibevikData.Instance.exercises[i]);
+                        filteredMinigames.Add(minigames.Find(m => m.sceneName == exerciseMinigameScenes[MibevikData.Instance.exercises[i].name]));
                     }
                 }
 
@@ -482,8 +485,8 @@ namespace Mibelia
 
             if(minigameExercises != null && minigameExercises.Count > 0)
             {
-                // currentMinigameIndex indexes minigameExercises too, which holds only while the
-                // scene list and exercise list share indexes.
+                // currentMinigameIndex indexes minigameExercises too: in prescribed mode the two
+                // lists share indexes.
                 loadedManager.StartMinigame(EndMinigame, minigameExercises[currentMinigameIndex]);
             }
             else

@@ -40,6 +40,7 @@ public class RowerScript : MonoBehaviour, GestureListener, IMinigame
     public SplineComputer currentSpline;
     SplineFollower follower;
     public bool lerping;
+    int turnDir;
 
     private Vector3 rightHand;
     private Vector3 leftHand;
@@ -157,11 +158,12 @@ public class RowerScript : MonoBehaviour, GestureListener, IMinigame
     }
 
     IEnumerator Turn(int dir) {
+        turnDir = dir;
         Quaternion target = Quaternion.Euler(0.0f, dir, 0.0f);
 
-        // Compares only the y components of the quaternions; the loop ends when Slerp lands
-        // exactly on them, and it keeps running until then.
-        while (transform.rotation.y != target.y) {
+        // Compares only the y components of the quaternions; the loop ends when Slerp comes
+        // within 0.001 of them, or when a later turn to the other side or MoveToDot takes over.
+        while (turnDir == dir && Mathf.Abs(transform.rotation.y - target.y) > 0.001f) {
             // Slerp fraction of 2 * deltaTime per step, so the remaining angle shrinks
             // geometrically rather than linearly.
             float angularRate = 2.0f * Time.deltaTime;
@@ -179,6 +181,8 @@ public class RowerScript : MonoBehaviour, GestureListener, IMinigame
     IEnumerator MoveToDot(bool hit)
     {
         lerping = true;
+        // Ends any turn still running, so it doesn't steer against the approach.
+        turnDir = 0;
         rb.velocity = Vector3.zero;
         currentSpline = currentRiver.GetComponentInChildren<SplineComputer>();
         follower.computer = currentSpline;
@@ -195,7 +199,7 @@ public class RowerScript : MonoBehaviour, GestureListener, IMinigame
         } 
         print(targetPercent);
 
-        Quaternion targetRot = Quaternion.LookRotation(targetPoint.position, Vector3.up);
+        Quaternion targetRot = Quaternion.LookRotation(targetPoint.position - transform.position, Vector3.up);
         if (hit) { yield return new WaitForSeconds(0.5f); }
         while (Vector3.Distance(transform.position, targetPoint.position) > 0.2f)
         {
@@ -214,7 +218,7 @@ public class RowerScript : MonoBehaviour, GestureListener, IMinigame
             }
             else
             {
-                targetRot = Quaternion.LookRotation(targetPoint.position, Vector3.up);
+                targetRot = Quaternion.LookRotation(targetPoint.position - transform.position, Vector3.up);
             }
             // Smooth time scales with deltaTime, so with moveSmooth 1 it is about one frame; speed
             // caps the approach rate, and the last argument is the deltaTime SmoothDamp integrates
@@ -250,8 +254,9 @@ public class RowerScript : MonoBehaviour, GestureListener, IMinigame
         }
     }
 
+    // Ignored while guided, so a ground hit does not start a second MoveToDot beside the first.
     void OnCollisionEnter(Collision other) {
-        if (other.gameObject.CompareTag("Ground")){
+        if (other.gameObject.CompareTag("Ground") && !lerping){
             StartCoroutine(MoveToDot(true));
         }
     }

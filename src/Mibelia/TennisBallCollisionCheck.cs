@@ -89,9 +89,8 @@ namespace Mibelia
             {
                 partsys.Play();
 
-                // Time.time counts since the app started, not since the round started, so after 30
-                // s a ball landing in the pool is not reset.
-                if (Time.time < 30)
+                // A ball landing in the pool is reset only in the first 30 s of the round.
+                if (Time.time - baseballminigame.starttime < 30)
                 {
                     StartCoroutine(SetBallBack());
                 }

@@ -226,11 +226,11 @@ namespace Mibelia
             // Meters part
             if(currentInfo.plusParticles.Length == 3)
             {
-                currentInfo.fireworksParticles[0].SetActive(false);
                 currentInfo.plusParticles[0].SetActive(false);
             }
             if(currentInfo.fireworksParticles.Length == 3)
             {
+                currentInfo.fireworksParticles[0].SetActive(false);
                 currentInfo.fireworksParticles[1].SetActive(true);
                 yield return new WaitForSeconds(fireworksDelay); // title -> fireworks
             }

@@ -373,6 +373,8 @@ namespace Mibelia
 
             List<LocationScore> scores = responseScores.OrderBy(ls => ls.score).ToList();
             scores.Reverse();
+            // An entry without a user is a guest's and goes by "Guest" in every list below.
+            string Name(LocationScore score) => score.user == null ? "Guest" : score.user.displayName;
             int latestScorePosition = -1;
             // If we know latest guest score, look for it
             if(Network.instance.latestGuestScoreId != null && Network.instance.latestGuestScoreId.Length > 0)
@@ -382,7 +384,7 @@ namespace Mibelia
                     // A guest entry is matched by score and the display name "Guest" alone. The
                     // first such entry in descending order is taken, which may belong to another
                     // guest with the same score.
-                    if(scores[i].score == MibevikData.Instance.latestScore && scores[i].user.displayName.Equals("Guest"))
+                    if(scores[i].score == MibevikData.Instance.latestScore && Name(scores[i]).Equals("Guest"))
                     {
                         latestScorePosition = i;
                         Debug.Log("Latest guest score on position " + i.ToString());
@@ -394,7 +396,7 @@ namespace Mibelia
             {
                 for(int i = 0; i < scores.Count; i++)
                 {
-                    if(scores[i].score.Equals(MibevikData.Instance.latestScore) && scores[i].user.displayName.Equals(MibevikData.Instance.latestPlayerName))
+                    if(scores[i].score.Equals(MibevikData.Instance.latestScore) && Name(scores[i]).Equals(MibevikData.Instance.latestPlayerName))
                     {
                         latestScorePosition = i;
                         Debug.Log("Latest registered score on position " + i.ToString());
@@ -418,9 +420,7 @@ namespace Mibelia
                 {
                     break;
                 }
-                // Here a missing user falls back to "Guest". The idle, menu and same-user loops
-                // below read user.displayName directly.
-                scoreTabs[scoreTabPosition].SetNameAndScoreTexts(scores[i].user == null ? "Guest" : scores[i].user.displayName, scores[i].score, scores[i].totem == null ? "" : scores[i].totem.name, "");
+                scoreTabs[scoreTabPosition].SetNameAndScoreTexts(Name(scores[i]), scores[i].score, scores[i].totem == null ? "" : scores[i].totem.name, "");
                 // The rank shown is the global position in the sorted list, not the tab's index.
                 scoreTabs[scoreTabPosition].rankText.text = (i + 1).ToString();
                 if(i == latestScorePosition)
@@ -453,7 +453,7 @@ namespace Mibelia
                 {
                     break;
                 }
-                scoreTabsIdle[i].SetNameAndScoreTexts(scores[i].user.displayName, scores[i].score, scores[i].totem == null ? "" : scores[i].totem.name, "");
+                scoreTabsIdle[i].SetNameAndScoreTexts(Name(scores[i]), scores[i].score, scores[i].totem == null ? "" : scores[i].totem.name, "");
                 scoreTabsIdle[i].SetAvatarIcon(null);
             }
 
@@ -471,7 +471,7 @@ namespace Mibelia
                     {
                         break;
                     }
-                    scoreTabsMenu[i].SetNameAndScoreTexts(scores[i].user.displayName, scores[i].score, scores[i].totem == null ? "" : scores[i].totem.name, "");
+                    scoreTabsMenu[i].SetNameAndScoreTexts(Name(scores[i]), scores[i].score, scores[i].totem == null ? "" : scores[i].totem.name, "");
                     scoreTabsMenu[i].SetAvatarIcon(null);
                 }
                 for (int i = scores.Count; i < scoreTabsMenu.Length; i++)
@@ -486,7 +486,7 @@ namespace Mibelia
                 // Marks other entries by the same player name on the shown page, leaving out
                 // entries whose score equals the latest one. This loop runs after the latest-entry
                 // highlight and calls SetNoHighlight on the other tabs.
-                if (i + (tenScorePage*10) < scores.Count && scores[i + (tenScorePage*10)].user.displayName.Equals(MibevikData.Instance.latestPlayerName) && !scores[i + (tenScorePage*10)].score.Equals(MibevikData.Instance.latestScore))
+                if (i + (tenScorePage*10) < scores.Count && Name(scores[i + (tenScorePage*10)]).Equals(MibevikData.Instance.latestPlayerName) && !scores[i + (tenScorePage*10)].score.Equals(MibevikData.Instance.latestScore))
                 {
                     scoreTabs[i].SetTabSprite(scoreTabSameUser);
                     scoreTabs[i].SetSameUserHighlight();

@@ -213,10 +213,9 @@ namespace Mibelia
             {
                 for (int i = 0; i < scores.Count; i++)
                 {
-                    // This throws if a score without a username comes before the match, since
-                    // Equals is called on null.
+                    // A guest row's username is null, so names are compared with ==.
                     if (scores[i].points.Equals(MibevikData.Instance.latestScore) &&
-                        scores[i].username.Equals(MibevikData.Instance.latestPlayerName))
+                        scores[i].username == MibevikData.Instance.latestPlayerName)
                     {
                         latestScoreIndex = i;
                         Debug.Log("Latest registered score on position " + i);
@@ -277,7 +276,7 @@ namespace Mibelia
             {
                 // Recolours other entries by the same player that differ from the latest score,
                 // overriding the list colour after the main pass.
-                if (i + (currentPage * 10) < scores.Count && scores[i + (currentPage * 10)].username.Equals(MibevikData.Instance.latestPlayerName) &&
+                if (i + (currentPage * 10) < scores.Count && scores[i + (currentPage * 10)].username == MibevikData.Instance.latestPlayerName &&
                     !scores[i + (currentPage * 10)].points.Equals(MibevikData.Instance.latestScore))
                 {
                     scoreTabs[i].SetTabColor(userOtherScoreColor);
@@ -293,8 +292,8 @@ namespace Mibelia
                 return;
             }
             
-            // Shows the first entries of the cached local list, best first, regardless of the page
-            // shown earlier; ranks are left as they were.
+            // Shows the first entries of the cached local list, best first, with their ranks,
+            // regardless of the page shown earlier.
             for (int i = 0; i < latestScores.Count; i++)
             {
                 if (i == scoreTabs.Length)
@@ -302,6 +301,7 @@ namespace Mibelia
                     break;
                 }
                 scoreTabs[i].SetNameAndScoreTexts(latestScores[i].user.displayName, latestScores[i].score, latestScores[i].totem == null ? "" : latestScores[i].totem.name);
+                scoreTabs[i].rankText.text = (i + 1).ToString();
                 scoreTabs[i].SetTabColor(listColors[i % listColors.Length]);
                 scoreTabs[i].transform.localScale = Vector2.one;
                 scoreTabs[i].SetAvatarIcon(null);

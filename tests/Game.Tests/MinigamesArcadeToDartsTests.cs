@@ -41,6 +41,8 @@ public class MinigamesArcadeToDartsTests : MinigameTest
     {
         var game = SceneBuilder.Build<BaseballMinigame>(setup: g => SceneBuilder.Set(g, "gametime", 20));
         game.minigamecanvas = null; // The canvas is in the main scene, out of the minigame scene's reach.
+        // The game has been running for a while before this round.
+        Engine.RunFor(30);
         Start(SceneBuilder.Build<BaseballManager>());
 
         Engine.RunFor(1.5f);
@@ -57,9 +59,15 @@ public class MinigamesArcadeToDartsTests : MinigameTest
         Engine.RunFor(2.1f);
         Assert.Equal(Vector3.zero, game.rb.velocity);
         Assert.True(game.cooldown);
+        // A ball landing in the pool early in the round is put back too.
+        var atStart = game.ball.transform.position;
+        game.ball.transform.position = Vector3.zero;
+        check.SendMessage("OnCollisionEnter", new Collision(Tagged<BoxCollider>("Pool")));
+        Engine.RunFor(2.1f);
+        Assert.Equal(atStart, game.ball.transform.position);
 
         Assert.Equal(10, RunUntilPoints());
-        Assert.True(Time.time >= 21);
+        Assert.True(Time.time >= 30 + 21);
     }
 
     [Fact]
@@ -277,6 +285,33 @@ public class MinigamesArcadeToDartsTests : MinigameTest
         Gesture(game, new RightHookGesture());
         Assert.Equal(8, RunUntilPoints());
         Assert.All(game.hearts, h => Assert.False(h.enabled));
+    }
+
+    [Fact]
+    public void BoxingAfterItsRoundTimeWaitsForAKnockoutHook()
+    {
+        SceneBuilder.Build<PlayerController>(depth: 0, setup: p => p.enabled = false);
+        var game = SceneBuilder.Build<BoxingMinigame>();
+        game.knockoutInstructions.gameObject.SetActive(false);
+        Start(SceneBuilder.Build<BoxingManager>());
+
+        // Every prompt is answered until the 30 s round is over and the knockout is asked for.
+        Gesture(game, new RightHookGesture());
+        int answered = 1;
+        while (!game.knockoutInstructions.gameObject.activeSelf)
+        {
+            Assert.True(Engine.RunUntil(() => game.boxerAnimator.GetInteger("Index") >= 0 || game.knockoutInstructions.gameObject.activeSelf));
+            int prompt = game.boxerAnimator.GetInteger("Index");
+            if (prompt < 0) break;
+            Gesture(game, prompt == 0 ? new RightHookGesture() : prompt == 1 ? new LeftHookGesture() : (GenericGesture)new SquatGesture());
+            answered++;
+        }
+        Assert.True(Time.time >= 30);
+        // A dodge doesn't knock out; the boxer waits for a hook.
+        Gesture(game, new SquatGesture());
+        Assert.False(Engine.RunUntil(() => points.HasValue, 10));
+        Gesture(game, new LeftHookGesture());
+        Assert.Equal(2 * answered, RunUntilPoints());
     }
 
     [Fact]

@@ -96,6 +96,29 @@ public class MinigamesIceTruckToQuizTests : MinigameTest
     }
 
     [Fact]
+    public void MathRunnerInHardModeAfterANormalGameHasEveryOperationAndItsTimeStartsWhenTheTutorialCloses()
+    {
+        UserInView();
+        var normal = SceneBuilder.Build<MathRunnerMinigame>();
+        Engine.Step();
+        Assert.Equal(5, MathRunnerMinigame.maxOperationIndex);
+        UnityEngine.Object.Destroy(normal.gameObject);
+        MibevikData.Instance.elderHardMode = true;
+        var game = SceneBuilder.Build<MathRunnerMinigame>();
+        loader.showTutorial = true;
+        Start(SceneBuilder.Build<MathRunnerManager>());
+        MibevikData.Instance.elderHardMode = false;
+        Assert.Equal(0, MathRunnerMinigame.maxOperationIndex);
+
+        // The tutorial stays open longer than the game lasts; the game then runs its full time.
+        Engine.RunFor(game.gameDuration + 5);
+        canvas.StartGameInTutorial();
+        float closed = Time.time;
+        RunUntilPoints();
+        Assert.True(Time.time - closed >= game.gameDuration);
+    }
+
+    [Fact]
     public void RugBeatingEndsAtTenHitsOfFivePoints()
     {
         var game = SceneBuilder.Build<MatonTamppausMinigame>();

@@ -238,7 +238,9 @@ public class MinigamesTableHockeyToDiscGolfTests : MinigameTest
         });
         Start(Generic(game));
 
-        // The boat follows the start segment to its end by itself.
+        // The boat follows the start segment to its end by itself; touching ground on the way doesn't start another approach.
+        Assert.True(Engine.RunUntil(() => game.lerping, 2));
+        game.SendMessage("OnCollisionEnter", new Collision(Tagged("Ground")));
         Assert.True(Engine.RunUntil(() => game.points == 1, 10));
         Assert.False(Engine.RunUntil(() => game.points > 1, 2));
         // Drifting into the next segment makes it current; a row to its side follows it, a row to
@@ -248,8 +250,19 @@ public class MinigamesTableHockeyToDiscGolfTests : MinigameTest
         Assert.False(Engine.RunUntil(() => game.points > 1, 2));
         Gesture(game, new HighThrowRightGesture());
         Assert.True(Engine.RunUntil(() => game.points == 2, 10));
+        // The turn gave way to the segment followed: the boat keeps its heading along the river.
+        Engine.RunFor(1);
+        Assert.Equal(0, game.transform.rotation.eulerAngles.y, 1);
+        // Off to the right of the next segment, the boat turns left toward it as it approaches.
+        game.transform.position += new Vector3(30, 0, 0);
+        var change = Tagged("SplineChange");
+        change.transform.SetParent(game.riverSegments[2].transform, false);
+        game.SendMessage("OnTriggerStay", change);
+        Engine.RunFor(0.5f);
+        Assert.InRange(game.transform.rotation.eulerAngles.y, 300, 355);
 
-        Assert.Equal(2, RunUntilPoints());
+        // That segment, followed to its end, is the third point.
+        Assert.Equal(3, RunUntilPoints());
         Assert.True(Time.time >= 30);
     }
 

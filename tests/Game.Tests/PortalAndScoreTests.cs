@@ -71,6 +71,52 @@ public class PortalAndScoreTests : JobTest
     }
 
     [Fact]
+    public void WithPrescribedExercisesThePortalLoadsTheSceneOfEachThatHasOneAndHandsItTheExercise()
+    {
+        // The program prescribes a squat (no minigame scene) and a rope climb; the portal's list
+        // holds a music moment and the rope climb.
+        var ropeClimb = new ExerciseCustom { name = "Rope Climb", repetitions = 4 };
+        MibevikData.Instance.exercises = new[] { new ExerciseCustom { name = "Squat" }, ropeClimb };
+        var level = MibevikData.Instance.DifficultyLevels[1];
+        (level.enableBenches, level.trackLengthMax) = (false, 4);
+        SceneManager.AddToBuild("MusicMoment", _ => { SceneBuilder.Build<MusicMoment>(); SceneBuilder.Build<MusicMomentManager>(); });
+        SceneManager.AddToBuild("RopeClimb", _ => SceneBuilder.Build<RopeClimbMinigame>().gameObject.AddComponent<GenericMinigameManager>());
+        scene.portal.minigames.Add(Minigame("MusicMoment"));
+        scene.portal.minigames.Add(Minigame("RopeClimb", m => m.sceneName = "Assets/Scenes/Lanledex/Minigames/RopeClimb.unity"));
+        scene.ComeAndCalibrate();
+        Engine.RunFor(15f);
+
+        scene.Walk(() => Object.FindObjectOfType<RopeClimbMinigame>());
+        var game = Object.FindObjectOfType<RopeClimbMinigame>();
+        Assert.NotNull(game);
+        Assert.Same(ropeClimb, typeof(RopeClimbMinigame).GetField("exercise", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(game));
+    }
+
+    [Fact]
+    public void TheTopListMarksAPlayersRowsAmongGuestsAndShowsTheTopTenWithTheirRanks()
+    {
+        Engine.Step();
+        var list = scene.ui.GetScoreCanvas().scoreList;
+        var tabs = list.scoreTabs;
+        // A registered player's latest 50 comes after a guest's 50 (no username); an earlier 30 is theirs too.
+        (MibevikData.Instance.latestPlayerName, MibevikData.Instance.latestScore) = ("Anna", 50);
+        list.PopulateScoreListWithQuery(new List<ScoreModel> { new ScoreModel { points = 50 }, new ScoreModel { username = "Anna", points = 50 }, new ScoreModel { username = "Anna", points = 30 } });
+        Assert.Equal(new[] { "Guest", "Anna", "Anna" }, tabs.Take(3).Select(t => t.timeText.text));
+        Assert.Equal(new[] { list.listColors[0], list.currentScoreColor, list.userOtherScoreColor }, tabs.Take(3).Select(t => t.tabImage.color));
+
+        // The latest of 25 local scores ranks 23rd, so its page shows ranks 21 on; the top ten are ranked from 1.
+        var kept = new LocalScores();
+        kept.scoreArrays[(int)MibevikData.Instance.program] = new ScoreArray { scores = Enumerable.Range(1, 25).Select(s => new LocationScore { user = new User { displayName = "Guest" }, score = s * 10 }).ToList() };
+        PlayerPrefs.SetString("localscores", JsonUtility.ToJson(kept));
+        MibevikData.Instance.latestScore = 30;
+        list.PopulateScoreListWithLocalScores();
+        Assert.Equal("21", tabs[0].rankText.text);
+        list.ShowTopTenScores();
+        Assert.Equal(Enumerable.Range(1, 10).Select(i => i.ToString()), tabs.Select(t => t.rankText.text));
+        Assert.Equal("250", tabs[0].gemsText.text);
+    }
+
+    [Fact]
     public void AfterARunTheScoreScreenShowsItsFiguresAndTheLocalTopListWithTheRunInItsPlace()
     {
         // Earlier runs of this program and of another, kept as the game keeps them; a level scene
