@@ -707,7 +707,8 @@ namespace Mibelia
             {
                 Debug.Log("Filtering and shuffling minigames");
                 MinigameLoader loader = FindObjectOfType<MinigameLoader>();
-                if (loader)
+                // As in the loader, prescribed exercises keep their own scene list and order.
+                if (loader && (MibevikData.Instance.exercises == null || MibevikData.Instance.exercises.Length == 0))
                 {
                     loader.FilterMinigamesByDifficulty();
                     loader.RandomizeMinigameOrder();

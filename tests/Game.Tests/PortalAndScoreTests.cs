@@ -83,8 +83,10 @@ public class PortalAndScoreTests : JobTest
         SceneManager.AddToBuild("RopeClimb", _ => SceneBuilder.Build<RopeClimbMinigame>().gameObject.AddComponent<GenericMinigameManager>());
         scene.portal.minigames.Add(Minigame("MusicMoment"));
         scene.portal.minigames.Add(Minigame("RopeClimb", m => m.sceneName = "Assets/Scenes/Lanledex/Minigames/RopeClimb.unity"));
+        // The level picked doesn't draw the casual list over the prescribed one.
         scene.ComeAndCalibrate();
         Engine.RunFor(15f);
+        Assert.Equal(new[] { "RopeClimb" }, scene.portal.filteredMinigames.Select(m => m.minigameName));
 
         scene.Walk(() => Object.FindObjectOfType<RopeClimbMinigame>());
         var game = Object.FindObjectOfType<RopeClimbMinigame>();
