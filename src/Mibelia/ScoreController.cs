@@ -562,8 +562,8 @@ namespace Mibelia
 
         public float SquatSuccessPercentage()
         {
-            // With no stored squat qualities this divides by zero and yields NaN or infinity.
-            return goodSquats / qualityOfSquats.Count;
+            // With no stored squat qualities there is nothing to rate, so the result is 0.
+            return qualityOfSquats.Count > 0 ? goodSquats / qualityOfSquats.Count : 0f;
         }
 
         public void OnQuestComplete(QuestData questData)
@@ -615,9 +615,8 @@ namespace Mibelia
             {
                 squatsCombined = squatsCombined + quality;
             }
-            // An empty quality list gives 0 / 0, which is NaN for floats, and that value flows
-            // into the saved play data.
-            return (squatsCombined / qualityOfSquats.Count);
+            // A game without squats (an empty quality list) has an average quality of 0.
+            return qualityOfSquats.Count > 0 ? (squatsCombined / qualityOfSquats.Count) : 0f;
         }
 
         public void SquatDeepnessUpdater(float progress)

@@ -193,7 +193,8 @@ public class PortalAndScoreTests : JobTest
         Save(true, 20, 120, 30);
         Assert.Equal(150, MibevikData.Instance.latestScore);
         var game = saves.gameSave.playDataGame;
-        Assert.Equal((30, 120, 150, "Mibelia.ScoringMeters"), (game.currency, game.meters, game.score, game.scoreType));
+        // A walked run has no squats, and their average quality is 0.
+        Assert.Equal((30, 120, 150, "Mibelia.ScoringMeters", 0f), (game.currency, game.meters, game.score, game.scoreType, game.squatsQuality));
         Assert.InRange(game.playtime, 19.9f, 20.1f);
         // Unfinished: scored, but neither the last game nor the local list takes it; logged past 10 s.
         Save(false, 12, 50, 7);
